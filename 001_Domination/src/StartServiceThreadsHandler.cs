@@ -1,0 +1,7 @@
+namespace Domination
+{
+    /// <summary>
+    /// Parameterless notification; handlers receive no context.
+    /// </summary>
+    public delegate void StartServiceThreadsHandler();
+}

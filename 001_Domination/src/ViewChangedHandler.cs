@@ -1,0 +1,4 @@
+namespace Domination
+{
+    public delegate void ViewChangedHandler();
+}

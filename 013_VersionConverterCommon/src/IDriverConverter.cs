@@ -1,0 +1,10 @@
+namespace VersionConverter.Common
+{
+    /// <summary>
+    /// Returns whether the driver's data was exported.
+    /// </summary>
+    public interface IDriverConverter
+    {
+        bool ExportDriver(IExportContext context);
+    }
+}
