@@ -369,7 +369,7 @@ namespace VersionConverter.Common
                     return false;
                 Current = new PropertyInfo()
                 {
-                    Name = Marshal.PtrToStringAuto(statpropstg.lpwstrName),
+                    Name = statpropstg.lpwstrName,
                     Type = (VARTYPE)statpropstg.vt
                 };
                 return true;
