@@ -2,7 +2,7 @@ using Npgsql;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities;
+using TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities;
 
 namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml
 {

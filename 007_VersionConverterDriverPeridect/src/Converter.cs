@@ -219,7 +219,7 @@ namespace VersionConverter.Driver.Peridect
                                     deviceGroupList.Add(new XElement("deviceGroup",
                                         new XAttribute("ownerOldSdn", panelASDN ),
                                         new XAttribute("typeId", 2),
-                                        new XElement("Member", new XAttribute("tempId", tempId))));
+                                        new XElement("member", new XAttribute("tempId", tempId))));
 
                                     using (FbCommand zoneCommand = Context.Connection.CreateCommand())
                                     {
@@ -769,10 +769,10 @@ namespace VersionConverter.Driver.Peridect
 
             // Nothing is saved until every query above has succeeded. The four entities are saved
             // together at the end.
-            Context.SaveEntity(EntityType.Driver, deviceList);
-            Context.SaveEntity(EntityType.DeviceGroup, deviceGroupList);
-            Context.SaveEntity(EntityType.DeviceType, devTypeList);
-            Context.SaveEntity(EntityType.DeviceLink, sourceRecipientAssociations);
+            Context.SaveEntity(EntityType.DriverList, deviceList);
+            Context.SaveEntity(EntityType.DeviceGroupList, deviceGroupList);
+            Context.SaveEntity(EntityType.DevTypeList, devTypeList);
+            Context.SaveEntity(EntityType.DeviceLinkList, sourceRecipientAssociations);
 
             progress = 100;
             Context.ReportProgress(progress);

@@ -50,7 +50,7 @@ namespace VersionConverter.Driver.Domination
         public bool ExportDriver(IExportContext context)
         {
 
-            if (!File.Exists(SettingsPath + "\\DominSrv.stg"))
+            if (!File.Exists(Path.Combine(SettingsPath, "DominSrv.stg")))
             {
                 return false;
             }
@@ -87,15 +87,15 @@ namespace VersionConverter.Driver.Domination
             // it to finish.
             Process RegDll = new Process();
 
-            RegDll.StartInfo.FileName = "C:\\Windows\\Microsoft.NET\\Framework\\v4.0.30319\\RegAsm.exe";
-            RegDll.StartInfo.Arguments = QuoteArgument(SettingsPath + "\\DvrDomination.dll") + " /codebase";
+            RegDll.StartInfo.FileName = System.Configuration.ConfigurationManager.OpenExeConfiguration(typeof(DominationConverter).Assembly.Location).AppSettings.Settings["RegAsmPath"]?.Value ?? "C:\\Windows\\Microsoft.NET\\Framework\\v4.0.30319\\RegAsm.exe";
+            RegDll.StartInfo.Arguments = QuoteArgument(Path.Combine(SettingsPath, "DvrDomination.dll")) + " /codebase";
             RegDll.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
             RegDll.Start();
             RegDll.WaitForExit();
 
             // выполняем преобразование
             Process startInfo = new Process();
-            startInfo.StartInfo.FileName = SettingsPath + "\\DomKSVintoDomination.exe";
+            startInfo.StartInfo.FileName = Path.Combine(SettingsPath, "DomKSVintoDomination.exe");
             startInfo.StartInfo.Arguments = QuoteArgument(User) + " " + QuoteArgument(Password) + " " + QuoteArgument(connectionInfo);
             startInfo.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;
             startInfo.Start();
@@ -106,17 +106,17 @@ namespace VersionConverter.Driver.Domination
             // Stops only when the tool returned a negative code and also left no settings file.
             // With a negative code and an old file still present, the export goes on using that
             // file.
-            if (startInfo.ExitCode < 0 && !File.Exists(SettingsPath + "\\DominationSettings.xml"))
+            if (startInfo.ExitCode < 0 && !File.Exists(Path.Combine(SettingsPath, "DominationSettings.xml")))
             {
                 return false;
             }
 
-            System.Xml.Linq.XDocument settings = XDocument.Load(SettingsPath + "\\DominationSettings.xml");
+            System.Xml.Linq.XDocument settings = XDocument.Load(Path.Combine(SettingsPath, "DominationSettings.xml"));
 
             System.Xml.Linq.XElement configSettingsElement = settings.Descendants("Config").FirstOrDefault();
 
             // загружаем stg драйвера в base64
-            byte[] DominConverted = File.ReadAllBytes(SettingsPath + "\\DomConverted.stg");
+            byte[] DominConverted = File.ReadAllBytes(Path.Combine(SettingsPath, "DomConverted.stg"));
             // Replaces the Config text with the converted settings encoded as base64. A settings
             // file without a Config element ends in an exception here.
             configSettingsElement.Value = System.Convert.ToBase64String(DominConverted);
@@ -124,7 +124,7 @@ namespace VersionConverter.Driver.Domination
             context.ReportProgress(90);
 
             // добавляем в основную конфигурацию
-            context.SaveEntity(EntityType.Unknown, settings.Element("driverList"));
+            context.SaveEntity(EntityType.DriverList, settings.Element("driverList"));
             System.Xml.Linq.XElement typeGroup = new System.Xml.Linq.XElement("devTypeList");
 
 
@@ -176,7 +176,7 @@ namespace VersionConverter.Driver.Domination
             DominationDevType3.Add(DominationActionList3);
             typeGroup.Add(DominationDevType3);
 
-            context.SaveEntity(EntityType.EventTypeSettings, typeGroup);
+            context.SaveEntity(EntityType.DevTypeList, typeGroup);
             
             context.LogEvent("Export ended");
             context.ReportProgress(100);
@@ -191,15 +191,15 @@ namespace VersionConverter.Driver.Domination
         /// </summary>
         public XElement Convert(XElement specificParams, Dictionary<int, int> oldSdnNewSdnDictionary, Dictionary<int, int> tempIdNewSdnDictionary)
         {
-            if (!File.Exists(SettingsPath + "\\DomConverted.stg"))
+            if (!File.Exists(Path.Combine(SettingsPath, "DomConverted.stg")))
             {
                 return null;
             }
 
             // The two files are written line by line in the same order, so line i of the old file
             // pairs with line i of the new file. Both files are overwritten on every call.
-            using (StreamWriter oldWriter = new StreamWriter(SettingsPath + "\\DominOldSdn.txt"))
-                using (StreamWriter newWriter = new StreamWriter(SettingsPath + "\\DominNewSdn.txt"))
+            using (StreamWriter oldWriter = new StreamWriter(Path.Combine(SettingsPath, "DominOldSdn.txt")))
+                using (StreamWriter newWriter = new StreamWriter(Path.Combine(SettingsPath, "DominNewSdn.txt")))
             {
                     foreach (KeyValuePair<int, int> kvp in oldSdnNewSdnDictionary)
                 {
@@ -216,12 +216,13 @@ namespace VersionConverter.Driver.Domination
                 }
 
                 // меняем SDN
-                File.Copy(SettingsPath + "\\DomConverted.stg", SettingsPath + "\\tmpDomConverted.stg", true);
+                File.Copy(Path.Combine(SettingsPath, "DomConverted.stg"), Path.Combine(SettingsPath, "tmpDomConverted.stg"), true);
                     Process changeStgProcess = new Process
                     {
                         StartInfo =
                         {
-                            FileName = SettingsPath + "\\ChangeSDN.exe",
+                            FileName = Path.Combine(SettingsPath, "ChangeSDN.exe"),
+                            WorkingDirectory = SettingsPath,
                             Arguments = "\"tmpDomConverted.stg\" \"DominOldSdn.txt\" \"DominNewSdn.txt\"",
                             WindowStyle = ProcessWindowStyle.Minimized
                         }
@@ -234,13 +235,13 @@ namespace VersionConverter.Driver.Domination
             System.Xml.Linq.XElement configSettingsElement = specificParams.Descendants("Config").FirstOrDefault();
 
             // загружаем stg драйвера в base64
-            byte[] DominConverted = File.ReadAllBytes(SettingsPath + "\\tmpDomConverted.stg");
+            byte[] DominConverted = File.ReadAllBytes(Path.Combine(SettingsPath, "tmpDomConverted.stg"));
             configSettingsElement.Value = System.Convert.ToBase64String(DominConverted);
             // A failed delete of the temporary copy is ignored. The settings have already been
             // taken into specificParams.
             try
             {
-                File.Delete(SettingsPath + "\\tmpDomConverted.stg");
+                File.Delete(Path.Combine(SettingsPath, "tmpDomConverted.stg"));
             }
             catch { }
 

@@ -395,10 +395,10 @@ namespace VersionConverter.Driver.C2000
                         commPort2.Add(new XElement("cardtype", "0",
                            new XAttribute("type", "Int32")));
 
-                        // The whole driver file is embedded as one string. Encoding.Default is the
-                        // system ANSI code page, so the file must be in that code page to keep its
-                        // Cyrillic names.
-                        commPort2.Add(new XElement("config", File.ReadAllText(driverPath, Encoding.Default),
+                        // The whole driver file is embedded as one string. The file is read as
+                        // windows-1251, the code page of the old system, to keep its Cyrillic
+                        // names.
+                        commPort2.Add(new XElement("config", File.ReadAllText(driverPath, Encoding.GetEncoding(1251)),
                            new XAttribute("type", "String")));
                         commPort.Add(commPort2);
                         deviceOXml.Add(commPort);
@@ -407,7 +407,7 @@ namespace VersionConverter.Driver.C2000
 
                         List<TConfigType> configList = new List<TConfigType>();
 
-                        string[] str = File.ReadAllLines(driverPath, Encoding.Default);
+                        string[] str = File.ReadAllLines(driverPath, Encoding.GetEncoding(1251));
                         // Config lines are read only from indices 8 to 41, which allows at most 34
                         // device types. Reading stops at the first line that is 11 characters or
                         // shorter or does not start with "Тип_прибора". The file must have at
@@ -742,9 +742,8 @@ namespace VersionConverter.Driver.C2000
                                     var pultParams = new XElement("params", "");
                                     // The params element is attached to the document before it is
                                     // filled, and the later adds still show up because the
-                                    // document holds that same element. Unlike the devices above,
-                                    // this block is nested as an element and not as a text string
-                                    // with a declaration.
+                                    // document holds that same element. As for the devices above,
+                                    // the block is stored as text with the declaration prepended.
                                     pultParams3.Add(pultParams);
                                     pultParams.Add(new XElement("param",
                                                         new XElement("name", "Номер типа прибора"),
@@ -767,7 +766,7 @@ namespace VersionConverter.Driver.C2000
                                                         new XElement("value", "Пульт С2000/С2000М"),
                                                         new XElement("visible", "False")));
                                     pultParams2.Add(new XElement("Параметры",
-                                        pultParams3.Root,
+                                        "<?xml version=\"1.0\" encoding=\"windows-1251\"?>" + pultParams3.Root,
                                        new XAttribute("type", "String")));
                                     pultParams1.Add(pultParams2);
                                     pultxml.Add(pultParams1);
@@ -1660,12 +1659,12 @@ namespace VersionConverter.Driver.C2000
 
             // All six collections are saved only here, after every driver and list has been built.
             // Any earlier return false leaves nothing saved.
-            Context.SaveEntity(EntityType.Driver, driversXml);
-            Context.SaveEntity(EntityType.DeviceGroup, groupsXml);
-            Context.SaveEntity(EntityType.DevType, eventsTypesXml);
-            Context.SaveEntity(EntityType.OpsGroup, opsGroupXml);
-            Context.SaveEntity(EntityType.PassInfo, employeesXml);
-            Context.SaveEntity(EntityType.DeviceLink, devicesXml);
+            Context.SaveEntity(EntityType.DriverList, driversXml);
+            Context.SaveEntity(EntityType.DeviceGroupList, groupsXml);
+            Context.SaveEntity(EntityType.DevTypeList, eventsTypesXml);
+            Context.SaveEntity(EntityType.OpsGroupList, opsGroupXml);
+            Context.SaveEntity(EntityType.PassInfoList, employeesXml);
+            Context.SaveEntity(EntityType.DeviceLinkList, devicesXml);
 
             progress = 100;
             Context.ReportProgress(progress);

@@ -540,8 +540,8 @@ namespace ZaryaConverter {
             
             // The three entities are saved in this order, and only after every query has returned
             // rows.
-            Context.SaveEntity(EntityType.Device, driversElem);
-            Context.SaveEntity(EntityType.GroupList, devGroupsElem);
+            Context.SaveEntity(EntityType.DriverList, driversElem);
+            Context.SaveEntity(EntityType.DeviceGroupList, devGroupsElem);
             Context.SaveEntity(EntityType.DevTypeList, devTypes);
             progress = 100;
             Context.ReportProgress(progress);

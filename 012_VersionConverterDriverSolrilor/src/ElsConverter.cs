@@ -32,7 +32,7 @@ namespace VersionConverter.Driver.Solrilor
             // returns true.
             if (DriverList != null)
             {
-                context.SaveEntity(EntityType.Controller, DriverList);
+                context.SaveEntity(EntityType.DriverList, DriverList);
             }
 
             this.solrilorLog.LogMsg("Формирование новых типов устройств");
@@ -40,7 +40,7 @@ namespace VersionConverter.Driver.Solrilor
             this.solrilorLog.LogMsg("Экспорт новых типов устройств");
             if (DevTypeList != null)
             {
-                context.SaveEntity(EntityType.DeviceType, DevTypeList);
+                context.SaveEntity(EntityType.DevTypeList, DevTypeList);
             }
 
             this.solrilorLog.LogMsg("Формирование свойств профилей персонала");
@@ -48,7 +48,7 @@ namespace VersionConverter.Driver.Solrilor
             this.solrilorLog.LogMsg("Экспорт свойств профилей персонала");
             if (PersPrifs != null)
             {
-                context.SaveEntity(EntityType.PersonnelProfile, PersPrifs);
+                context.SaveEntity(EntityType.ProfileList, PersPrifs);
             }
 
             this.solrilorLog.LogMsg("Формирование списка карт с привязкой к профилям персонала");
@@ -56,7 +56,7 @@ namespace VersionConverter.Driver.Solrilor
             this.solrilorLog.LogMsg("Экспорт списка карт с привязкой к профилям персонала");
             if (PassList != null)
             {
-                context.SaveEntity(EntityType.CardToAccLevel, PassList);
+                context.SaveEntity(EntityType.PassInfoList, PassList);
             }
 
             this.solrilorLog.LogMsg("Экспорт завершен");

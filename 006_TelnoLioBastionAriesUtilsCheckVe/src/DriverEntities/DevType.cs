@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using TelnoLio.Bastion.Aries.Utils.CheckVersionAppDB;
 using TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.Utils;
 using Npgsql;
 using NpgsqlTypes;

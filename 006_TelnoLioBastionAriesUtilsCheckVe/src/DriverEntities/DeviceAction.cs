@@ -304,10 +304,16 @@ order by sc.code";
         { "image_index", cmd.Parameters.AddWithValue("IMAGEINDEX", NpgsqlDbType.Integer, ImageIndex != ImageNotSet ? ImageIndex : (object)DBNull.Value) }
       };
 
-      // Without a parameter the parameter columns are left out, which keeps them NULL on insert
-      // and unchanged on update.
+      // Without a parameter the parameter columns are written as NULL, so an update clears a
+      // parameter the action no longer has.
       if(!(Parameters != null && Parameters.Count > 0))
+      {
+        dict["parameter_name"] = cmd.Parameters.AddWithValue("pParameterName", NpgsqlDbType.Text, DBNull.Value);
+        dict["parameter_type"] = cmd.Parameters.AddWithValue("pParameterType", NpgsqlDbType.Integer, DBNull.Value);
+        dict["parameter_min_value"] = cmd.Parameters.AddWithValue("pParameterMinValue", NpgsqlDbType.Integer, DBNull.Value);
+        dict["parameter_max_value"] = cmd.Parameters.AddWithValue("pParameterMaxValue", NpgsqlDbType.Integer, DBNull.Value);
         return dict;
+      }
 
       // The table holds one parameter per action, so only the first is stored and the rest are
       // dropped with a warning.

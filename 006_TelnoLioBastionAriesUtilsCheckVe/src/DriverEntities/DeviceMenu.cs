@@ -292,7 +292,7 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
                 {"driver_type_id", pcol.AddWithValue("DRIVERID", NpgsqlDbType.Integer, driverId)},
                 {"menu_order", pcol.AddWithValue("ITEMORDER", NpgsqlDbType.Integer, ItemOrder)},
                 {"has_line_before", pcol.AddWithValue("LINEBEFORE", NpgsqlDbType.Boolean, LineBefore)},
-                {"verify_type", pcol.AddWithValue("VERIFYTYPE", NpgsqlDbType.Integer, VerifyType)}
+                {"verify_type", pcol.AddWithValue("VERIFYTYPE", NpgsqlDbType.Integer, (int)VerifyType)}
             };
             return arg;
         }

@@ -40,7 +40,7 @@ public static class AccessLevel
             }
         }
 
-        context.SaveEntity(ExportEntityType.PassportAccessLevel, entityList);
+        context.SaveEntity(ExportEntityType.AccessLevelList, entityList);
     }
 
     // ReSharper disable once InconsistentNaming

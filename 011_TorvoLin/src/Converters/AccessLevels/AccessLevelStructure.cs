@@ -39,7 +39,7 @@ public static class AccessLevelStructure
             }
         }
 
-        context.SaveEntity(ExportEntityType.AccessLevelStructure, entityList);
+        context.SaveEntity(ExportEntityType.AccessLevelStructureList, entityList);
     }
 
     // ReSharper disable once InconsistentNaming

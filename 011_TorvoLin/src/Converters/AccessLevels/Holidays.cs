@@ -42,7 +42,7 @@ public static class Holidays
             }
         }
 
-        context.SaveEntity(ExportEntityType.Holiday, entityList);
+        context.SaveEntity(ExportEntityType.HolidayList, entityList);
     }
 
     // ReSharper disable once InconsistentNaming

@@ -93,7 +93,7 @@ namespace TorvoLin.Converters.AccessLevels
 
 			// The whole list is built in memory first and saved in one call, so nothing is written
 			// if reading fails partway through.
-			context.SaveEntity(VersionConverter.Common.ExportEntityType.TimeZones, info);
+			context.SaveEntity(VersionConverter.Common.ExportEntityType.TimeZoneList, info);
 
 			return true;
 		}

@@ -48,7 +48,7 @@ public static class Messages
             }
         }
 
-        context.SaveEntity(ExportEntityType.Device_Message, entityList);
+        context.SaveEntity(ExportEntityType.MessageList, entityList);
     }
 
     // ReSharper disable once InconsistentNaming

@@ -47,7 +47,7 @@ public static class Priors
             }
         }
 
-        context.SaveEntity(ExportEntityType.Priority, priorityList);
+        context.SaveEntity(ExportEntityType.PriorityList, priorityList);
     }
 
     // ReSharper disable once InconsistentNaming

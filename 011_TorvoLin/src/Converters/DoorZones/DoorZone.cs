@@ -63,7 +63,7 @@ public static class DoorZone
             }
         }
 
-        context.SaveEntity(ExportEntityType.DoorZone, entities);
+        context.SaveEntity(ExportEntityType.DoorZoneList, entities);
     }
 
     // ReSharper disable once InconsistentNaming

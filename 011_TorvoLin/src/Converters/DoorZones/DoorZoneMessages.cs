@@ -50,7 +50,7 @@ public static class DoorZoneMessages
             }
         }
 
-        context.SaveEntity(ExportEntityType.DoorZoneMessage, entities);
+        context.SaveEntity(ExportEntityType.DoorZoneMessageList, entities);
 
         return true;
     }

@@ -1,4 +1,3 @@
-using TorvoLin.Xml;
 using FirebirdSql.Data.FirebirdClient;
 using System.Data.Common;
 using System.Xml.Linq;
@@ -97,7 +96,7 @@ WHERE upper(CONST_NAME) = 'REPL_PUBLISH_SRV'";
                     // This save runs while the reader is still open, unlike the other saves, which
                     // run after disposal; any rows left unread would not matter here since the
                     // loop has finished.
-                    context.SaveEntity(ExportEntityType.BConst, xmlBConsts);
+                    context.SaveEntity(ExportEntityType.BConsts, xmlBConsts);
                 }
             }         
 
@@ -180,7 +179,7 @@ WHERE upper(CONST_NAME) = 'REPL_PUBLISH_SRV'";
             }
 
             // The globParams element is saved whether or not a row was found.
-            context.SaveEntity(ExportEntityType.GlobParam, xml);
+            context.SaveEntity(ExportEntityType.GlobParams, xml);
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ public static class Net
             }
         }
 
-        context.SaveEntity(ExportEntityType.MainSettingsWorkstation, workstationList);
+        context.SaveEntity(ExportEntityType.WorkstationList, workstationList);
     }
 
     // ReSharper disable once InconsistentNaming

@@ -1,4 +1,3 @@
-using TorvoLin.Xml;
 using FirebirdSql.Data.FirebirdClient;
 using System.Data.Common;
 using System.IO;
@@ -67,7 +66,7 @@ namespace TorvoLin.Converters.Maps
 
             // Saving happens after the reader and command are disposed, so a failure while reading
             // leaves nothing saved for maps.
-            context.SaveEntity(ExportEntityType.Map, xmlMaps);
+            context.SaveEntity(ExportEntityType.MapList, xmlMaps);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using TorvoLin.Xml;
 using FirebirdSql.Data.FirebirdClient;
 using System.Data.Common;
 using System.IO;
@@ -60,7 +59,7 @@ namespace TorvoLin.Converters.Maps
             }
 
             // The whole list, including every Base64 image, is held in memory until this call.
-            context.SaveEntity(ExportEntityType.MapContent, xmlMapContents);
+            context.SaveEntity(ExportEntityType.MapContentList, xmlMapContents);
         }
 
         /// <summary>

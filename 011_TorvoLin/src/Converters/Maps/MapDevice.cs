@@ -1,4 +1,3 @@
-using TorvoLin.Xml;
 using FirebirdSql.Data.FirebirdClient;
 using System.Data.Common;
 using System.IO;
@@ -74,7 +73,7 @@ namespace TorvoLin.Converters.Maps
             }
 
             // Only rows that pass the WHERE filter in QueryText reach this file.
-            context.SaveEntity(ExportEntityType.MapDevice, xmlMapDevices);
+            context.SaveEntity(ExportEntityType.MapDeviceList, xmlMapDevices);
         }
 
         /// <summary>

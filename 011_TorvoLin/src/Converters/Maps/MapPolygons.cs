@@ -1,4 +1,3 @@
-using TorvoLin.Xml;
 using FirebirdSql.Data.FirebirdClient;
 using System.Data.Common;
 using System.IO;
@@ -60,7 +59,7 @@ namespace TorvoLin.Converters.Maps
 
             // Polygons are not filtered by the device filter in MapDevice, so a polygon may refer
             // to a device row that was not exported.
-            context.SaveEntity(ExportEntityType.MapPolygon, xmlMapPolygons);
+            context.SaveEntity(ExportEntityType.MapPolygonList, xmlMapPolygons);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using TorvoLin.Xml;
 using FirebirdSql.Data.FirebirdClient;
 using System.Data.Common;
 using System.IO;
@@ -55,7 +54,7 @@ namespace TorvoLin.Converters.Maps
 
             // Maps refer to these ids through mapsetId, so both lists come from the same
             // connection.
-            context.SaveEntity(ExportEntityType.Mapset, xmlMapsets);
+            context.SaveEntity(ExportEntityType.MapsetList, xmlMapsets);
         }
 
         /// <summary>

@@ -59,7 +59,7 @@ order by OPGROUPID, OPCODE";
                 }
             }
 
-            context.SaveEntity(ExportEntityType.OpPriv, opPrivList);
+            context.SaveEntity(ExportEntityType.OpPrivList, opPrivList);
         }
 
     }

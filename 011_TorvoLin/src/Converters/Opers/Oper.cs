@@ -60,7 +60,7 @@ order by OPERNO";
                 }
             }
 
-            context.SaveEntity(ExportEntityType.Oper, operList);
+            context.SaveEntity(ExportEntityType.Opers, operList);
         }
     }
 }

@@ -107,7 +107,7 @@ order by PROFILEID";
                 }
             }
 
-            context.SaveEntity(ExportEntityType.OperProfile, operProfileList);
+            context.SaveEntity(ExportEntityType.OperatorProfiles, operProfileList);
         }
     }
 }

@@ -59,7 +59,7 @@ order by PROFILEID";
                 }
             }
 
-            context.SaveEntity(ExportEntityType.PhotoIdSettings, photoIdSettingsList);
+            context.SaveEntity(ExportEntityType.PhotoIdentification, photoIdSettingsList);
         }
     }
 }

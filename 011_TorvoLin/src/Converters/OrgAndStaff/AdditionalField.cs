@@ -50,7 +50,7 @@ namespace TorvoLin.Converters.OrgAndStaff {
             }
 
             // Saved as the AdditionalField entity; an empty table still produces an empty list.
-            context.SaveEntity( ExportEntityType.AdditionalField, list );
+            context.SaveEntity( ExportEntityType.AdditionalFieldList, list );
         }
 
         private static class SqlSelectAdditionalFieldList {

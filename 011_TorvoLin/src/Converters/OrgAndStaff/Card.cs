@@ -76,7 +76,7 @@ namespace TorvoLin.Converters.OrgAndStaff {
                 }
             }
 
-            context.SaveEntity( ExportEntityType.Card, list );
+            context.SaveEntity( ExportEntityType.CardList, list );
         }
 
         /// <summary>

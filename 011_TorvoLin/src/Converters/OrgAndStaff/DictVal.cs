@@ -101,7 +101,7 @@ where d.attributeid not in (0, 6, 7) and d.isdefaultonceonly = 1";
         /// </summary>
         public static void Export(IEntityExportContext context)
         {
-            context.LogStartOperation("Экспорт словарей", Logger.OperationProgressType.SimpleOperation);
+            context.LogStartOperation("Экспорт словарей", VersionConverter.Common.Logger.OperationProgressType.SimpleOperation);
 
             var xDictvals = new XElement("dictValList");
 
@@ -120,7 +120,7 @@ where d.attributeid not in (0, 6, 7) and d.isdefaultonceonly = 1";
                         // its server was not chosen.
                         AddUsedDictvalId(reader.GetInt32(SqlSelectDictVals.Id));
                     }
-                    context.SaveEntity(ExportEntityType.DictValDefault, xDictvals);
+                    context.SaveEntity(ExportEntityType.DictValDefaultPermanentList, xDictvals);
                 }
             }
 
@@ -139,7 +139,7 @@ where d.attributeid not in (0, 6, 7) and d.isdefaultonceonly = 1";
                         xDictvals.Add(GetDictValNodeFromReader(reader));
                         AddUsedDictvalId(reader.GetInt32(SqlSelectDictVals.Id));
                     }
-                    context.SaveEntity(ExportEntityType.DictValDefaultTemp, xDictvals);
+                    context.SaveEntity(ExportEntityType.DictValDefaultTempList, xDictvals);
                 }
             }
 
@@ -156,7 +156,7 @@ where d.attributeid not in (0, 6, 7) and d.isdefaultonceonly = 1";
                         xDictvals.Add(GetDictValNodeFromReader(reader));
                         AddUsedDictvalId(reader.GetInt32(SqlSelectDictVals.Id));
                     }
-                    context.SaveEntity(ExportEntityType.DictValDefaultOnce, xDictvals);
+                    context.SaveEntity(ExportEntityType.DictValDefaultOnceList, xDictvals);
                 }
             }
 
@@ -181,7 +181,7 @@ where d.attributeid not in (0, 6, 7) and d.isdefaultonceonly = 1";
             }
             // Saved after the reader is disposed; if no row passes the filter an empty dictValList
             // is still written.
-            context.SaveEntity(ExportEntityType.DictVal, xDictvals);
+            context.SaveEntity(ExportEntityType.DictValList, xDictvals);
         }
     }
 }

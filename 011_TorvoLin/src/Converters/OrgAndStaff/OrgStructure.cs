@@ -123,7 +123,7 @@ order by p.orgid, dep_id";
         /// </summary>
         public static void Export(IEntityExportContext context)
         {
-            context.LogStartOperation("Экспорт структуры организаций", Logger.OperationProgressType.SimpleOperation);
+            context.LogStartOperation("Экспорт структуры организаций", VersionConverter.Common.Logger.OperationProgressType.SimpleOperation);
 
             var xOrglist = new XElement("orgList");
 
@@ -180,7 +180,7 @@ order by p.orgid, dep_id";
                     }
                 }
             }
-            context.SaveEntity(ExportEntityType.OrgStructureOrphans, xOrglist);
+            context.SaveEntity(ExportEntityType.OrphanDepStructure, xOrglist);
 
             // A fresh list; the orphan list has already been saved.
             xOrglist = new XElement("orgList");

@@ -117,7 +117,7 @@ VISITGOALID, CONFIRMPERSON, RETURNREASONID, NOAPB, ACCEPTDEPID, ACCEPTORGID, STA
         /// </summary>
         public static void Export(IEntityExportContext context)
         {
-            context.LogStartOperation("Экспорт пропусков", Logger.OperationProgressType.SimpleOperation);
+            context.LogStartOperation("Экспорт пропусков", VersionConverter.Common.Logger.OperationProgressType.SimpleOperation);
 
             using (FbCommand command = context.Connection.CreateCommand())
             {
@@ -126,7 +126,7 @@ VISITGOALID, CONFIRMPERSON, RETURNREASONID, NOAPB, ACCEPTDEPID, ACCEPTORGID, STA
 
                 using (FbDataReader reader = command.ExecuteReader())
                 {
-                    var writer = context.GetXmlWriter(ExportEntityType.Pass);
+                    var writer = context.GetXmlWriter(ExportEntityType.PassList);
                     writer.WriteStartDocument();
                     writer.WriteStartElement("passList");
 

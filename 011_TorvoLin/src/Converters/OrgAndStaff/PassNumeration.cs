@@ -40,7 +40,7 @@ namespace TorvoLin.Converters.OrgAndStaff
 
         public static void Export(IEntityExportContext context)
         {            
-            context.LogStartOperation("Экспорт настроек автонумерации пропусков", Logger.OperationProgressType.SimpleOperation);
+            context.LogStartOperation("Экспорт настроек автонумерации пропусков", VersionConverter.Common.Logger.OperationProgressType.SimpleOperation);
             
             var xSettingList = new XElement("passNumerationSettinngs");
 
@@ -83,7 +83,7 @@ namespace TorvoLin.Converters.OrgAndStaff
                             );
                             xSettingList.Add(xSetting);
                         }
-                        context.SaveEntity(ExportEntityType.PassAutonumeration, xSettingList);
+                        context.SaveEntity(ExportEntityType.PassNumerationSettings, xSettingList);
                     }
                 }
             }
@@ -107,7 +107,7 @@ namespace TorvoLin.Converters.OrgAndStaff
                         xSettingList.Add(xSetting);
 
                     }
-                    context.SaveEntity(ExportEntityType.PassAutonumerationNextNumber, xSettingList);
+                    context.SaveEntity(ExportEntityType.PassNumerationNextNumber, xSettingList);
                 }
             }
         }

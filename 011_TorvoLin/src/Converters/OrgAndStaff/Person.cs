@@ -259,7 +259,7 @@ FROM PERSON";
                 using (var reader = command.ExecuteReader())
                 {
                     var exportedCount = 0;
-                    var writer = context.GetXmlWriter(ExportEntityType.Person);
+                    var writer = context.GetXmlWriter(ExportEntityType.PersonList);
 
                     writer.WriteStartDocument();
                     writer.WriteStartElement("personList");

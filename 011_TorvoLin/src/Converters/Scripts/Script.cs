@@ -35,7 +35,7 @@ namespace TorvoLin.Converters.Scripts {
 
             // The list is saved even when the query returned no rows, which gives an empty
             // scriptList.
-            context.SaveEntity( ExportEntityType.Script, list );
+            context.SaveEntity( ExportEntityType.ScriptList, list );
         }
 
         /// <summary>

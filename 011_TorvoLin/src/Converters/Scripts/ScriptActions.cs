@@ -41,7 +41,7 @@ namespace TorvoLin.Converters.Scripts {
 
             // Saved under the ScriptAction entity type, separate from the scenarios themselves;
             // the two are linked only through the scNo attribute.
-            context.SaveEntity( ExportEntityType.ScriptAction, list );
+            context.SaveEntity( ExportEntityType.ScriptActionList, list );
         }
 
         private static class SqlSelectScriptActions {

@@ -37,7 +37,7 @@ namespace TorvoLin.Converters.Scripts {
                 }
             }
 
-            context.SaveEntity( ExportEntityType.ScriptTrigger, list );
+            context.SaveEntity( ExportEntityType.ScriptTriggerList, list );
         }
 
         private static class SqlSelectScriptTriggers {
