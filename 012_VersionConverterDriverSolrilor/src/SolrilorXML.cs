@@ -131,7 +131,7 @@ namespace VersionConverter.Driver.Solrilor
                 case SolrilorDB.tp24hAlarmZone:
                     return "INP";
                 case SolrilorDB.tpOut:
-                    return "OUT";
+                    return aIsOutGroup ? "OUTGR" : "OUT";
                 case SolrilorDB.tpDoor:
                 case SolrilorDB.tpGate:
                 case SolrilorDB.tpTurnstation:

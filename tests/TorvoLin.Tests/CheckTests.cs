@@ -7,7 +7,7 @@ namespace TorvoLin.Tests {
     /// </summary>
     public class CheckTests {
         private static WaitForm RunChecks( string databaseFile ) {
-            var form = new WaitForm();
+            WaitForm form = null;
             Ui.Run( () => {
                 form = new WaitForm();
                 form.SetConnectionParams( TestDatabase.Password, databaseFile, TestDatabase.Host, TestDatabase.Port );
