@@ -79,15 +79,16 @@ namespace TorvoLin {
             if ( Program.FormLocation != new Point( -1, -1 ) ) Location = Program.FormLocation;
             _isExporting = true;
 
-            var connection = FireBirdConnectionPart.Connection;
-            var context = new ExportContext( connection, Program.ExportFolder, Exporter.GetExportServerNames( connection ) );
-            context.EventLogged += AddLogLine;
-            context.ExceptionLogged += ex => AddLogLine( "Ошибка: " + ex.Message );
-            context.OperationStarted += StartOperation;
-            context.ProgressReported += SetOperationProgress;
-
             Task.Run( () => {
+                ExportContext context = null;
                 try {
+                    var connection = FireBirdConnectionPart.Connection;
+                    context = new ExportContext( connection, Program.ExportFolder, Exporter.GetExportServerNames( connection ) );
+                    context.EventLogged += AddLogLine;
+                    context.ExceptionLogged += ex => AddLogLine( "Ошибка: " + ex.Message );
+                    context.OperationStarted += StartOperation;
+                    context.ProgressReported += SetOperationProgress;
+
                     Exporter.Export( context, SetOverallProgress );
                     OnUiThread( () => {
                         Program.Next();
@@ -95,7 +96,10 @@ namespace TorvoLin {
                     } );
                 }
                 catch ( Exception ex ) {
-                    context.LogException( ex );
+                    // Without a context (the folder could not be made) the error goes to the log
+                    // list directly.
+                    if ( context != null ) context.LogException( ex );
+                    else AddLogLine( "Ошибка: " + ex.Message );
                     OnUiThread( () => {
                         Program.Fail( ex.Message );
                         Finish();

@@ -77,5 +77,49 @@ namespace TorvoLin.Tests {
                 Assert.Equal( exportFolder, Program.ExportFolder );
             }
         }
+
+        [Fact]
+        public void ExportFailureGoesToFinishWithItsMessage() {
+            var notAFolder = Path.GetTempFileName();
+            Program.ExportFolder = notAFolder;
+            Program.MainOperationFailed = false;
+            Program.State = AppState.Exporting;
+
+            try {
+                Ui.Run( () => {
+                    using ( var form = new ExportProgressForm() ) {
+                        form.ShowDialog();
+                    }
+                } );
+            }
+            finally {
+                File.Delete( notAFolder );
+            }
+
+            Assert.Equal( AppState.Finish, Program.State );
+            Assert.True( Program.MainOperationFailed );
+            Assert.NotEqual( "", Program.FailMessage );
+        }
+
+        [Fact]
+        public void FinishPageShowsTheFailureAndClosingEndsTheWizard() {
+            Program.State = AppState.Finish;
+            Program.MainOperationFailed = true;
+            Program.FailMessage = "Диск переполнен";
+            var shownText = "";
+
+            Ui.Run( () => {
+                using ( var form = new FinishForm() ) {
+                    form.Shown += ( s, e ) => {
+                        shownText = form.Controls.Find( "resultLabel", true )[0].Text;
+                        form.AcceptButton.PerformClick();
+                    };
+                    form.ShowDialog();
+                }
+            } );
+
+            Assert.Contains( "Диск переполнен", shownText );
+            Assert.Equal( AppState.Exit, Program.State );
+        }
     }
 }
