@@ -21,7 +21,6 @@ namespace Domination
 	using Decoders;
 	using Connections;
 	using Clients;
-	using Domination.Cells;
 	using Domination.View;
 
 	public class AssemblyResolver
@@ -78,8 +77,8 @@ namespace Domination
 	[ComVisible(true)]
 	[Guid("8B23655B-719E-428a-B76C-E1715B14A1BC")]
 	[ProgId("Domination.client")]
-	[ComSourceInterfaces(typeof(IViewManagerEvents), typeof(IViewManagerEvents2), typeof(IServersManagerEvents), typeof(IDominationControlEvents), typeof(IDominationControlEvents2))]
-	public sealed class DominationControl : UserControl, IDominationControl5, IDominationControl4, IDominationControl3, IDominationControl2, IDominationControl, IViewManager3, IViewManager, IServersManager2, IServersManager, ILoginManager
+	[ComSourceInterfaces("Domination.IViewManagerEvents, ActiveXControl\0Domination.IViewManagerEvents2, ActiveXControl\0Domination.IServersManagerEvents, ActiveXControl\0Domination.IDominationControlEvents, ActiveXControl\0Domination.IDominationControlEvents2, ActiveXControl\0")]
+	public sealed partial class DominationControl : UserControl, IDominationControl5, IDominationControl4, IDominationControl3, IDominationControl2, IDominationControl, IViewManager3, IViewManager, IServersManager2, IServersManager, ILoginManager
 	{
 		#region COM registration
 
@@ -507,7 +506,7 @@ namespace Domination
 			if (ImageDecoded != null || ImageDecoded2 != null)
 			{
 				HOST host = new HOST();
-				ВидеоКлиент.Imp.ДиспетчерСерверов.parseHost(client.Host, ref host.ip, ref host.port);
+				ВидеоКлиент.Imp.ДиспетчерСерверов.parseHost(client.Host, out host.ip, out host.port);
 
 				TBitmapBuffer bitmapOutBuffer = client.OutDecodedBuffer.BmpBuf;
 
@@ -652,7 +651,7 @@ namespace Domination
 				TJpeg.j_copy(dest, src, videoDataInfo.dataSize, 1, 0, 0, 1);
 			}
 
-			clientStub.OutBuffer.PacketType = videoDataInfo.dataTypeCode;
+			clientStub.OutBuffer.PacketType = (packetParser.PacketType)videoDataInfo.dataTypeCode;
 
 			decodersManager.Process(clientStub);
 		}

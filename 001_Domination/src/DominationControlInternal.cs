@@ -215,7 +215,7 @@ namespace Domination
 				foreach (ВидType view in list)
 				{
 					result[i].Name = (string)view.имя;
-					result[i].VideoPanelConfiguration.Class = view.Panels[0].Type;
+					result[i].VideoPanelConfiguration.Class = (PanelClass)view.Panels[0].Type;
 					result[i].VideoPanelConfiguration.Rows = view.Panels[0].Rows;
 					result[i].VideoPanelConfiguration.Columns = view.Panels[0].Columns;
 					result[i].RealTime = view.вРеальномВремени;
@@ -313,12 +313,12 @@ namespace Domination
 			ВидType viewWrapper = new ВидType(view.Name);
 			viewWrapper.Panels = new PanelConfiguration[] { new PanelConfiguration
 			{
-				Type = view.VideoPanelConfiguration.Class,
+				Type = (int)view.VideoPanelConfiguration.Class,
 				Rows = view.VideoPanelConfiguration.Rows,
 				Columns = view.VideoPanelConfiguration.Columns
 			} };
 			viewWrapper.вРеальномВремени = view.RealTime;
-			((IViewManager)this).открытьВиртуальныйВид(viewWrapper);
+			((ВидеоКлиент.IViewManager)this).открытьВиртуальныйВид(viewWrapper);
 		}
 
 		/// <summary>

@@ -108,14 +108,14 @@ namespace Domination
                 {
                     ДиспетчерСерверов.parseHost(событие.МаркерИсточника.Host, out host.ip, out host.port);
                     номер = событие.МаркерИсточника.Номер;
-                    тип = событие.МаркерИсточника.Тип;
+                    тип = (ObjectType)событие.МаркерИсточника.Тип;
                 }
                 try
                 {
                     // Time goes out as DateTime.Ticks, not as the FILETIME used by
                     // ServerWrapper.time. COM failures in a subscriber are swallowed so that one
                     // faulty host handler cannot break logging.
-                    ClientLogEvent((HOST)host, номер, тип, событие.Дата.Ticks, событие.ТипСобытия, событие.Описание);
+                    ClientLogEvent((HOST)host, номер, тип, событие.Дата.Ticks, (EventType)событие.ТипСобытия, событие.Описание);
                 }
                 catch (System.Runtime.InteropServices.COMException) { }
             }
@@ -137,7 +137,7 @@ namespace Domination
                            событие.Login,
                            событие.IP.ToString(), 
                            событие.Дата.Ticks,
-                           событие.ТипСобытия,
+                           (EventType)событие.ТипСобытия,
                            событие.Описание);
                 }
                 catch (System.Runtime.InteropServices.COMException) { }
@@ -154,15 +154,15 @@ namespace Domination
             // notifier with no marker throws.
             ДиспетчерСерверов.parseHost(оповещатель.Маркер.Host, out host.ip, out host.port);
             // Pins are tested first, so a notifier that is also a contact or loop is reported only
-            // as a pin; with no ContactsEvent subscriber it falls through to the next checks.
-            if (оповещатель is IPin && ContactsEvent != null)
+            // as a pin; with no AdamEvent subscriber it falls through to the next checks.
+            if (оповещатель is IPin && AdamEvent != null)
             {
                 //Вход OUT адама
                 IPin pin = (IPin)оповещатель;
                 try
                 {
                     // The final argument tells outputs (IOutPin) from inputs.
-                    ContactsEvent(host,
+                    AdamEvent(host,
                         pin.ПорядковыйНомер,
                         pin.Адрес,
                         args.Time.Ticks,
@@ -172,12 +172,12 @@ namespace Domination
                 }
                 catch (System.Runtime.InteropServices.COMException) { }
             }
-            else if (оповещатель is IКонтакт && AdamEvent != null)
+            else if (оповещатель is IКонтакт && ContactsEvent != null)
             {
                 IКонтакт контакт = (IКонтакт)оповещатель;
                 try
                 {
-                    AdamEvent(host,
+                    ContactsEvent(host,
                        контакт.ПорядковыйНомер,
                        args.Time.Ticks,
                        контакт.Состояние);

@@ -282,7 +282,7 @@ namespace Domination
 			else if (событиеКамеры != СобытиеКамеры.Тревога)
 				return;
 			HOST host = new HOST();
-			ДиспетчерСерверов.parseHost(((ВидеоКлиент.Imp.IИсточникСигнала) камера).Host, ref host.ip, ref host.port);
+			ДиспетчерСерверов.parseHost(((ВидеоКлиент.Imp.IИсточникСигнала) камера).Host, out host.ip, out host.port);
 			CamAlarm(host, ((ВидеоКлиент.Imp.IИсточникСигнала) камера).ПорядковыйНомер, ce);
 		}
 
@@ -546,13 +546,13 @@ namespace Domination
             if (VideoDataRecieved != null && subscribedCameras.Contains(cameraname))
             {
                 HOST camHost = new HOST();
-                ДиспетчерСерверов.parseHost(client.Host, ref camHost.ip, ref camHost.port);
+                ДиспетчерСерверов.parseHost(client.Host, out camHost.ip, out camHost.port);
                 var data = new VideoDataInfo();
                 data.camHost = camHost;
                 data.camIndex = source;
                 data.data = Buffer.buffer;
                 data.dataSize = Buffer.DataSize;
-                data.dataTypeCode = Buffer.PacketType;
+                data.dataTypeCode = (VideoDataType)Buffer.PacketType;
                 data.time = toFileTimeUtc(ВидеоКлиент.utils.Convertors.ВремяConverter.timeIndex2time(Buffer.ImageHeader.time));
                 VideoDataRecieved(ref data);
             }
@@ -579,7 +579,7 @@ namespace Domination
                 if (subscribedCameras.Contains(cameraname))
                 {
                     HOST camHost = new HOST();
-                    ДиспетчерСерверов.parseHost(((Connections.IClient)Client).Host, ref camHost.ip, ref camHost.port);
+                    ДиспетчерСерверов.parseHost(((Connections.IClient)Client).Host, out camHost.ip, out camHost.port);
                     var buffer = Client.OutDecodedBuffer.BmpBuf;
                     var data = new ImageInfo();
                     var data2 = new ImageInfo2();

@@ -208,7 +208,7 @@ namespace Domination
             if (errCode != ErrorCodes.Success)
                 return errCode;
             if (!вход.IsPTZ) return ErrorCodes.InvalidValue;
-            вход.command_menu(menu_cmd);
+            вход.command_menu((int)menu_cmd);
             return ErrorCodes.Success;
 		}
 

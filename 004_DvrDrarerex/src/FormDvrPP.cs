@@ -53,7 +53,7 @@ namespace DvrDrarerex
 					finally
 					{
 						list.Clear();
-						Marshal.ReleaseComObject(list);
+						if (Marshal.IsComObject(list)) Marshal.ReleaseComObject(list);
 						list = null;
 					}
 				}

@@ -69,6 +69,7 @@ namespace DvrDrarerexWrpLib {
 
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         public virtual extern bool SendReactToCore([System.Runtime.InteropServices.InAttribute()] long IidkId, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)] string Msg);
+        public virtual extern event _IDvrDrarerexWrp_OnMsgEventHandler OnMsg;
     }
 
     /// <summary>

@@ -14,7 +14,7 @@ namespace Domination.Imp
 	/// </summary>
 	public class OneSHelper : IOneSHelper
 	{
-		public OneSHelper(Func<ДиспетчерСерверов> диспетчерСерверов, IViewManager менеджерВидов, PlayController playController, Func<string, int, Сервер> подключитьСервер)
+		public OneSHelper(Func<ДиспетчерСерверов> диспетчерСерверов, ВидеоКлиент.IViewManager менеджерВидов, PlayController playController, Func<string, int, Сервер> подключитьСервер)
 		{
 			f_диспетчерСерверов = диспетчерСерверов;
 			this.менеджерВидов = менеджерВидов;
@@ -81,7 +81,7 @@ namespace Domination.Imp
 			менеджерВидов.открытьВиртуальныйВид(view);
 
 			// И тут же проигрываем в ячейке
-			return менеджерВидов.добавитьКамеруВВид(host.ToString(), camIndex, null, true, delegate { });
+			return (ErrorCodes)менеджерВидов.добавитьКамеруВВид(host.ToString(), camIndex, null, true, delegate { });
 		}
 
 		private void playController_ReadyToPlay(bool ready)
@@ -120,7 +120,7 @@ namespace Domination.Imp
 
 		#region Fields
 		private Func<ДиспетчерСерверов> f_диспетчерСерверов;
-		private IViewManager менеджерВидов;
+		private ВидеоКлиент.IViewManager менеджерВидов;
 		private PlayController playController;
 		private Func<string, int, Сервер> подключитьСервер;
 		private HOST host;

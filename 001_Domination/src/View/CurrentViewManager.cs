@@ -33,7 +33,7 @@ namespace Domination.View
 				viewType.Name = (string)главнаяФорма.Вид.имя;
 				// Only the first panel of the view is described; a view with no panels would throw
 				// here.
-				viewType.VideoPanelConfiguration.Class = главнаяФорма.Вид.Panels[0].Type;
+				viewType.VideoPanelConfiguration.Class = (PanelClass)главнаяФорма.Вид.Panels[0].Type;
 				viewType.VideoPanelConfiguration.Rows = главнаяФорма.Вид.Panels[0].Rows;
 				viewType.VideoPanelConfiguration.Columns = главнаяФорма.Вид.Panels[0].Columns;
 				viewType.RealTime = главнаяФорма.Вид.вРеальномВремени; 
