@@ -385,14 +385,14 @@ namespace DvrDomination
                         PtzDirection direction;
                         switch (Command)
                             {
-                            case BDvrPtzCommand.PTZ_COMMAND_LEFT: direction = PtzDirection.PTZ_LEFT; break;
-                            case BDvrPtzCommand.PTZ_COMMAND_RIGHT: direction = PtzDirection.PTZ_RIGHT; break;
-                            case BDvrPtzCommand.PTZ_COMMAND_UP: direction = PtzDirection.PTZ_UP; break;
-                            case BDvrPtzCommand.PTZ_COMMAND_DOWN: direction = PtzDirection.PTZ_DOWN; break;
-                            case BDvrPtzCommand.PTZ_COMMAND_UP_LEFT: direction = PtzDirection.PTZ_UP_LEFT; break;
-                            case BDvrPtzCommand.PTZ_COMMAND_UP_RIGHT: direction = PtzDirection.PTZ_UP_RIGHT; break;
-                            case BDvrPtzCommand.PTZ_COMMAND_DOWN_LEFT: direction = PtzDirection.PTZ_DOWN_LEFT; break;
-                            case BDvrPtzCommand.PTZ_COMMAND_DOWN_RIGHT: direction = PtzDirection.PTZ_DOWN_RIGHT; break;
+                            case BDvrPtzCommand.PTZ_COMMAND_LEFT: direction = PtzDirection.Left; break;
+                            case BDvrPtzCommand.PTZ_COMMAND_RIGHT: direction = PtzDirection.Right; break;
+                            case BDvrPtzCommand.PTZ_COMMAND_UP: direction = PtzDirection.Up; break;
+                            case BDvrPtzCommand.PTZ_COMMAND_DOWN: direction = PtzDirection.Down; break;
+                            case BDvrPtzCommand.PTZ_COMMAND_UP_LEFT: direction = PtzDirection.UpLeft; break;
+                            case BDvrPtzCommand.PTZ_COMMAND_UP_RIGHT: direction = PtzDirection.UpRight; break;
+                            case BDvrPtzCommand.PTZ_COMMAND_DOWN_LEFT: direction = PtzDirection.DownLeft; break;
+                            case BDvrPtzCommand.PTZ_COMMAND_DOWN_RIGHT: direction = PtzDirection.DownRight; break;
                             default: return;
                             }
                         DominationControl.PTZCommandDispatcher.Pantilt(Host, Camera.Input - 1, direction, (int)Ptz.Speed);

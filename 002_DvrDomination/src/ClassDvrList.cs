@@ -142,12 +142,12 @@ namespace DvrDomination
 
                     switch (action)
                     {
-                        case Domination.ServerAction.CONNECTING:
+                        case Domination.ServerAction.ConnectionStart:
                             DvrDomination.FireOnState(BDvrState.BDvrState_PROC);
                             break;
-                        case Domination.ServerAction.ONLINE:
-                            // ONLINE only counts as online after a CONNECTING step (state PROC);
-                            // an ONLINE that arrives in any other state is shown as offline.
+                        case Domination.ServerAction.ConnectionComplete:
+                            // A completed connection only counts as online after its start (state PROC);
+                            // one that arrives in any other state is shown as offline.
                             if (Dvr.State == BDvrState.BDvrState_PROC)
                             {
                                 DvrDomination.FireOnState(BDvrState.BDvrState_ONLINE);
@@ -157,7 +157,7 @@ namespace DvrDomination
                                 DvrDomination.FireOnState(BDvrState.BDvrState_OFFLINE);
                             }
                             break;
-                        case Domination.ServerAction.OFFLINE:
+                        case Domination.ServerAction.ConnectionLost:
                             // A server going offline only starts a reconnect while the recorder is
                             // still meant to be connected; a deliberate disconnect stays down.
                             if (Dvr.Connected)
@@ -166,7 +166,7 @@ namespace DvrDomination
                                 DvrDomination.Reconnect();
                             }
                             break;
-                        case Domination.ServerAction.CONNECTED:
+                        case Domination.ServerAction.PlayerConnected:
                             // Once connected, the days list is requested; its reply
                             // (DaysListRecieved) is what marks the recorder's player as connected.
                             if (DominationControl != null)
@@ -186,7 +186,7 @@ namespace DvrDomination
             }
         }
         /// <summary>
-        /// Turns a camera event into a live state. Events other than CLOSE, LOSS and OPEN are
+        /// Turns a camera event into a live state. Events other than signal loss and restore are
         /// ignored.
         /// </summary>
         private void CamAlarm(Domination.HOST camHost, int camIndex, Domination.CameraEvent camEvent)
@@ -199,13 +199,10 @@ namespace DvrDomination
                     BDvrLiveState state;
                     switch (camEvent)
                     {
-                        case Domination.CameraEvent.CLOSE:
-                            state = BDvrLiveState.BDvrLiveState_CLOSED;
-                            break;
-                        case Domination.CameraEvent.LOSS:
+                        case Domination.CameraEvent.SignalLost:
                             state = BDvrLiveState.BDvrLiveState_LOSS;
                             break;
-                        case Domination.CameraEvent.OPEN:
+                        case Domination.CameraEvent.SignalRestore:
                             state = BDvrLiveState.BDvrLiveState_OPENED;
                             break;
                         default:
@@ -260,7 +257,7 @@ namespace DvrDomination
                     case Domination.PlayMode.Back:
                         Archive.Value.Mode = BDvrArchiveMode.BDvrArchiveMode_SLOW;
                         break;
-                    case Domination.PlayMode.Play:
+                    case Domination.PlayMode.Forward:
                         Archive.Value.Mode = BDvrArchiveMode.BDvrArchiveMode_PLAY;
                         break;
                     default:

@@ -18,6 +18,11 @@ namespace DvrDomination
         {
         }
 
+        public static void WriteEntry(string Message, System.Diagnostics.EventLogEntryType Type)
+        {
+            WriteEntry(Message, (int)Type);
+        }
+
         /// <summary>
         /// Deletes the oldest log in DominationLogs, taking dates from names like "2020.1.5.log".
         /// The rebuilt name has no zero padding, so a file named "2020.01.05.log" would not be

@@ -473,7 +473,7 @@ namespace DvrDomination
                         MaxLoad = 80,
                         Name = "",
                         RealTime = this.LiveMode,
-                        VideoPanelConfiguration = { Class = PanelClass.Panel, Rows = rows, Columns = columns }
+                        VideoPanelConfiguration = { Class = PanelClass._table, Rows = rows, Columns = columns }
                     };
                     (this.dominationControl.ViewManager).openVirtualView(desc);
                 }

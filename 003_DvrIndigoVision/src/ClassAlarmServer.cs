@@ -563,7 +563,7 @@ namespace DvrIndigoVision
                             }
                             finally
                             {
-                                Marshal.ReleaseComObject(msg);
+                                if (Marshal.IsComObject(msg)) Marshal.ReleaseComObject(msg);
                                 msg = null;
                             }
                         }

@@ -164,7 +164,7 @@ namespace DvrIndigoVision
             
             if (camera != null)
             {
-                Marshal.ReleaseComObject(camera);
+                if (Marshal.IsComObject(camera)) Marshal.ReleaseComObject(camera);
                 camera = null;
             }
         }

@@ -17,6 +17,21 @@ namespace DvrIndigoVision
         {
         }
 
+        public static void WriteEntry(String Message, System.Diagnostics.EventLogEntryType Type)
+        {
+            WriteEntry(Message, (Int32)Type);
+        }
+
+        /// <summary>
+        /// Message levels, the values of EventLogEntryType.
+        /// </summary>
+        public static class EventCode
+        {
+            public const Int32 Error = 1;
+            public const Int32 Warning = 2;
+            public const Int32 Information = 4;
+        }
+
         /// <summary>
         /// Deletes at most one file per call: the log in IndigoVisionLogs whose name, read as
         /// year.month.day before ".log", gives the earliest date.

@@ -141,7 +141,7 @@ namespace BDvrCnfg
     }
 
     /// <summary>Base of cameras whose windows live outside the host; the host drives them through IBDvrCamera.</summary>
-    public abstract class ClassBDvrCameraWindowLess : ClassBObj, BDvrCamera, IBDvrLive
+    public abstract class ClassBDvrCameraWindowLess : ClassBObj, BDvrCamera, IBDvrLive, IBDvrWindowLess
     {
         private System.Threading.Timer autoCloseTimer;
         private int autoCloseInterval;
@@ -158,6 +158,7 @@ namespace BDvrCnfg
         }
 
         protected IBDvrCamera Camera { get { return this; } }
+        protected IBDvrCamera Value { get { return this; } }
         protected IBDvr Dvr { get { return Parent as IBDvr; } }
         public int Input { get; set; }
         public PtzProps Ptz { get; private set; }
@@ -229,6 +230,7 @@ namespace BDvrCnfg
 
         void IBDvrCamera.OpenLive(bool AutoCloseEnabled) { CameraOpenLive(AutoCloseEnabled); }
         void IBDvrCamera.CloseLive() { CameraCloseLive(); }
+        void IBDvrWindowLess.CloseLive() { CameraCloseLive(); }
         void IBDvrCamera.OpenArchive(DateTime DateTime) { CameraOpenArchive(DateTime); }
         void IBDvrCamera.CloseArchive() { CameraCloseArchive(); }
         void IBDvrCamera.ArchiveSetTime(DateTime DateTime) { CameraArchiveSetTime(DateTime); }
@@ -283,9 +285,126 @@ namespace BDvrCnfg
         public int MaxItems { get { return 1; } }
     }
 
+    /// <summary>The base DVR messages, one per DVR state: Disabled, Get, Connected, Failed, Reconnect, Disconnected.</summary>
+    public class ClassBObjCnfgMessageInfoList : IBObjCnfgMessageInfoList
+    {
+        private static readonly BDvrState[] states =
+            { BDvrState.Disabled, BDvrState.Get, BDvrState.Connected, BDvrState.Failed, BDvrState.Reconnect, BDvrState.Disconnected };
+        private static readonly IBObjCnfgMessageInfo[] items =
+        {
+            new BDeviceCnfg.ClassBObjCnfgMessageInfo(BDeviceType.BDevice, 1, BDeviceMessageType.Information, "Отключен.", BDeviceState.Normal, BDevicePriority.DevicePriority01),
+            new BDeviceCnfg.ClassBObjCnfgMessageInfo(BDeviceType.BDevice, 2, BDeviceMessageType.Information, "Ожидание связи.", BDeviceState.FatalError, BDevicePriority.DevicePriority03),
+            new BDeviceCnfg.ClassBObjCnfgMessageInfo(BDeviceType.BDevice, 3, BDeviceMessageType.Information, "Подключен.", BDeviceState.Online, BDevicePriority.DevicePriority01),
+            new BDeviceCnfg.ClassBObjCnfgMessageInfo(BDeviceType.BDevice, 4, BDeviceMessageType.DeviceFallout, "Ошибка связи!", BDeviceState.FatalError, BDevicePriority.DevicePriority06),
+            new BDeviceCnfg.ClassBObjCnfgMessageInfo(BDeviceType.BDevice, 5, BDeviceMessageType.Information, "Переподключение.", BDeviceState.FatalError, BDevicePriority.DevicePriority03),
+            new BDeviceCnfg.ClassBObjCnfgMessageInfo(BDeviceType.BDevice, 6, BDeviceMessageType.DeviceFallout, "Потеря связи!", BDeviceState.Normal, BDevicePriority.DevicePriority06),
+        };
+
+        public int Count { get { return items.Length; } }
+        public IBObjCnfgMessageInfo get_Items(int Index) { return items[Index]; }
+
+        public IBObjCnfgMessageInfo GetItemFor(object Source, object Data)
+        {
+            int index = Data is BDvrState ? Array.IndexOf(states, (BDvrState)Data) : -1;
+            return index >= 0 ? items[index] : null;
+        }
+    }
+
+    /// <summary>Images of the configuration tree, each for an interface id; GetIndexFor picks one for an object.</summary>
+    public class ClassBObjCnfgImageList
+    {
+        public class ImageItem
+        {
+            public Guid Iid;
+            public Image Image;
+        }
+
+        private static readonly List<ImageItem> items = new List<ImageItem>();
+
+        public void Add(Guid Iid, Image Image) { lock (items) items.Add(new ImageItem { Iid = Iid, Image = Image }); }
+        public int Count { get { lock (items) return items.Count; } }
+        public ImageItem this[int Index] { get { lock (items) return items[Index]; } }
+        public virtual int GetIndexFor(object Source) { return -1; }
+    }
+
     public class FormBDvrListPP : FormBObjPP { }
-    public class FormBDvrCameraListPP : FormBObjPP { }
-    public class FormBDvrCameraPP : FormBObjPP { }
+
+    /// <summary>Cameras page of a DVR: the DVR's available cameras on the left, its cameras on the right.</summary>
+    public class FormBDvrCameraListPP : FormBObjPP
+    {
+        protected Panel panel = new Panel();
+        protected ListView listViewAvailable = new ListView();
+        protected ListView listView = new ListView();
+        protected Button buttonUpdateAvailable = new Button();
+        protected Label labelMainProps = new Label();
+
+        public FormBDvrCameraListPP()
+        {
+            listViewAvailable.View = View.Details;
+            listViewAvailable.Columns.Add("Камера");
+            listView.View = View.Details;
+            listView.Columns.Add("Камера");
+            panel.Controls.AddRange(new Control[] { listViewAvailable, listView, buttonUpdateAvailable });
+            Controls.AddRange(new Control[] { labelMainProps, panel });
+        }
+
+        /// <summary>Lists the object's cameras.</summary>
+        public override void DoInit()
+        {
+            base.DoInit();
+            listView.Items.Clear();
+            if (Obj is IBObjChildren)
+            {
+                IBObjUnknownList children = (Obj as IBObjChildren).Children;
+                for (int i = 0; i < children.Count; i++)
+                    if (children[i] is IBObj)
+                        AddListViewItem(children[i] as IBObj);
+            }
+            UpdateAvailableCameras();
+        }
+
+        protected virtual void AddListViewItem(IBObj Source)
+        {
+            listView.Items.Add(new ListViewItem(Source.Name) { Tag = Source });
+        }
+
+        /// <summary>Lists the DVR's available cameras.</summary>
+        protected void UpdateAvailableCameras()
+        {
+            listViewAvailable.Items.Clear();
+            IBDvr dvr = Obj as IBDvr;
+            if (dvr == null)
+                return;
+            for (int i = 0; i < dvr.AvailableCameras.Count; i++)
+                if (dvr.AvailableCameras[i] is IBObj)
+                    listViewAvailable.Items.Add(new ListViewItem((dvr.AvailableCameras[i] as IBObj).Name) { Tag = dvr.AvailableCameras[i] });
+        }
+    }
+
+    /// <summary>Camera page: input, recording and adjustment settings.</summary>
+    public class FormBDvrCameraPP : FormBObjPP
+    {
+        protected Label labelMainProps = new Label();
+        protected Label labelInput = new Label();
+        protected Label labelRecordProps = new Label();
+        protected Label labelRecordingRate = new Label();
+        protected Label labelRecordingDuration = new Label();
+        protected Label labelAdjustProps = new Label();
+        protected Label labelFrameRate = new Label();
+        protected ComboBox comboBoxInput = new ComboBox();
+        protected ComboBox comboBoxRecordingRate = new ComboBox();
+        protected ComboBox comboBoxRecordingDuration = new ComboBox();
+        protected ComboBox comboBoxFrameRate = new ComboBox();
+        protected CheckBox checkBoxAlarmEnabled = new CheckBox();
+        protected Button buttonLive = new Button();
+
+        public FormBDvrCameraPP()
+        {
+            Controls.AddRange(new Control[] { labelMainProps, labelInput, labelRecordProps, labelRecordingRate, labelRecordingDuration,
+                labelAdjustProps, labelFrameRate, comboBoxInput, comboBoxRecordingRate, comboBoxRecordingDuration, comboBoxFrameRate,
+                checkBoxAlarmEnabled, buttonLive });
+        }
+    }
 
     /// <summary>DVR page: host name, user, password, state, connect/disconnect and time synchronisation.</summary>
     public class FormBDvrPP : FormBObjPP
@@ -319,6 +438,7 @@ namespace BDvrCnfg
             Controls.AddRange(controls);
             textBoxState.ReadOnly = true;
             textBoxHostName.TextChanged += (s, e) => HostNameChanged();
+            textBoxPassword.TextChanged += (s, e) => ValidatePassword(textBoxPassword.Text);
             buttonConnect.Click += (s, e) => SetConnected(true);
             buttonDisconnect.Click += (s, e) => SetConnected(false);
         }
@@ -377,6 +497,17 @@ namespace BDvrCnfg
             long number;
             if (!long.TryParse(TextBox.Text, out number) || number < Min || number > Max)
                 TextBox.Text = Value.ToString();
+        }
+
+        /// <summary>Whether an empty password is accepted.</summary>
+        protected bool EnabledEmptyPassword { get; set; }
+
+        /// <summary>Writes the password's fault to labelPasswordMessage; true when there is none.</summary>
+        protected virtual bool ValidatePassword(string Value)
+        {
+            labelPasswordMessage.Text = (!EnabledEmptyPassword && string.IsNullOrEmpty(Value)) ? "Пароль не задан" : null;
+            ValidateAll();
+            return string.IsNullOrEmpty(labelPasswordMessage.Text);
         }
 
         protected virtual bool ReadyToConnect(object Source) { return true; }

@@ -146,6 +146,13 @@ namespace BDvrLib
     [Guid("5A1F0002-0000-4000-8000-000000000005")]
     public interface BDvrCamera : IBDvrCamera { }
 
+    /// <summary>A camera whose live window lives outside the host.</summary>
+    [Guid("5A1F0002-0000-4000-8000-00000000000B")]
+    public interface IBDvrWindowLess
+    {
+        void CloseLive();
+    }
+
     [Guid("5A1F0002-0000-4000-8000-000000000006")]
     public interface IBDvrLive
     {
@@ -193,6 +200,7 @@ namespace BDvrLib
     {
         /// <summary>The camera with that input among the children of Dvr (Available: also among its available cameras).</summary>
         BDvrCamera GetBDvrCameraByInput(object Dvr, int Input, bool Available);
+        string GetBDvrStateDescription(BDvrState State);
     }
 
     [Guid("5A1F0002-0000-4000-8000-00000000000A")]
@@ -204,6 +212,19 @@ namespace BDvrLib
             if (found == null && Available && Dvr is IBDvr)
                 found = Find((Dvr as IBDvr).AvailableCameras, Input);
             return found;
+        }
+
+        public string GetBDvrStateDescription(BDvrState State)
+        {
+            switch (State)
+            {
+                case BDvrState.Disabled: return "Отключен";
+                case BDvrState.Get: return "Ожидание связи";
+                case BDvrState.Connected: return "Подключен";
+                case BDvrState.Disconnected: return "Потеря связи";
+                case BDvrState.Reconnect: return "Переподключение";
+                default: return "Ошибка";
+            }
         }
 
         private static BDvrCamera Find(IBObjUnknownList list, int input)

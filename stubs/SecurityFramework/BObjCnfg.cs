@@ -23,7 +23,7 @@ namespace BObjCnfg
     }
 
     /// <summary>Base of the framework's managed objects: name, parent, children, persistence, lifetime.</summary>
-    public abstract class ClassBObj : BObj, IBObjChildren, IBObjSpec, IBObjPersistStorage, IBObjCnfgSource
+    public abstract class ClassBObj : BObj, IBObjChildren, IBObjSpec, IBObjPersistStorage, IBObjCnfgSource, IBObjConnectionPointContainer, IBObjCriticalSection
     {
         private readonly BObjClass obj;
         private readonly BObjUnknownListClass list = new BObjUnknownListClass();
@@ -76,6 +76,38 @@ namespace BObjCnfg
         {
             pStorage.WriteStr("Name", Name);
         }
+
+        /// <summary>IBObjCnfg of a module object (when its class declares the interface).</summary>
+        public IBObjCnfgMessageInfoList GetMessageInfoList() { return new BDvrCnfg.ClassBObjCnfgMessageInfoList(); }
+
+        public ClassBObjCnfgListInfo[] GetListInfo(object Source)
+        {
+            List<object> list = new List<object>();
+            ObjGetCnfgInfoList(list, Source);
+            return list.OfType<ClassBObjCnfgListInfo>().ToArray();
+        }
+
+        public IBObjCnfgPropertyPageList GetPropertyPageList(object Source)
+        {
+            List<object> list = new List<object>();
+            ObjGetCnfgInfoPropertyPageList(list, Source);
+            return new PropertyPageList(list);
+        }
+
+        private class PropertyPageList : IBObjCnfgPropertyPageList
+        {
+            private readonly List<object> list;
+            public PropertyPageList(List<object> List) { list = List; }
+            public int Count { get { return list.Count; } }
+            public IBObjCnfgPropertyPage get_Items(int Index) { return list[Index] as IBObjCnfgPropertyPage; }
+        }
+
+        void IBObjCriticalSection.Enter() { list.Enter(); }
+        void IBObjCriticalSection.Leave() { list.Leave(); }
+        bool IBObjCriticalSection.TryEnter() { return list.TryEnter(); }
+
+        int IBObjConnectionPointContainer.Advise(Guid Iid, object Sink) { return BObjEvents.Advise(this, Iid, Sink); }
+        void IBObjConnectionPointContainer.Unadvise(Guid Iid, int Cookie) { BObjEvents.Unadvise(this, Iid, Cookie); }
 
         void IBObjSpec.Init(object vData) { ObjInit(); }
         void IBObjSpec.BeforeDone() { ObjBeforeDone(); }
@@ -138,12 +170,15 @@ namespace BObjCnfg
     /// <summary>One job of a ClassBObjQueue; Source is the object it concerns.</summary>
     public abstract class ClassBObjQueueData
     {
-        protected ClassBObjQueueData(object Source)
+        protected ClassBObjQueueData(object Source, Guid Action)
         {
             this.Source = Source;
+            this.Action = Action;
         }
 
         public object Source { get; private set; }
+        /// <summary>What the job does (open, close...); jobs of one source are told apart by it.</summary>
+        public Guid Action { get; private set; }
 
         public abstract void Execute();
     }
@@ -151,7 +186,9 @@ namespace BObjCnfg
     /// <summary>Runs pushed jobs one after another on its own worker thread.</summary>
     public class ClassBObjQueue : IDisposable
     {
-        private readonly Queue<ClassBObjQueueData> queue = new Queue<ClassBObjQueueData>();
+        /// <summary>Jobs waiting, first to run first.</summary>
+        protected readonly List<ClassBObjQueueData> List = new List<ClassBObjQueueData>();
+        private readonly object queue = new object();
         private readonly Thread thread;
         private bool terminate;
 
@@ -161,7 +198,8 @@ namespace BObjCnfg
             thread.Start();
         }
 
-        /// <summary>Whether a popped job still runs; true unless overridden.</summary>
+        /// <summary>Called under the queue's lock when a job is pushed: true queues it (the default); an override
+        /// may instead change List itself and return false.</summary>
         protected virtual bool Check(ClassBObjQueueData QueueData)
         {
             return true;
@@ -171,7 +209,8 @@ namespace BObjCnfg
         {
             lock (queue)
             {
-                queue.Enqueue(QueueData);
+                if (Check(QueueData))
+                    List.Add(QueueData);
                 Monitor.Pulse(queue);
             }
         }
@@ -183,16 +222,16 @@ namespace BObjCnfg
                 ClassBObjQueueData data;
                 lock (queue)
                 {
-                    while (queue.Count == 0 && !terminate)
+                    while (List.Count == 0 && !terminate)
                         Monitor.Wait(queue);
                     if (terminate)
                         return;
-                    data = queue.Dequeue();
+                    data = List[0];
+                    List.RemoveAt(0);
                 }
                 try
                 {
-                    if (Check(data))
-                        data.Execute();
+                    data.Execute();
                 }
                 catch (Exception)
                 {
@@ -212,7 +251,7 @@ namespace BObjCnfg
     }
 
     /// <summary>The framework's Win32 helpers. Thread timers and the message loop are managed here (no user32):
-    /// GetMessage blocks until the thread's next timer is due and returns its WM_TIMER.</summary>
+    /// GetMessage dispatches the thread's Windows Forms messages until its next timer is due and returns its WM_TIMER.</summary>
     public static class ClassBObjWin32
     {
         public const uint WM_TIMER = 0x0113;
@@ -269,9 +308,13 @@ namespace BObjCnfg
                     Thread.Sleep(100);
                     continue;
                 }
-                int wait = next.Due - Environment.TickCount;
-                if (wait > 0)
-                    Thread.Sleep(wait);
+                // Windows Forms messages of this thread are dispatched while waiting, as the real loop does.
+                int wait;
+                while ((wait = next.Due - Environment.TickCount) > 0 && !quit)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(Math.Min(wait, 10));
+                }
                 next.Due = Environment.TickCount + next.Interval;
                 lpMsg = new MSG { message = WM_TIMER, wParam = (IntPtr)next.Id, time = (uint)Environment.TickCount };
                 return 1;
@@ -280,6 +323,36 @@ namespace BObjCnfg
             lpMsg = new MSG { message = WM_QUIT };
             return 0;
         }
+
+        public const int HWND_TOPMOST = -1;
+        public const int HWND_NOTOPMOST = -2;
+        public const uint SWP_NOSIZE = 0x0001;
+        public const uint SWP_NOMOVE = 0x0002;
+        public const int SW_HIDE = 0;
+        public const uint WM_SYSCOMMAND = 0x0112;
+        public const int SC_RESTORE = 0xF120;
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct WINDOWPLACEMENT
+        {
+            public int length;
+            public int flags;
+            public int showCmd;
+            public System.Drawing.Point ptMinPosition;
+            public System.Drawing.Point ptMaxPosition;
+            public System.Drawing.Rectangle rcNormalPosition;
+        }
+
+        /// <summary>Window calls on other programs' windows: not carried out without user32.</summary>
+        public static IntPtr SendMessage(IntPtr hWnd, uint Msg, int wParam, int lParam) { return IntPtr.Zero; }
+        public static IntPtr GetForegroundWindow() { return IntPtr.Zero; }
+        public static uint GetWindowThreadProcessId(IntPtr hWnd, ref uint lpdwProcessId) { return 0; }
+        public static uint GetCurrentThreadId() { return (uint)Thread.CurrentThread.ManagedThreadId; }
+        public static bool AttachThreadInput(uint idAttach, uint idAttachTo, bool fAttach) { return false; }
+        public static bool BringWindowToTop(IntPtr hWnd) { return false; }
+        public static bool ShowWindow(IntPtr hWnd, int nCmdShow) { return false; }
+        public static bool GetWindowPlacement(IntPtr hWnd, ref WINDOWPLACEMENT lpwndpl) { return false; }
+        public static bool SetWindowPlacement(IntPtr hWnd, ref WINDOWPLACEMENT lpwndpl) { return false; }
 
         public static bool TranslateMessage(ref MSG lpMsg) { return false; }
         public static IntPtr DispatchMessage(ref MSG lpMsg) { return IntPtr.Zero; }
@@ -298,7 +371,7 @@ namespace BObjCnfg
     public interface IBObjCnfgPropertyPageAcselerator { }
 
     /// <summary>Property page: the host calls Init with the selected objects, then DoUpdate on changes.</summary>
-    public class FormBObjPP : Form
+    public class FormBObjPP : Form, IBObjCnfgPropertyPage
     {
         public FormBObjPP()
         {
@@ -315,6 +388,9 @@ namespace BObjCnfg
 
         /// <summary>Set when the page changed an object; the host saves and clears it.</summary>
         public bool Changed { get; set; }
+
+        /// <summary>Whether the host calls DoUpdate periodically (for pages showing live state).</summary>
+        public bool UpdateEnabled { get; set; }
 
         public void Init(IBObjUnknownList Objects)
         {

@@ -98,6 +98,38 @@ namespace BObjLib
         public BObj Root { get { return BObjTree.RootOf(outer as IBObj ?? this); } }
     }
 
+    /// <summary>Sinks advised on root objects.</summary>
+    public static class BObjEvents
+    {
+        private static readonly List<Tuple<object, Guid, int, object>> sinks = new List<Tuple<object, Guid, int, object>>();
+        private static int lastCookie;
+
+        public static int Advise(object Root, Guid Iid, object Sink)
+        {
+            lock (sinks)
+            {
+                sinks.Add(Tuple.Create(Root, Iid, ++lastCookie, Sink));
+                return lastCookie;
+            }
+        }
+
+        public static void Unadvise(object Root, Guid Iid, int Cookie)
+        {
+            lock (sinks) sinks.RemoveAll(t => t.Item1 == Root && t.Item2 == Iid && t.Item3 == Cookie);
+        }
+
+        /// <summary>Calls every sink of type T advised on the root of Source.</summary>
+        public static void Fire<T>(IBObj Source, Action<T> Call) where T : class
+        {
+            object root = Source == null ? null : (object)Source.Root ?? Source;
+            object[] found;
+            lock (sinks) found = sinks.Where(t => t.Item1 == root && t.Item2 == typeof(T).GUID).Select(t => t.Item4).ToArray();
+            foreach (object sink in found)
+                if (sink is T)
+                    Call(sink as T);
+        }
+    }
+
     internal static class BObjTree
     {
         public static void Move(object child, BObj oldParent, BObj newParent)
@@ -127,8 +159,21 @@ namespace BObjLib
         }
     }
 
-    /// <summary>Settings storage of one object: typed values under string keys.</summary>
-    public class BObjStorage
+    [Guid("5A1F0001-0000-4000-8000-000000000019")]
+    public interface BObjStorage
+    {
+        void MemCreate();
+        bool ReadBool(string Name, bool Default);
+        int ReadInt(string Name, int Default);
+        string ReadStr(string Name, string Default);
+        void WriteBool(string Name, bool Value);
+        void WriteInt(string Name, int Value);
+        void WriteStr(string Name, string Value);
+    }
+
+    /// <summary>Settings storage of one object: typed values under string keys, kept in memory.</summary>
+    [Guid("5A1F0001-0000-4000-8000-00000000001A")]
+    public class BObjStorageClass : BObjStorage
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
@@ -138,6 +183,7 @@ namespace BObjLib
             return values.TryGetValue(Name, out value) && value is T ? (T)value : Default;
         }
 
+        public void MemCreate() { values.Clear(); }
         public bool ReadBool(string Name, bool Default) { return Read(Name, Default); }
         public int ReadInt(string Name, int Default) { return Read(Name, Default); }
         public string ReadStr(string Name, string Default) { return Read(Name, Default); }
@@ -191,16 +237,66 @@ namespace BObjLib
         void OnState(object Source, BObjMessage Message);
     }
 
+    /// <summary>Configuration of a module: its messages, child classes and property pages.</summary>
     [Guid("5A1F0001-0000-4000-8000-00000000000F")]
     public interface IBObjCnfg
     {
         IBObjCnfgMessageInfoList GetMessageInfoList();
+        BObjCnfg.ClassBObjCnfgListInfo[] GetListInfo(object Source);
+        IBObjCnfgPropertyPageList GetPropertyPageList(object Source);
     }
+
+    [Guid("5A1F0001-0000-4000-8000-00000000001B")]
+    public interface IBObjCnfgMessageInfo { }
 
     [Guid("5A1F0001-0000-4000-8000-000000000010")]
     public interface IBObjCnfgMessageInfoList
     {
-        object GetItemFor(object Source, object Data);
+        int Count { get; }
+        IBObjCnfgMessageInfo get_Items(int Index);
+        IBObjCnfgMessageInfo GetItemFor(object Source, object Data);
+    }
+
+    /// <summary>A property page as the host drives it.</summary>
+    [Guid("5A1F0001-0000-4000-8000-00000000001C")]
+    public interface IBObjCnfgPropertyPage
+    {
+        void Init(IBObjUnknownList Objects);
+        void DoUpdate();
+        void DoDone();
+        bool Changed { get; set; }
+    }
+
+    [Guid("5A1F0001-0000-4000-8000-00000000001D")]
+    public interface IBObjCnfgPropertyPageList
+    {
+        int Count { get; }
+        IBObjCnfgPropertyPage get_Items(int Index);
+    }
+
+    /// <summary>Events of objects: a change, a state message.</summary>
+    [Guid("5A1F0001-0000-4000-8000-00000000001E")]
+    public interface _IBObj
+    {
+        void OnChange(BObj Source);
+        void OnState(BObj Source, BObjMessage Message);
+    }
+
+    /// <summary>Events of object lists: an object added, being removed, removed.</summary>
+    [Guid("5A1F0001-0000-4000-8000-00000000001F")]
+    public interface _IBObjList
+    {
+        void OnAdded(BObj Source);
+        void OnRemoving(BObj Source);
+        void OnRemoved(BObj Source);
+    }
+
+    /// <summary>Event subscription on the root object: Advise returns a cookie (from 1) for Unadvise.</summary>
+    [Guid("5A1F0001-0000-4000-8000-000000000020")]
+    public interface IBObjConnectionPointContainer
+    {
+        int Advise(Guid Iid, object Sink);
+        void Unadvise(Guid Iid, int Cookie);
     }
 
     [Guid("5A1F0001-0000-4000-8000-000000000011")]
@@ -238,6 +334,8 @@ namespace BObjLib
         object FindInterface(object Source, Guid Iid);
         void CatalogRegister(Guid Iid, Guid ClassId, bool Register);
         void FireOnState(object Source, BObjMessage Message);
+        void AddBObjToBObjList(object Obj, object Parent);
+        void RemoveBObjFromBObjList(object Obj, object Parent);
     }
 
     [Guid("5A1F0001-0000-4000-8000-000000000015")]
@@ -297,6 +395,30 @@ namespace BObjLib
             IBObjStateSink sink = StateSink;
             if (sink != null)
                 sink.OnState(Source, Message);
+            if (Source is IBObj)
+                BObjEvents.Fire<_IBObj>(Source as IBObj, e => e.OnState(Source as BObj, Message));
+        }
+
+        /// <summary>Puts Obj under Parent (it becomes its child) and tells the root's list sinks.</summary>
+        public void AddBObjToBObjList(object Obj, object Parent)
+        {
+            (Obj as IBObj).Parent = Parent as BObj;
+            BObjEvents.Fire<_IBObjList>(Obj as IBObj, e => e.OnAdded(Obj as BObj));
+        }
+
+        /// <summary>Takes Obj from under Parent: the list sinks hear OnRemoving, then the object is done, then OnRemoved.</summary>
+        public void RemoveBObjFromBObjList(object Obj, object Parent)
+        {
+            IBObj obj = Obj as IBObj;
+            BObj root = obj.Root;
+            BObjEvents.Fire<_IBObjList>(root, e => e.OnRemoving(Obj as BObj));
+            if (Obj is IBObjSpec)
+            {
+                (Obj as IBObjSpec).BeforeDone();
+                (Obj as IBObjSpec).Done();
+            }
+            BObjEvents.Fire<_IBObjList>(root, e => e.OnRemoved(Obj as BObj));
+            obj.Parent = null;
         }
     }
 
@@ -308,7 +430,6 @@ namespace BObjLib
         ValuesList Values { get; }
         object get_Values(int Index);
         void set_Values(int Index, object Value);
-        string get_Keys(int Index);
     }
 
     /// <summary>Indexed view of a dictionary's values (Values[i]).</summary>
@@ -334,6 +455,5 @@ namespace BObjLib
         public ValuesList Values { get { return new ValuesList(values); } }
         public object get_Values(int Index) { return values[Index]; }
         public void set_Values(int Index, object Value) { values[Index] = Value; }
-        public string get_Keys(int Index) { return keys[Index]; }
     }
 }
