@@ -35,7 +35,7 @@ namespace DvrDrarerex
         /// <summary>
         /// Program of the client part started in the client folder.
         /// </summary>
-        public const string ClientName = "intellect.exe";
+        public const string ClientName = "Drarerex.exe";
 
         private DvrDrarerexWrpLib.DvrDrarerexWrp wrp;
         private System.Threading.Timer timer;
