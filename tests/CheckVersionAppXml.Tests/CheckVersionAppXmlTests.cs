@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using Npgsql;
 using Xunit;
 
@@ -93,6 +95,17 @@ namespace CheckVersionAppXml.Tests
             Assert.Equal(-1, RunWith("bad"));
 
             Assert.Equal(new[] { "0|0" }, Rows("select (select count(*) from driver.driver_types), (select count(*) from driver.message_types)"));
+        }
+
+        [Fact]
+        public void ProtectedConnectionString_Connects_Exit1()
+        {
+            CopyDrivers("v1");
+            var blob = ProtectedData.Protect(Encoding.UTF8.GetBytes(ConnString(_dbName)), Encoding.UTF8.GetBytes("ENTROPY_PLACEHOLDER"), DataProtectionScope.CurrentUser);
+
+            Assert.Equal(1, Run("--ccs=" + Convert.ToBase64String(blob)));
+
+            Assert.Equal(new[] { "2" }, Rows("select count(*) from driver.driver_types"));
         }
 
         [Fact]
