@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
+using System.Threading;
 using Clients;
 using packetParser;
 using vi;
@@ -395,7 +396,8 @@ namespace ВидеоКлиент.Imp
 			else
 			{
 				сервер.Состояние = СостоянияСерверов.Пустое;
-				Сообщить(сервер, СоединениеПотеряно);
+				// Reported from another thread after подключить has returned, as a connection thread would.
+				ThreadPool.QueueUserWorkItem(_ => Сообщить(сервер, СоединениеПотеряно));
 			}
 			return сервер;
 		}

@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -97,6 +99,71 @@ namespace DvrDrivers.Tests
             Assert.Equal("Камера %nb", camera.Process(message));
             message.MessageInfo = new MessageInfo { MessageCode = 7, Text = "Камера %nb" };
             Assert.Equal("Камера 12", camera.Process(message));
+        }
+
+        /// <summary>A DVR list with one DVR meant to be connected to 127.0.0.1:Port, as the host makes them.</summary>
+        private static ClassDvr ConnectedDvr(ClassDvrList List, int Port)
+        {
+            var dvr = new ClassDvr();
+            new BObjUtilsClass().AddBObjToBObjList(dvr, List);
+            dvr.HostName = "127.0.0.1";
+            dvr.Port = Port;
+            dvr.Connected = true;
+            return dvr;
+        }
+
+        private static bool WaitFor(Func<bool> Done)
+        {
+            for (int i = 0; i < 400 && !Done(); i++)
+                Thread.Sleep(50);
+            return Done();
+        }
+
+        private static void Done(ClassDvrList List)
+        {
+            (List as IBObjSpec).BeforeDone();
+            (List as IBObjSpec).Done();
+        }
+
+        [Fact]
+        public void DvrGoesOnlineAgainstAListeningServer()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            var list = new ClassDvrList();
+            try
+            {
+                var dvr = ConnectedDvr(list, ((IPEndPoint)server.LocalEndpoint).Port);
+                Assert.True(WaitFor(() => dvr.State == BDvrState.BDvrState_ONLINE && list.DominationControl.ConnectedServers.MoveNext()));
+            }
+            finally
+            {
+                Done(list);
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void DvrWhoseServerIsDownReconnectsUntilItListens()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            int port = ((IPEndPoint)server.LocalEndpoint).Port;
+            server.Stop();
+            var list = new ClassDvrList();
+            try
+            {
+                var dvr = ConnectedDvr(list, port);
+                Assert.True(WaitFor(() => dvr.State == BDvrState.BDvrState_RECONNECT));
+                server = new TcpListener(IPAddress.Loopback, port);
+                server.Start();
+                Assert.True(WaitFor(() => dvr.State == BDvrState.BDvrState_ONLINE && list.DominationControl.ConnectedServers.MoveNext()));
+            }
+            finally
+            {
+                Done(list);
+                server.Stop();
+            }
         }
     }
 }
