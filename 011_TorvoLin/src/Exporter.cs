@@ -100,28 +100,22 @@ select SERVERID from PASS where SERVERID is not null";
 
         /// <summary>
         /// True when no two cards share a card number. Otherwise the list holds one line per
-        /// shared number with the ids of its cards, or the error that stopped the check.
+        /// shared number with the ids of its cards. Throws when the database cannot be read.
         /// </summary>
         public static bool CheckCardDuplicate( out List<string> cardDuplicatesList ) {
             cardDuplicatesList = new List<string>();
             var cards = new List<KeyValuePair<long, int>>();
 
-            try {
-                using ( var cmd = FireBirdConnectionPart.Connection.CreateCommand() ) {
-                    cmd.CommandText = SelectCardNumbersSql;
+            using ( var cmd = FireBirdConnectionPart.Connection.CreateCommand() ) {
+                cmd.CommandText = SelectCardNumbersSql;
 
-                    using ( var reader = cmd.ExecuteReader() ) {
-                        while ( reader.Read() ) {
-                            var cardNo = reader.IsDBNull( 1 ) ? 0 : reader.GetInt64( 1 );
-                            var siteCode = reader.IsDBNull( 2 ) ? 0 : reader.GetInt64( 2 );
-                            cards.Add( new KeyValuePair<long, int>( cardNo + siteCode * 65536, reader.GetInt32( 0 ) ) );
-                        }
+                using ( var reader = cmd.ExecuteReader() ) {
+                    while ( reader.Read() ) {
+                        var cardNo = reader.IsDBNull( 1 ) ? 0 : reader.GetInt64( 1 );
+                        var siteCode = reader.IsDBNull( 2 ) ? 0 : reader.GetInt64( 2 );
+                        cards.Add( new KeyValuePair<long, int>( cardNo + siteCode * 65536, reader.GetInt32( 0 ) ) );
                     }
                 }
-            }
-            catch ( Exception ex ) {
-                cardDuplicatesList.Add( $"Ошибка при проверке дубликатов карт доступа: {ex.Message}" );
-                return false;
             }
 
             foreach ( var group in cards.GroupBy( card => card.Key ).Where( group => group.Count() > 1 ).OrderBy( group => group.Key ) ) {
@@ -134,25 +128,19 @@ select SERVERID from PASS where SERVERID is not null";
 
         /// <summary>
         /// True when every operator has a password. Otherwise the list holds the names of the
-        /// operators without one, or the error that stopped the check.
+        /// operators without one. Throws when the database cannot be read.
         /// </summary>
         public static bool CheckOpersPasswords( out List<string> operNameList ) {
             operNameList = new List<string>();
 
-            try {
-                using ( var cmd = FireBirdConnectionPart.Connection.CreateCommand() ) {
-                    cmd.CommandText = SelectOpersWithEmptyPasswordSql;
+            using ( var cmd = FireBirdConnectionPart.Connection.CreateCommand() ) {
+                cmd.CommandText = SelectOpersWithEmptyPasswordSql;
 
-                    using ( var reader = cmd.ExecuteReader() ) {
-                        while ( reader.Read() ) {
-                            operNameList.Add( DbHelper.GetNullableValue( reader, 0 ).ToString().TrimEnd() );
-                        }
+                using ( var reader = cmd.ExecuteReader() ) {
+                    while ( reader.Read() ) {
+                        operNameList.Add( DbHelper.GetNullableValue( reader, 0 ).ToString().TrimEnd() );
                     }
                 }
-            }
-            catch ( Exception ex ) {
-                operNameList.Add( $"ошибка при проверке паролей операторов: {ex.Message}" );
-                return false;
             }
 
             return operNameList.Count == 0;

@@ -101,7 +101,18 @@ namespace TorvoLin {
                 SetCurrentOperation( "Проверка отсутствия дубликатов карт доступа.." );
 
                 List<string> cardDuplicatesList;
-                if ( !Exporter.CheckCardDuplicate( out cardDuplicatesList ) ) {
+                bool cardsUnique;
+                try {
+                    cardsUnique = Exporter.CheckCardDuplicate( out cardDuplicatesList );
+                }
+                catch ( Exception ex ) {
+                    CheckFailed = true;
+                    ErrorMessage = "При проверке дубликатов карт доступа произошла ошибка: " + ex.Message;
+                    Invoke( new MethodInvoker( Close ) );
+                    return;
+                }
+
+                if ( !cardsUnique ) {
                     CheckFailed = true;
                     ShowCardErrorDialog = true;
                     Logger.SaveCardDuplicates( cardDuplicatesList );
@@ -112,9 +123,20 @@ namespace TorvoLin {
                 SetCurrentOperation( "Проверка паролей операторов.." );
 
                 List<string> operNameList;
+                bool passwordsSet;
+                try {
+                    passwordsSet = Exporter.CheckOpersPasswords( out operNameList );
+                }
+                catch ( Exception ex ) {
+                    CheckFailed = true;
+                    ErrorMessage = "При проверке паролей операторов произошла ошибка: " + ex.Message;
+                    Invoke( new MethodInvoker( Close ) );
+                    return;
+                }
+
                 // Every operator name with an empty password is joined one per line, so the user
                 // can fix them all in one pass.
-                if ( !Exporter.CheckOpersPasswords( out operNameList ) ) {
+                if ( !passwordsSet ) {
                     CheckFailed = true;
                     ErrorMessage =
                         $"Следующие операторы имеют пустые пароли: {Environment.NewLine}" +

@@ -11,7 +11,8 @@ namespace VersionConverter.Driver.Solrilor
     /// <summary>
     /// Builds the four entities ElsConverter saves: the driver tree with every panel's
     /// configuration text, the device type map, the staff profiles and the passes with their
-    /// profiles. Each builder returns null when the database holds nothing for its step.
+    /// profiles. The driver tree, profile and pass builders return null when the database holds
+    /// nothing for their step; the device type map is always returned.
     /// </summary>
     public class SolrilorXML
     {

@@ -40,6 +40,19 @@ namespace TorvoLin.Tests {
         }
 
         [Fact]
+        public void SqlErrorInTheCardCheckFailsWithTheErrorNotAsDuplicates() {
+            using ( var database = new TestDatabase() ) {
+                database.Execute( "drop table CARD" );
+
+                var form = RunChecks( database.File );
+
+                Assert.True( form.CheckFailed );
+                Assert.False( form.ShowCardErrorDialog );
+                Assert.StartsWith( "При проверке дубликатов карт доступа произошла ошибка", form.ErrorMessage );
+            }
+        }
+
+        [Fact]
         public void EmptyPasswordFailsNamingTheOperator() {
             using ( var database = new TestDatabase() ) {
                 database.Execute( "update OPERS set PWD = '' where OPERNO = 1" );
