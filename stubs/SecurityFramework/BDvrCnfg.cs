@@ -78,7 +78,8 @@ namespace BDvrCnfg
         public bool Connected { get; set; }
         public IBObjUnknownList AvailableCameras { get { return availableCameras; } }
 
-        /// <summary>Entering Connected makes the DVR bind its cameras.</summary>
+        /// <summary>A change is told to the host as a state message of the module's list; entering Connected
+        /// makes the DVR bind its cameras.</summary>
         public BDvrState State
         {
             get { return state; }
@@ -87,6 +88,10 @@ namespace BDvrCnfg
                 if (state == value)
                     return;
                 state = value;
+                IBObjCnfg cnfg = new BObjUtilsClass().FindInterface(this, typeof(IBObjCnfg).GUID) as IBObjCnfg;
+                if (cnfg != null)
+                    new BObjUtilsClass().FireOnState(this, new BObjMessageClass { DateTime = DateTime.Now, Data = value,
+                        MessageInfo = cnfg.GetMessageInfoList().GetItemFor(this, value) });
                 if (value == BDvrState.Connected)
                     DvrInitCameras();
             }
