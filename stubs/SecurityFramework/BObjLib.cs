@@ -81,7 +81,7 @@ namespace BObjLib
 
     /// <summary>Plain object of the tree; aggregated by objects that implement IBObj themselves.</summary>
     [Guid("5A1F0001-0000-4000-8000-000000000008")]
-    public class BObjClass : BObj
+    public class BObjClass : BObj, IBObjPersistStorage
     {
         private readonly object outer;
         private BObj parent;
@@ -96,6 +96,9 @@ namespace BObjLib
             set { BObjTree.Move(outer, parent, value); parent = value; }
         }
         public BObj Root { get { return BObjTree.RootOf(outer as IBObj ?? this); } }
+
+        public void Load(BObjStorage pStorage, bool Init, bool Recursive) { Name = pStorage.ReadStr("Name", Name); }
+        public void Save(BObjStorage pStorage, bool Recursive) { pStorage.WriteStr("Name", Name); }
     }
 
     /// <summary>Sinks advised on root objects.</summary>
