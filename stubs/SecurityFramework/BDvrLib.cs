@@ -11,10 +11,10 @@ namespace BDvrLib
     {
         Disabled = 0, BDvrStateDisable = 0, BDvrState_NULL = 0, dsDisabled = 0,
         /// <summary>Waiting for the link (connect requested).</summary>
-        Get = 1, BDvrStateConnect = 1, dsGet = 1,
+        Get = 1, dsGet = 1,
         Connected = 2, BDvrState_PROC = 2, BDvrState_ONLINE = 2, dsConnected = 2, bdsExist = 2,
         /// <summary>Link lost.</summary>
-        Disconnected = 3, BDvrState_DISCONNECT = 3, dsDisconnected = 3,
+        Disconnected = 3, BDvrState_DISCONNECT = 3, BDvrStateConnect = 3, dsDisconnected = 3,
         Reconnect = 4, BDvrState_RECONNECT = 4, dsReconnect = 4,
         Failed = 5, BDvrState_OFFLINE = 5, dsFailed = 5,
     }
