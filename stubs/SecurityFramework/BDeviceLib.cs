@@ -32,13 +32,17 @@ namespace BDeviceLib
         BDeviceState State { get; }
     }
 
-    /// <summary>The framework's device object (aggregated by devices): keeps the device number.</summary>
+    /// <summary>The framework's device object (aggregated by devices): keeps the device number; the device answers its state.</summary>
     [Guid("5A1F0004-0000-4000-8000-000000000004")]
     public class BDeviceClass : IBDevice, IBObjPersistStorage
     {
+        private readonly object outer;
+
+        public BDeviceClass(object Outer) { outer = Outer ?? this; }
+
         public object Sdn { get; set; }
         public BDeviceType DeviceType { get { return BDeviceType.BDevice; } }
-        public BDeviceState State { get { return BDeviceState.Normal; } }
+        public BDeviceState State { get { return outer != this && outer is IBDevice ? (outer as IBDevice).State : BDeviceState.Normal; } }
 
         public void Load(BObjStorage pStorage, bool Init, bool Recursive)
         {

@@ -174,14 +174,16 @@ namespace BDvrLib
         int Height { get; }
     }
 
-    /// <summary>The framework's archive state object (aggregated by DVR lists).</summary>
+    /// <summary>The framework's archive state object (aggregated by DVR lists, which answer what is supported).</summary>
     [Guid("5A1F0002-0000-4000-8000-000000000008")]
     public class BDvrArchiveClass : IBDvrArchive
     {
         private readonly BDvrCnfg.PropEnum speed = new BDvrCnfg.PropEnum();
+        private readonly object outer;
 
-        public BDvrArchiveClass()
+        public BDvrArchiveClass(object Outer)
         {
+            outer = Outer ?? this;
             speed.Add("1x", 1);
         }
 
@@ -189,7 +191,10 @@ namespace BDvrLib
         public BDvrArchiveMode Mode { get; set; }
         public IBObjPropEnum Speed { get { return speed; } }
         public BDvrArchiveState State { get; set; }
-        public bool IsSupported(BDvrArchiveSupported Supported) { return false; }
+        public bool IsSupported(BDvrArchiveSupported Supported)
+        {
+            return outer != this && outer is IBDvrArchive && (outer as IBDvrArchive).IsSupported(Supported);
+        }
         public bool NeedNewConnection { get { return false; } }
         public int Width { get { return 0; } }
         public int Height { get { return 0; } }
