@@ -409,19 +409,19 @@ namespace BObjLib
             BObjEvents.Fire<_IBObjList>(Obj as IBObj, e => e.OnAdded(Obj as BObj));
         }
 
-        /// <summary>Takes Obj from under Parent: the list sinks hear OnRemoving, then the object is done, then OnRemoved.</summary>
+        /// <summary>Takes Obj from under Parent: the list sinks hear OnRemoving, the object BeforeDone, it leaves its
+        /// parent, then it is done and the sinks hear OnRemoved.</summary>
         public void RemoveBObjFromBObjList(object Obj, object Parent)
         {
             IBObj obj = Obj as IBObj;
             BObj root = obj.Root;
             BObjEvents.Fire<_IBObjList>(root, e => e.OnRemoving(Obj as BObj));
             if (Obj is IBObjSpec)
-            {
                 (Obj as IBObjSpec).BeforeDone();
-                (Obj as IBObjSpec).Done();
-            }
-            BObjEvents.Fire<_IBObjList>(root, e => e.OnRemoved(Obj as BObj));
             obj.Parent = null;
+            if (Obj is IBObjSpec)
+                (Obj as IBObjSpec).Done();
+            BObjEvents.Fire<_IBObjList>(root, e => e.OnRemoved(Obj as BObj));
         }
     }
 
