@@ -78,7 +78,8 @@ namespace BDvrCnfg
         public bool Connected { get; set; }
         public IBObjUnknownList AvailableCameras { get { return availableCameras; } }
 
-        /// <summary>A change is told to the host as a state message of the module's list; entering Connected
+        /// <summary>A change is told to the host as a state message of the module's list (the base list when the module
+        /// has none); entering Connected
         /// makes the DVR bind its cameras.</summary>
         public BDvrState State
         {
@@ -89,9 +90,9 @@ namespace BDvrCnfg
                     return;
                 state = value;
                 IBObjCnfg cnfg = new BObjUtilsClass().FindInterface(this, typeof(IBObjCnfg).GUID) as IBObjCnfg;
-                if (cnfg != null)
-                    new BObjUtilsClass().FireOnState(this, new BObjMessageClass { DateTime = DateTime.Now, Data = value,
-                        MessageInfo = cnfg.GetMessageInfoList().GetItemFor(this, value) });
+                IBObjCnfgMessageInfoList messages = cnfg != null ? cnfg.GetMessageInfoList() : new ClassBObjCnfgMessageInfoList();
+                new BObjUtilsClass().FireOnState(this, new BObjMessageClass { DateTime = DateTime.Now, Data = value,
+                    MessageInfo = messages.GetItemFor(this, value) });
                 if (value == BDvrState.Connected)
                     DvrInitCameras();
             }
