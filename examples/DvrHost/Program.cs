@@ -136,7 +136,9 @@ namespace DvrHost
                     string caption;
                     if (!Captions.TryGetValue(node.Kind, out caption))
                         throw new FormatException("unknown kind: " + node.Kind);
-                    var info = (root as IBObjCnfg).GetListInfo(node.Parent.Obj).FirstOrDefault(i => i.Name == caption);
+                    var infos = new List<object>();
+                    (root as BObjCnfg.IBObjCnfgSource).GetCnfgInfoList(infos, node.Parent.Obj);
+                    var info = infos.OfType<BObjCnfg.ClassBObjCnfgListInfo>().FirstOrDefault(i => i.Name == caption);
                     if (info == null)
                         throw new FormatException(node.Kind + " can't be a child of " + node.Parent.Kind);
                     node.Obj = Create(info.ClassId);
@@ -301,10 +303,22 @@ namespace DvrHost
         /// <summary>Shows the object's property page as the host does and prints its fields.</summary>
         private string Page(IBObj Obj, int Index)
         {
-            IBObjCnfgPropertyPageList pages = (root as IBObjCnfg).GetPropertyPageList(Obj);
+            var pages = new List<IBObjCnfgPropertyPage>();
+            if (root is IBObjCnfg)
+            {
+                IBObjCnfgPropertyPageList list = (root as IBObjCnfg).GetPropertyPageList(Obj);
+                for (int i = 0; i < list.Count; i++)
+                    pages.Add(list.get_Items(i));
+            }
+            else
+            {
+                var list = new List<object>();
+                (root as BObjCnfg.IBObjCnfgSource).GetCnfgInfoPropertyPageList(list, Obj);
+                pages.AddRange(list.OfType<IBObjCnfgPropertyPage>());
+            }
             if (Index >= pages.Count)
                 return "no page " + Index + " of " + pages.Count;
-            IBObjCnfgPropertyPage page = pages.get_Items(Index);
+            IBObjCnfgPropertyPage page = pages[Index];
             var selected = new BObjUnknownListClass();
             selected.Add(Obj);
             using (var frame = new Form())
