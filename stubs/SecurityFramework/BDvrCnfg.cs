@@ -31,7 +31,7 @@ namespace BDvrCnfg
     /// <summary>Base of DVR lists (the root group of DVRs).</summary>
     public abstract class ClassBDvrList : ClassBObj, IBDvrList, IBObjGroup
     {
-        /// <summary>The camera with that input on the DVR; Available: also among its available cameras.</summary>
+        /// <summary>The camera with that input on the DVR; Available: among its available cameras.</summary>
         public IBDvrCamera GetCamera(IBDvr Dvr, int Input, bool Available)
         {
             return new BDvrUtilsClass().GetBDvrCameraByInput(Dvr, Input, Available);

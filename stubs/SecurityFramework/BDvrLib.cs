@@ -203,7 +203,7 @@ namespace BDvrLib
     [Guid("5A1F0002-0000-4000-8000-000000000009")]
     public interface IBDvrUtils
     {
-        /// <summary>The camera with that input among the children of Dvr (Available: also among its available cameras).</summary>
+        /// <summary>The camera with that input among the children of Dvr, or (Available) among its available cameras.</summary>
         BDvrCamera GetBDvrCameraByInput(object Dvr, int Input, bool Available);
         string GetBDvrStateDescription(BDvrState State);
     }
@@ -213,10 +213,9 @@ namespace BDvrLib
     {
         public BDvrCamera GetBDvrCameraByInput(object Dvr, int Input, bool Available)
         {
-            BDvrCamera found = Find((Dvr as IBObjChildren) == null ? null : (Dvr as IBObjChildren).Children, Input);
-            if (found == null && Available && Dvr is IBDvr)
-                found = Find((Dvr as IBDvr).AvailableCameras, Input);
-            return found;
+            if (Available)
+                return Find(Dvr is IBDvr ? (Dvr as IBDvr).AvailableCameras : null, Input);
+            return Find((Dvr as IBObjChildren) == null ? null : (Dvr as IBObjChildren).Children, Input);
         }
 
         public string GetBDvrStateDescription(BDvrState State)
