@@ -81,7 +81,7 @@ namespace BObjLib
 
     /// <summary>Plain object of the tree; aggregated by objects that implement IBObj themselves.</summary>
     [Guid("5A1F0001-0000-4000-8000-000000000008")]
-    public class BObjClass : BObj
+    public class BObjClass : BObj, IBObjPersistStorage
     {
         private readonly object outer;
         private BObj parent;
@@ -96,6 +96,9 @@ namespace BObjLib
             set { BObjTree.Move(outer, parent, value); parent = value; }
         }
         public BObj Root { get { return BObjTree.RootOf(outer as IBObj ?? this); } }
+
+        public void Load(BObjStorage pStorage, bool Init, bool Recursive) { Name = pStorage.ReadStr("Name", Name); }
+        public void Save(BObjStorage pStorage, bool Recursive) { pStorage.WriteStr("Name", Name); }
     }
 
     /// <summary>Sinks advised on root objects.</summary>
@@ -406,19 +409,19 @@ namespace BObjLib
             BObjEvents.Fire<_IBObjList>(Obj as IBObj, e => e.OnAdded(Obj as BObj));
         }
 
-        /// <summary>Takes Obj from under Parent: the list sinks hear OnRemoving, then the object is done, then OnRemoved.</summary>
+        /// <summary>Takes Obj from under Parent: the list sinks hear OnRemoving, the object BeforeDone, it leaves its
+        /// parent, then it is done and the sinks hear OnRemoved.</summary>
         public void RemoveBObjFromBObjList(object Obj, object Parent)
         {
             IBObj obj = Obj as IBObj;
             BObj root = obj.Root;
             BObjEvents.Fire<_IBObjList>(root, e => e.OnRemoving(Obj as BObj));
             if (Obj is IBObjSpec)
-            {
                 (Obj as IBObjSpec).BeforeDone();
-                (Obj as IBObjSpec).Done();
-            }
-            BObjEvents.Fire<_IBObjList>(root, e => e.OnRemoved(Obj as BObj));
             obj.Parent = null;
+            if (Obj is IBObjSpec)
+                (Obj as IBObjSpec).Done();
+            BObjEvents.Fire<_IBObjList>(root, e => e.OnRemoved(Obj as BObj));
         }
     }
 
