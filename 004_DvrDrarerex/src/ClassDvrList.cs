@@ -28,9 +28,9 @@ namespace DvrDrarerex
         public static int ArchiveWindowCount;
 
         /// <summary>
-        /// Creates the wrapper; the COM server DvrDrarerexWrp by default.
+        /// ProgID the wrapper's COM server DvrDrarerexWrp is registered under.
         /// </summary>
-        internal static Func<DvrDrarerexWrpLib.DvrDrarerexWrp> CreateWrp = () => new DvrDrarerexWrpLib.DvrDrarerexWrp();
+        public const string WrpProgId = "DvrDrarerexWrp.DvrDrarerexWrp";
 
         /// <summary>
         /// Program of the client part started in the client folder.
@@ -62,7 +62,7 @@ namespace DvrDrarerex
             Initialize(this);
             try
             {
-                wrp = CreateWrp();
+                wrp = (DvrDrarerexWrpLib.DvrDrarerexWrp)Microsoft.VisualBasic.Interaction.CreateObject(WrpProgId);
                 wrp.OnMsg += new DvrDrarerexWrpLib._IDvrDrarerexWrp_OnMsgEventHandler(Wrp_OnMsg);
             }
             catch (Exception E)
