@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using BDvrLib;
@@ -21,6 +22,7 @@ namespace DvrDrarerex
         public const int Port = 900;
 
         private long iidkId;
+        private readonly SortedSet<int> reportedInputs = new SortedSet<int>();
 
         public ClassDvr()
         {
@@ -101,6 +103,27 @@ namespace DvrDrarerex
             Dvr.State = BDvrState.dsDisabled;
         }
 
+        /// <summary>
+        /// Offers a camera for every input the server has named in its camera messages.
+        /// </summary>
+        protected override void DvrInitCameras()
+        {
+            IBObjCriticalSection cs = Dvr.AvailableCameras as IBObjCriticalSection;
+            cs.Enter();
+            try
+            {
+                Dvr.AvailableCameras.Clear();
+                lock (reportedInputs)
+                    foreach (int input in reportedInputs)
+                        Dvr.AvailableCameras.Add(new ClassCamera { Name = "Видеокамера " + input, Input = input });
+            }
+            finally
+            {
+                cs.Leave();
+            }
+            base.DvrInitCameras();
+        }
+
         protected override Guid ObjGetClass()
         {
             return typeof(ClassDvr).GUID;
@@ -155,7 +178,8 @@ namespace DvrDrarerex
 
         /// <summary>
         /// Camera events of the server ("CAM|&lt;input&gt;|&lt;event&gt;|..."): motion starts and stops the
-        /// alarm state, a detached camera is failed and an attached one normal. Other messages are ignored.
+        /// alarm state, a detached camera is failed and an attached one normal; an input named for the first time
+        /// joins the available cameras. Other messages are ignored.
         /// </summary>
         public void ReceiveMsg(string Msg)
         {
@@ -165,6 +189,11 @@ namespace DvrDrarerex
                 int input;
                 if (parts.Length < 3 || parts[0] != "CAM" || !int.TryParse(parts[1], out input))
                     return;
+                bool reported;
+                lock (reportedInputs)
+                    reported = reportedInputs.Add(input);
+                if (reported)
+                    DvrInitCameras();
                 IBDvrLive live = GetCamera(input, false) as IBDvrLive;
                 if (live == null)
                     return;
