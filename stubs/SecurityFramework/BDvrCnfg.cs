@@ -31,7 +31,7 @@ namespace BDvrCnfg
     /// <summary>Base of DVR lists (the root group of DVRs).</summary>
     public abstract class ClassBDvrList : ClassBObj, IBDvrList, IBObjGroup
     {
-        /// <summary>The camera with that input on the DVR; Available: also among its available cameras.</summary>
+        /// <summary>The camera with that input on the DVR; Available: among its available cameras.</summary>
         public IBDvrCamera GetCamera(IBDvr Dvr, int Input, bool Available)
         {
             return new BDvrUtilsClass().GetBDvrCameraByInput(Dvr, Input, Available);
@@ -78,7 +78,9 @@ namespace BDvrCnfg
         public bool Connected { get; set; }
         public IBObjUnknownList AvailableCameras { get { return availableCameras; } }
 
-        /// <summary>Entering Connected makes the DVR bind its cameras.</summary>
+        /// <summary>A change is told to the host as a state message of the module's list (the base list when the module
+        /// has none); entering Connected
+        /// makes the DVR bind its cameras.</summary>
         public BDvrState State
         {
             get { return state; }
@@ -87,6 +89,10 @@ namespace BDvrCnfg
                 if (state == value)
                     return;
                 state = value;
+                IBObjCnfg cnfg = new BObjUtilsClass().FindInterface(this, typeof(IBObjCnfg).GUID) as IBObjCnfg;
+                IBObjCnfgMessageInfoList messages = cnfg != null ? cnfg.GetMessageInfoList() : new ClassBObjCnfgMessageInfoList();
+                new BObjUtilsClass().FireOnState(this, new BObjMessageClass { DateTime = DateTime.Now, Data = value,
+                    MessageInfo = messages.GetItemFor(this, value) });
                 if (value == BDvrState.Connected)
                     DvrInitCameras();
             }
