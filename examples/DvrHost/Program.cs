@@ -340,10 +340,11 @@ namespace DvrHost
         {
             foreach (Control control in Parent.Controls)
             {
+                string prefix = control.Name.Length > 0 ? control.Name + "=" : "";
                 if (control is TextBox || control is ComboBox)
-                    List.Add(control.Name + "=" + control.Text);
+                    List.Add(prefix + control.Text);
                 else if (control is CheckBox)
-                    List.Add(control.Name + "=" + (control as CheckBox).Checked);
+                    List.Add(prefix + (control as CheckBox).Checked);
                 Fields(control, List);
             }
         }
