@@ -463,7 +463,7 @@ namespace BDvrCnfg
             base.DoUpdate();
             if (Dvr == null)
                 return;
-            textBoxState.Text = Dvr.State.ToString();
+            textBoxState.Text = new BDvrUtilsClass().GetBDvrStateDescription(Dvr.State);
             buttonDisconnect.Enabled = Dvr.Connected;
             EnableControls(!Dvr.Connected);
             ValidateAll();
