@@ -259,10 +259,12 @@ namespace BDvrCnfg
 
         public DateTime StateTime { get; private set; }
 
+        /// <summary>Tells the host the camera's state as a state message (no message info).</summary>
         public void SetState(BDvrLiveState State, DateTime DateTime)
         {
             liveState = State;
             StateTime = DateTime;
+            new BObjUtilsClass().FireOnState(this, new BObjMessageClass { DateTime = DateTime, Data = State });
         }
 
         protected override void ObjLoad(BObjStorage pStorage, bool Init, bool Recursive)
