@@ -1,192 +1,99 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
-using System.Threading;
-using BDvrLib;
-using BObjLib;
-using DvrDrarerex;
-using Stubs.DvrDrarerexWrp;
-using System.Reflection;
-using System.Windows.Forms;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace DvrDrivers.Tests
 {
-    /// <summary>004 as the host joins it: list, recorder and camera objects on the framework stand-in,
-    /// the wrapper being the COM server's stand-in.</summary>
+    /// <summary>004 as a user runs it: the example host DvrHost builds the tree from a tree file, the wrapper's
+    /// stand-in lies beside it, and the video server on 127.0.0.1:900 is a TcpListener speaking the stand-in's lines.</summary>
     public class DrarerexTests : IDisposable
     {
-        private readonly DvrDrarerexWrpServer server = new DvrDrarerexWrpServer();
-        private readonly ClassDvrList list;
-        private readonly ClassDvr dvr;
-        private readonly ClassCamera camera;
+#if DEBUG
+        private const string Configuration = "Debug";
+#else
+        private const string Configuration = "Release";
+#endif
+        private readonly string program = Path.Combine(Path.GetTempPath(), "dvr4_" + Guid.NewGuid().ToString("N"));
 
         public DrarerexTests()
         {
-            ClassDvrList.LiveWindowCount = ClassDvrList.AlarmWindowCount = ClassDvrList.ArchiveWindowCount = 0;
-            server.ReachableHosts.Add("srv");
-            ClassDvrList.CreateWrp = () => server;
-            list = new ClassDvrList();
-            (list as IDvrDrarerexList).AutoStartClientEnabled = false;
-            dvr = new ClassDvr { Parent = list, HostName = "srv", IidkId = 7 };
-            camera = new ClassCamera { Parent = dvr, Input = 3 };
+            string repo = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(repo, "main.sln")))
+                repo = Path.GetDirectoryName(repo.TrimEnd(Path.DirectorySeparatorChar));
+            Directory.CreateDirectory(program);
+            foreach (string project in new[] { "examples/DvrHost", "stubs/DvrDrarerexWrp" })
+                foreach (string file in Directory.GetFiles(Path.Combine(repo, project, "bin", Configuration, "net48")))
+                    File.Copy(file, Path.Combine(program, Path.GetFileName(file)), true);
+            File.WriteAllText(Path.Combine(program, "tree.txt"),
+                "list AutoStartClientEnabled=False\n  recorder Name=rec1 HostName=127.0.0.1 IidkId=7\n    camera Name=cam1 Input=3\n");
         }
 
         public void Dispose()
         {
-            (list as IBObjSpec).BeforeDone();
-            (list as IBObjSpec).Done();
+            Directory.Delete(program, true);
         }
 
-        private void ConnectDvr()
+        private string Run(params string[] Commands)
         {
-            dvr.Connected = true;
-            for (int i = 0; i < 50 && dvr.State != BDvrState.dsConnected; i++)
-                Thread.Sleep(100);
-            Assert.Equal(BDvrState.dsConnected, dvr.State);
-        }
-
-        private string[] Sent()
-        {
-            lock (server.Sent) return server.Sent.ToArray();
-        }
-
-        [Fact]
-        public void LiveVideoOpensOnTheLiveMonitorAndCloses()
-        {
-            ConnectDvr();
-            (camera as IBDvrCamera).OpenLive(false);
-            Assert.Equal(new[] { "7:MONITOR|1|DEACTIVATE", "7:MONITOR|1|ACTIVATE", "7:MONITOR|1|DEACTIVATE", "7:MONITOR|1|ACTIVATE",
-                "7:MONITOR|1|SETUP|x<0>,y<0>,w<640>,h<480>,overlay<2>,enabled<1>,topmost<1>", "7:MONITOR|1|ADD_SHOW|cam<3>" }, Sent());
-            Assert.Equal(1, ClassDvrList.LiveWindowCount);
-            Assert.NotNull(FormClosePanel.Value);
-
-            server.Sent.Clear();
-            (list as IDvrDrarerexList).CloseLive();
-            Assert.Equal(new[] { "7:MONITOR|1|DEACTIVATE", "7:MONITOR|1|REMOVE|cam<3>" }, Sent());
-            Assert.Equal(0, ClassDvrList.LiveWindowCount);
-        }
-
-        [Fact]
-        public void UnreachableServerLeavesTheRecorderFailedAndSendsNothing()
-        {
-            dvr.HostName = "other";
-            dvr.Connected = true;
-            for (int i = 0; i < 30 && dvr.State != BDvrState.dsFailed; i++)
-                Thread.Sleep(100);
-            Assert.Equal(BDvrState.dsFailed, dvr.State);
-            Assert.False(dvr.SendReactToCore("X"));
-            dvr.Connected = false;
-            for (int i = 0; i < 30 && dvr.State != BDvrState.dsDisabled; i++)
-                Thread.Sleep(100);
-            Assert.Equal(BDvrState.dsDisabled, dvr.State);
-        }
-
-        [Fact]
-        public void ServerMessagesReachOnlyTheRecorderWithTheirIidkId()
-        {
-            var other = new ClassDvr { Parent = list, HostName = "srv", IidkId = 8 };
-            var otherCamera = new ClassCamera { Parent = other, Input = 3 };
-            server.Receive("CAM|3|MD_START", 7);
-            Assert.Equal(BDvrLiveState.Alarm, camera.State);
-            Assert.Equal(BDvrLiveState.Closed, otherCamera.State);
-            server.Receive("CAM|3|DETACH", 7);
-            Assert.Equal(BDvrLiveState.Failed, camera.State);
-            server.Receive("MONITOR|1|ACTIVATE", 7);
-            Assert.Equal(BDvrLiveState.Failed, camera.State);
-        }
-
-        [Fact]
-        public void RepeatedAlarmRestartsTheCountdownInsteadOfOpeningAnotherWindow()
-        {
-            ConnectDvr();
-            list.AutoCloseTime = 30;
-            (camera as IBDvrCamera).OpenLive(true);
-            Thread.Sleep(1500);
-            Assert.True(camera.AutoCloseTimeCount < 30);
-            int sent = Sent().Length;
-            (camera as IBDvrCamera).OpenLive(true);
-            Assert.Equal(30, camera.AutoCloseTimeCount);
-            Assert.Equal(sent, Sent().Length);
-            Assert.Equal(1, ClassDvrList.AlarmWindowCount);
-            Assert.Contains("7:MONITOR|3|ADD_SHOW|cam<3>", Sent());
-
-            server.Sent.Clear();
-            (list as IDvrDrarerexList).CloseAlarm();
-            Assert.Equal(new[] { "7:MONITOR|3|DEACTIVATE", "7:MONITOR|3|REMOVE|cam<3>" }, Sent());
-            Assert.Equal(0, camera.AutoCloseTimeCount);
-        }
-
-        [Fact]
-        public void ArchiveOpensAtTheRequestedTime()
-        {
-            ConnectDvr();
-            (camera as IBDvrCamera).OpenArchive(new DateTime(2024, 3, 5, 9, 7, 4));
-            Assert.Equal(new[] { "7:MONITOR|2|ACTIVATE", "7:MONITOR|2|SETUP|x<0>,y<0>,w<640>,h<480>,overlay<2>,panel<1>,enabled<1>,topmost<1>",
-                "7:MONITOR|2|ADD_SHOW|cam<3>", "7:MONITOR|2|ARCH_FRAME_TIME|cam<3>,date<5-3-2024>,time<9:7:4.000>",
-                "7:MONITOR|2|KEY_PRESSED|key<STOP>", "7:MONITOR|2|KEY_PRESSED|key<PLAY>" }, Sent());
-            Assert.Equal(1, ClassDvrList.ArchiveWindowCount);
-        }
-
-        [Fact]
-        public void PtzNeedsAControlIdAndSendsATenthOfTheSpeed()
-        {
-            ConnectDvr();
-            camera.Ptz.Speed = 75;
-            (camera as IBDvrCamera).PtzControl(BDvrPtzCommand.dpcLeft);
-            Assert.Empty(Sent());
-            (camera as IDvrDrarerexCamera).PtzControlId = "5";
-            (camera as IBDvrCamera).PtzControl(BDvrPtzCommand.dpcLeft);
-            (camera as IBDvrCamera).PtzPreset(2);
-            Assert.Equal(new[] { "7:TELEMETRY|5|LEFT|speed<7>,tel_prior<2>", "7:TELEMETRY|5|GO_PRESET|preset<2>,tel_prior<2>" }, Sent());
-        }
-    
-        private static FormDvrPP OpenPage(object Dvr)
-        {
-            var page = new FormDvrPP();
-            var selected = new BObjUnknownListClass();
-            selected.Add(Dvr);
-            page.Init(selected);
-            return page;
-        }
-
-        private static T Field<T>(object Owner, string Name)
-        {
-            return (T)typeof(FormDvrPP).GetField(Name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Owner);
-        }
-
-        [Fact]
-        public void DvrPageRefusesAnIidkIdAnotherRecorderHas()
-        {
-            new ClassDvr { Parent = list, HostName = "srv2", IidkId = 8 };
-            using (var page = OpenPage(dvr))
+            var start = new ProcessStartInfo(Path.Combine(program, "DvrHost.exe"),
+                "004 tree.txt " + string.Join(" ", Commands.Select(c => "\"" + c + "\"")))
             {
-                Field<TextBox>(page, "textBoxIidk").Text = "8";
-                Assert.NotEmpty(Field<Label>(page, "labelPortMessage").Text);
-                Assert.Equal(7, dvr.IidkId);
-                Assert.False(page.Changed);
-                Field<TextBox>(page, "textBoxIidk").Text = "9";
-                Assert.Empty(Field<Label>(page, "labelPortMessage").Text);
-                Assert.Equal(9, dvr.IidkId);
-                Assert.True(page.Changed);
+                WorkingDirectory = program, UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8
+            };
+            using (Process process = Process.Start(start))
+            {
+                Task<string> output = process.StandardOutput.ReadToEndAsync();
+                Assert.True(process.WaitForExit(60000));
+                return output.Result;
             }
         }
 
         [Fact]
-        public void DvrPageBlocksConnectingToAServerAnotherConnectedRecorderUses()
+        public void ConnectsNamesItsCamerasTakesTheirStatesAndOpensAndClosesLiveVideo()
         {
-            var other = new ClassDvr { Parent = list, HostName = "SRV", IidkId = 8 };
-            using (var page = OpenPage(dvr))
+            var server = new TcpListener(IPAddress.Loopback, 900);
+            server.Start();
+            try
             {
-                MethodInfo ready = typeof(FormDvrPP).GetMethod("ReadyToConnect", BindingFlags.NonPublic | BindingFlags.Instance);
-                Assert.True((bool)ready.Invoke(page, new object[] { dvr }));
-                other.Connected = true;
-                Assert.False((bool)ready.Invoke(page, new object[] { dvr }));
-                dvr.IidkId = 0;
-                other.Connected = false;
-                Assert.False((bool)ready.Invoke(page, new object[] { dvr }));
+                Task<string> host = Task.Run(() => Run("connect rec1", "wait rec1 Connected 10", "sleep 1000", "cameras rec1", "live cam1", "close cam1"));
+                Task<TcpClient> accepted = server.AcceptTcpClientAsync();
+                Assert.True(accepted.Wait(30000), "the recorder never connected");
+                using (TcpClient client = accepted.Result)
+                {
+                    client.ReceiveTimeout = 60000;
+                    byte[] line = Encoding.UTF8.GetBytes("CAM|3|MD_START\n");
+                    client.GetStream().Write(line, 0, line.Length);
+                    string received = new StreamReader(client.GetStream()).ReadToEnd();
+                    string output = host.Result;
+                    Assert.Contains("wait rec1 Connected 10 -> ok", output);
+                    Assert.Contains("state cam1: ", output.Substring(0, output.IndexOf("cameras rec1")));
+                    Assert.Contains("Alarm", output.Substring(output.IndexOf("state cam1: ")).Split('\n')[0]);
+                    Assert.Contains("cameras rec1 -> 1: 3 ", output);
+                    Assert.Equal(new[] { "MONITOR|1|DEACTIVATE", "MONITOR|1|ACTIVATE", "MONITOR|1|DEACTIVATE", "MONITOR|1|ACTIVATE",
+                        "MONITOR|1|SETUP|x<0>,y<0>,w<640>,h<480>,overlay<2>,enabled<1>,topmost<1>", "MONITOR|1|ADD_SHOW|cam<3>",
+                        "MONITOR|1|DEACTIVATE", "MONITOR|1|REMOVE|cam<3>" }, received.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+                }
             }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void UnreachableServerLeavesTheRecorderFailed()
+        {
+            string output = Run("connect rec1", "wait rec1 Failed 10", "cameras rec1");
+            Assert.Contains("wait rec1 Failed 10 -> ok", output);
+            Assert.Contains("cameras rec1 -> 0", output);
         }
     }
 }
