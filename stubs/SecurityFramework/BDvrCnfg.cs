@@ -259,10 +259,12 @@ namespace BDvrCnfg
 
         public DateTime StateTime { get; private set; }
 
+        /// <summary>Tells the host the camera's state as a state message (no message info).</summary>
         public void SetState(BDvrLiveState State, DateTime DateTime)
         {
             liveState = State;
             StateTime = DateTime;
+            new BObjUtilsClass().FireOnState(this, new BObjMessageClass { DateTime = DateTime, Data = State });
         }
 
         protected override void ObjLoad(BObjStorage pStorage, bool Init, bool Recursive)
@@ -463,7 +465,7 @@ namespace BDvrCnfg
             base.DoUpdate();
             if (Dvr == null)
                 return;
-            textBoxState.Text = Dvr.State.ToString();
+            textBoxState.Text = new BDvrUtilsClass().GetBDvrStateDescription(Dvr.State);
             buttonDisconnect.Enabled = Dvr.Connected;
             EnableControls(!Dvr.Connected);
             ValidateAll();
