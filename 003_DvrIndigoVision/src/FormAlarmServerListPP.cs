@@ -106,9 +106,9 @@ namespace DvrIndigoVision
                 IDvrIndigoVisionAlarmServer item = this.GetAlarmServer(IpAddress, true);
                 if (item != null)
                 {
-                    // A new instance is created instead of adding the available object itself; its
-                    // settings are copied through an in-memory storage.
-                    IDvrIndigoVisionAlarmServer alarmServer = Activator.CreateInstance(Type.GetTypeFromCLSID(classID)) as IDvrIndigoVisionAlarmServer;
+                    // A new instance of the plug-in's own class with that id is created instead of adding
+                    // the available object itself; its settings are copied through an in-memory storage.
+                    IDvrIndigoVisionAlarmServer alarmServer = Activator.CreateInstance(Array.Find(GetType().Assembly.GetTypes(), t => t.GUID == classID)) as IDvrIndigoVisionAlarmServer;
 
                     BObjStorage storage = new BObjStorageClass();
                     storage.MemCreate();
