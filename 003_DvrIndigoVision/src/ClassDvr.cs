@@ -337,6 +337,11 @@ namespace DvrIndigoVision
 
         #region IBObjCnfg
 
+        BDvrCnfg.ClassBObjCnfgImageList IBObjCnfg.GetImageList()
+        {
+            return new ClassBObjCnfgImageList();
+        }
+
         IBObjCnfgMessageInfoList IBObjCnfg.GetMessageInfoList()
         {
             return new ClassBObjCnfgMessageInfoList();

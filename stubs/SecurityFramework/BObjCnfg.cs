@@ -78,6 +78,7 @@ namespace BObjCnfg
         }
 
         /// <summary>IBObjCnfg of a module object (when its class declares the interface).</summary>
+        public BDvrCnfg.ClassBObjCnfgImageList GetImageList() { return new BDvrCnfg.ClassBObjCnfgImageList(); }
         public IBObjCnfgMessageInfoList GetMessageInfoList() { return new BDvrCnfg.ClassBObjCnfgMessageInfoList(); }
 
         public ClassBObjCnfgListInfo[] GetListInfo(object Source)

@@ -237,10 +237,11 @@ namespace BObjLib
         void OnState(object Source, BObjMessage Message);
     }
 
-    /// <summary>Configuration of a module: its messages, child classes and property pages.</summary>
+    /// <summary>Configuration of a module: its tree images, messages, child classes and property pages.</summary>
     [Guid("5A1F0001-0000-4000-8000-00000000000F")]
     public interface IBObjCnfg
     {
+        BDvrCnfg.ClassBObjCnfgImageList GetImageList();
         IBObjCnfgMessageInfoList GetMessageInfoList();
         BObjCnfg.ClassBObjCnfgListInfo[] GetListInfo(object Source);
         IBObjCnfgPropertyPageList GetPropertyPageList(object Source);
