@@ -1,8 +1,14 @@
 // Stand-in for ControlCenterLib, the COM automation interface of the video management client program (which
-// can't be had here). It models one running client in memory: its cameras and alarm servers, a live and a
-// playback video window (id 1 and 2) whose panes show camera numbers, and the PTZ presets called.
+// can't be had here). The client is a plain file, ControlCenter.txt in the current folder: the client runs while
+// the file exists, and each line is one of its cameras or alarm servers (read when attaching and whenever they
+// are asked for):
+//   camera;<number>;<name>;<ip address>[;ptz]
+//   alarmserver;<name>;<alarm server address>
+// Its live and playback video windows (id 1 and 2, panes from 1) are kept in memory; what the panes start and
+// stop, layout changes and the PTZ presets called are written to the console, a line each ("ControlCenter: ...").
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace ControlCenterLib
@@ -104,40 +110,46 @@ namespace ControlCenterLib
     {
         private static readonly uint[] panes = { 1, 4, 9, 16, 25, 6, 8, 13, 10, 17, 12, 7, 9, 6, 24 };
         private readonly Dictionary<uint, uint> cameras = new Dictionary<uint, uint>();
+        private readonly string name;
+        private Layout layout;
 
-        public Layout Layout { get; set; }
+        internal VideoWindow(string Name, Layout Layout) { name = Name; layout = Layout; }
+
+        public Layout Layout
+        {
+            get { return layout; }
+            set { if (layout != value) ControlCenter.Show(name + " layout " + value); layout = value; }
+        }
+
         public uint VisiblePanesCount { get { return panes[(int)Layout]; } }
-        /// <summary>Start time of each playback pane.</summary>
-        public readonly Dictionary<uint, DateTime> Times = new Dictionary<uint, DateTime>();
 
         internal uint Get(uint destId) { lock (cameras) { uint camera; return cameras.TryGetValue(destId, out camera) ? camera : 0; } }
-        internal void Set(uint destId, uint camera) { lock (cameras) cameras[destId] = camera; }
+
+        internal void Set(uint destId, uint camera, string shown)
+        {
+            lock (cameras) cameras[destId] = camera;
+            ControlCenter.Show(name + " pane " + destId + (camera == 0 ? " stopped" : " camera " + camera + shown));
+        }
     }
 
-    /// <summary>The running client program (what an automation object attaches to).</summary>
-    public static class ControlCenter
+    /// <summary>The running client program (what an automation object attaches to): its file and its windows.</summary>
+    internal static class ControlCenter
     {
-        public static bool Running;
-        public static readonly List<ICamera> Cameras = new List<ICamera>();
-        public static readonly List<IAlarmServer> AlarmServers = new List<IAlarmServer>();
-        public static readonly VideoWindow LiveWindow = new VideoWindow { Layout = Layout.Layout4x4 };
-        public static readonly VideoWindow PlaybackWindow = new VideoWindow { Layout = Layout.Layout2x2 };
+        public const string File = "ControlCenter.txt";
+        public static readonly VideoWindow LiveWindow = new VideoWindow("live", Layout.Layout4x4);
+        public static readonly VideoWindow PlaybackWindow = new VideoWindow("playback", Layout.Layout2x2);
         public static ApplicationMode Mode;
-        /// <summary>Presets called, as "&lt;camera number&gt;:&lt;preset&gt;".</summary>
-        public static readonly List<string> Presets = new List<string>();
 
-        public static void Reset()
+        public static bool Running { get { return System.IO.File.Exists(File); } }
+
+        /// <summary>The file's lines of one kind, split at ';'; none once the client quits.</summary>
+        public static IEnumerable<string[]> Lines(string Kind)
         {
-            Running = false;
-            Cameras.Clear();
-            AlarmServers.Clear();
-            for (uint i = 1; i <= 25; i++) { LiveWindow.Set(i, 0); PlaybackWindow.Set(i, 0); }
-            LiveWindow.Layout = Layout.Layout4x4;
-            PlaybackWindow.Layout = Layout.Layout2x2;
-            PlaybackWindow.Times.Clear();
-            Mode = ApplicationMode.ApplicationModeLive;
-            lock (Presets) Presets.Clear();
+            string[] lines = Running ? System.IO.File.ReadAllLines(File) : new string[0];
+            return lines.Select(l => l.Trim().Split(';')).Where(f => f[0] == Kind).ToArray();
         }
+
+        public static void Show(string Text) { Console.WriteLine("ControlCenter: " + Text); }
     }
 
     /// <summary>Attaches to the running client; throws as COM does when none runs.</summary>
@@ -155,27 +167,46 @@ namespace ControlCenterLib
         public IGui Gui { get { return this; } }
         public ILive Live { get { return this; } }
         public IPlayback Playback { get { return this; } }
-        public IList<ICamera> Cameras { get { return ControlCenter.Cameras; } }
-        public IList<IAlarmServer> AlarmServers { get { return ControlCenter.AlarmServers; } }
+
+        public IList<ICamera> Cameras
+        {
+            get
+            {
+                return ControlCenter.Lines("camera").Where(f => f.Length >= 4).Select(f => (ICamera)new Camera
+                    { Number = uint.Parse(f[1]), Name = f[2], IpAddress = f[3], IsPtz = f.Length > 4 && f[4] == "ptz" }).ToList();
+            }
+        }
+
+        public IList<IAlarmServer> AlarmServers
+        {
+            get
+            {
+                return ControlCenter.Lines("alarmserver").Where(f => f.Length >= 3).Select(f => (IAlarmServer)new AlarmServer
+                    { Name = f[1], IpAddress = f[2] }).ToList();
+            }
+        }
+
         public VideoWindows VideoWindows { get { return windows; } }
         public ApplicationMode ApplicationMode { get { return ControlCenter.Mode; } set { ControlCenter.Mode = value; } }
         public IPtz Ptz { get { return this; } }
         PaneCameras ILive.CurrentCamera { get { return new PaneCameras(ControlCenter.LiveWindow); } }
         PaneCameras IPlayback.CurrentCamera { get { return new PaneCameras(ControlCenter.PlaybackWindow); } }
-        public void StartCamera(uint DestId, uint CameraNumber) { ControlCenter.LiveWindow.Set(DestId, CameraNumber); }
-        public void Stop(uint DestId) { ControlCenter.LiveWindow.Set(DestId, 0); }
+        public void StartCamera(uint DestId, uint CameraNumber) { ControlCenter.LiveWindow.Set(DestId, CameraNumber, ""); }
+        public void Stop(uint DestId) { ControlCenter.LiveWindow.Set(DestId, 0, ""); }
 
         public void StartCamera(uint DestId, uint CameraNumber, DateTime Time)
         {
-            ControlCenter.PlaybackWindow.Set(DestId, CameraNumber);
-            ControlCenter.PlaybackWindow.Times[DestId] = Time;
+            ControlCenter.PlaybackWindow.Set(DestId, CameraNumber, " at " + Time.ToString("o"));
         }
 
-        public void GoToTime(uint DestId, DateTime Time) { ControlCenter.PlaybackWindow.Times[DestId] = Time; }
+        public void GoToTime(uint DestId, DateTime Time)
+        {
+            ControlCenter.Show("playback pane " + DestId + " at " + Time.ToString("o"));
+        }
 
         public void MoveToPreset(uint CameraNumber, uint PresetNumber)
         {
-            lock (ControlCenter.Presets) ControlCenter.Presets.Add(CameraNumber + ":" + PresetNumber);
+            ControlCenter.Show("camera " + CameraNumber + " preset " + PresetNumber);
         }
     }
 }

@@ -1,8 +1,18 @@
 // Stand-in for ivbind2Lib, the COM binding to the video management system's alarm servers (which can't be had
-// here). Alarm servers are the reachable addresses listed in Servers; detector notifications and events sent
-// are kept in memory, and Raise* plays a server's notifications to every binding.
+// here). An alarm server is a TCP listener at its address, written "<ip address>:<port>". Asking it for detector
+// notifications connects to it, and the connection stays open until they are cancelled. The server sends one
+// detector update a line:
+//   <camera ip address> <dtSource|dtServer|dtBinary> <dsActivated|dsDeactivated> <UTC time, e.g. 2024-01-02T03:04:05Z>
+// and closing the connection is its disconnect notification (the request-cancel notification is not played).
+// An event sent to the server is the line "event <event id> <UTC time>".
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
 
 namespace ivbind2Lib
 {
@@ -39,16 +49,8 @@ namespace ivbind2Lib
 
     public class IvBind2Class : IvBind2
     {
-        /// <summary>Alarm servers that answer.</summary>
-        public static readonly HashSet<string> Servers = new HashSet<string>();
-        /// <summary>Events sent, as "&lt;address&gt;:&lt;event id&gt;".</summary>
-        public static readonly List<string> SentEvents = new List<string>();
-        private static readonly List<IvBind2Class> bindings = new List<IvBind2Class>();
-
-        public IvBind2Class()
-        {
-            lock (bindings) bindings.Add(this);
-        }
+        /// <summary>Open connections by alarm server address.</summary>
+        private readonly Dictionary<string, TcpClient> servers = new Dictionary<string, TcpClient>();
 
         public event _IvBind2Events_OnDetectorUpdateEventHandler OnDetectorUpdate;
         public event _IvBind2Events_OnDetectorServerDisconnectEventHandler OnDetectorServerDisconnect;
@@ -56,29 +58,87 @@ namespace ivbind2Lib
 
         public bool RequestDetectorNotifications(string ASIpAddress)
         {
-            lock (Servers) return Servers.Contains(ASIpAddress);
+            int colon = (ASIpAddress ?? "").LastIndexOf(':');
+            int port;
+            if (colon < 0 || !int.TryParse(ASIpAddress.Substring(colon + 1), out port))
+                return false;
+            TcpClient client = new TcpClient();
+            try
+            {
+                client.Connect(ASIpAddress.Substring(0, colon), port);
+            }
+            catch (SocketException)
+            {
+                client.Close();
+                return false;
+            }
+            lock (servers) servers[ASIpAddress] = client;
+            new Thread(() => Read(ASIpAddress, client)) { IsBackground = true }.Start();
+            return true;
         }
 
-        public void CancelDetectorNotifications(string ASIpAddress) { }
+        /// <summary>Plays the server's lines as detector updates until it closes; then, unless cancelled here, its disconnect.</summary>
+        private void Read(string address, TcpClient client)
+        {
+            try
+            {
+                StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII);
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    string[] f = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    try
+                    {
+                        detector detector = new detector
+                        {
+                            TriggerSource = new TriggerSource { IpAddress = f[0], Type = (DetectorType)Enum.Parse(typeof(DetectorType), f[1]) },
+                            State = (DetectorState)Enum.Parse(typeof(DetectorState), f[2]),
+                            TimeActivated = DateTime.Parse(f[3], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal),
+                        };
+                        if (OnDetectorUpdate != null)
+                            OnDetectorUpdate(detector);
+                    }
+                    catch (Exception exception) when (exception is ArgumentException || exception is FormatException || exception is IndexOutOfRangeException)
+                    {
+                        Console.Error.WriteLine("ivbind2: line skipped: " + line);
+                    }
+                }
+            }
+            catch (Exception exception) when (exception is IOException || exception is ObjectDisposedException || exception is InvalidOperationException)
+            {
+            }
+            lock (servers)
+            {
+                TcpClient open;
+                if (!servers.TryGetValue(address, out open) || open != client)
+                    return;
+                servers.Remove(address);
+            }
+            client.Close();
+            if (OnDetectorServerDisconnect != null)
+                OnDetectorServerDisconnect(address);
+        }
+
+        public void CancelDetectorNotifications(string ASIpAddress)
+        {
+            TcpClient client;
+            lock (servers)
+            {
+                if (!servers.TryGetValue(ASIpAddress, out client))
+                    return;
+                servers.Remove(ASIpAddress);
+            }
+            client.Close();
+        }
 
         public void SendEvent(string ASIpAddress, ushort EventId, object Data, DateTime TimeUtc)
         {
-            lock (Servers)
-                if (!Servers.Contains(ASIpAddress))
-                    throw new System.Runtime.InteropServices.COMException("Alarm server not reachable");
-            lock (SentEvents) SentEvents.Add(ASIpAddress + ":" + EventId);
-        }
-
-        private static IvBind2Class[] All() { lock (bindings) return bindings.ToArray(); }
-
-        public static void RaiseDetectorUpdate(detector Detector)
-        {
-            foreach (IvBind2Class b in All()) if (b.OnDetectorUpdate != null) b.OnDetectorUpdate(Detector);
-        }
-
-        public static void RaiseServerDisconnect(string ASIpAddress)
-        {
-            foreach (IvBind2Class b in All()) if (b.OnDetectorServerDisconnect != null) b.OnDetectorServerDisconnect(ASIpAddress);
+            TcpClient client;
+            lock (servers)
+                if (!servers.TryGetValue(ASIpAddress, out client))
+                    throw new COMException("Alarm server not reachable");
+            byte[] line = Encoding.ASCII.GetBytes("event " + EventId + " " + TimeUtc.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture) + "\n");
+            client.GetStream().Write(line, 0, line.Length);
         }
     }
 }
