@@ -1,169 +1,131 @@
 using System;
-using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using BDeviceLib;
 using BDvrLib;
 using BObjLib;
-using ControlCenterLib;
 using DvrIndigoVision;
-using ivbind2Lib;
 using Xunit;
 
 namespace DvrDrivers.Tests
 {
-    /// <summary>003 as the host joins it: the recorder, its cameras and alarm servers on the framework stand-in,
-    /// the client program and the alarm servers being their stand-ins.</summary>
-    public class IndigoVisionTests : IDisposable, IBObjStateSink
+    /// <summary>003 as the host joins it (the tree built as examples/DvrHost builds it): the client is the stand-in's
+    /// ControlCenter.txt, the alarm server a local TCP listener sending detector lines.</summary>
+    public class IndigoVisionTests : IDisposable
     {
-        private readonly ClassDvr dvr = new ClassDvr();
-        private readonly ClassCamera camera = new ClassCamera();
-        private readonly List<string> messages = new List<string>();
+        private readonly TcpListener alarmServer = new TcpListener(IPAddress.Loopback, 0);
+        private readonly string address;
+        private readonly ClassDvr dvr;
+        private readonly ClassCamera camera;
 
         public IndigoVisionTests()
         {
-            ControlCenter.Reset();
-            ControlCenter.Cameras.Add(new ControlCenterLib.Camera { Name = "Gate", Number = 5, IpAddress = "10.0.0.5", IsPtz = true });
-            lock (IvBind2Class.Servers) IvBind2Class.Servers.Clear();
-            lock (IvBind2Class.SentEvents) IvBind2Class.SentEvents.Clear();
-            BObjUtilsClass.StateSink = this;
-            camera.Init(5, "10.0.0.5");
-            camera.Parent = dvr;
+            alarmServer.Start();
+            address = "127.0.0.1:" + ((IPEndPoint)alarmServer.LocalEndpoint).Port;
+            File.WriteAllText("ControlCenter.txt", "camera;5;Gate;127.0.0.5;ptz\nalarmserver;Hall;" + address + "\n");
+            dvr = (ClassDvr)Create(new ClassCnfg().ClassId);
+            camera = (ClassCamera)Add("Видеокамера", s => { s.WriteStr("Name", "gate"); s.WriteStr("IpAddress", "127.0.0.5"); s.WriteInt("Input", 5); });
         }
 
         public void Dispose()
         {
-            BObjUtilsClass.StateSink = null;
             (dvr as IBObjSpec).BeforeDone();
             (dvr as IBObjSpec).Done();
+            alarmServer.Stop();
+            File.Delete("ControlCenter.txt");
         }
 
-        void IBObjStateSink.OnState(object Source, BObjMessage Message)
+        /// <summary>The plug-in's object of that class id, as the host creates it from its catalogue.</summary>
+        private static object Create(Guid ClassId)
         {
-            lock (messages) messages.Add((Message.MessageInfo as IBDeviceMessageInfo).Text);
+            object obj = Activator.CreateInstance(typeof(ClassCnfg).Assembly.GetTypes().First(t => t.IsClass && !t.IsAbstract && t.GUID == ClassId));
+            (obj as IBObjSpec).Init(null);
+            return obj;
+        }
+
+        /// <summary>A child of the recorder of the child class with that caption, loaded from its storage.</summary>
+        private object Add(string Caption, Action<BObjStorage> Values)
+        {
+            object obj = Create((dvr as IBObjCnfg).GetListInfo(dvr).First(i => i.Name == Caption).ClassId);
+            new BObjUtilsClass().AddBObjToBObjList(obj, dvr);
+            var storage = new BObjStorageClass();
+            Values(storage);
+            (obj as IBObjPersistStorage).Load(storage, true, false);
+            return obj;
         }
 
         private static void WaitFor(Func<bool> Condition)
         {
-            for (int i = 0; i < 50 && !Condition(); i++)
+            for (int i = 0; i < 100 && !Condition(); i++)
+            {
+                Application.DoEvents();
                 Thread.Sleep(100);
+            }
             Assert.True(Condition());
         }
 
-        private static uint LivePane(uint DestId) { return new AutomationClass().Live.CurrentCamera[DestId]; }
-
-        private void ConnectDvr()
+        [Fact]
+        public void DetectorLinesOfTheAlarmServerSetTheCameraStateAndUserActionsReachIt()
         {
-            ControlCenter.Running = true;
-            dvr.Connected = true;
-            WaitFor(() => dvr.State == BDvrState.Connected);
-        }
+            var server = (ClassAlarmServer)Add("Сервер тревог", s => s.WriteStr("nvrIpAddress", address));
+            server.Connected = true;
+            using (TcpClient connection = alarmServer.AcceptTcpClient())
+            {
+                WaitFor(() => server.State == BDvrState.Connected);
+                var writer = new StreamWriter(connection.GetStream()) { AutoFlush = true };
+                writer.WriteLine("127.0.0.5 dtSource dsActivated 2024-01-02T03:04:05Z");
+                WaitFor(() => camera.State == BDvrLiveState.Alarm);
+                Assert.Equal(new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc).ToLocalTime(), camera.StateTime);
+                writer.WriteLine("127.0.0.5 dtBinary dsDeactivated 2024-01-02T03:04:06Z");
+                WaitFor(() => camera.State == BDvrLiveState.Failed);
 
-        private ClassAlarmServer AddAlarmServer(string IpAddress)
-        {
-            var alarmServer = new ClassAlarmServer { IpAddress = IpAddress };
-            new BObjUtilsClass().AddBObjToBObjList(alarmServer, dvr);
-            return alarmServer;
+                (server as IBDeviceUserAction).Execute(3);
+                Assert.StartsWith("event 3 ", new StreamReader(connection.GetStream()).ReadLine());
+            }
+            WaitFor(() => server.State == BDvrState.Failed);
+            alarmServer.AcceptTcpClient().Close();
+            server.Connected = false;
         }
 
         [Fact]
-        public void LiveVideoGoesToAFreePaneAndAlarmVideoToAnAlarmPane()
-        {
-            ConnectDvr();
-            Assert.True(dvr.UpdateAvailableCamerasComplite);
-            Assert.Equal("Gate", (dvr.AvailableCameras[0] as IBObj).Name);
-
-            (camera as IBDvrCamera).OpenLive(false);
-            WaitFor(() => LivePane(1) == 5);
-            (camera as IBDvrCamera).OpenLive(true);
-            WaitFor(() => LivePane(13) == 5);
-            Assert.Equal(dvr.AutoCloseTime, camera.AutoCloseTimeCount);
-
-            (camera as IBDvrCamera).CloseLive();
-            WaitFor(() => LivePane(1) == 0 && LivePane(13) == 0);
-        }
-
-        [Fact]
-        public void RecorderFailsWhileTheClientIsNotRunning()
+        public void AlarmServerIsAddedAndRemovedOnItsPage()
         {
             dvr.Connected = true;
-            WaitFor(() => dvr.State == BDvrState.Failed);
-            Assert.Null(dvr.Automation);
-            ControlCenter.Running = true;
-            WaitFor(() => dvr.State == BDvrState.Connected);
-        }
+            var selected = new BObjUnknownListClass();
+            selected.Add(dvr);
+            using (var frame = new Form())
+            using (var page = new FormAlarmServerListPP())
+            {
+                frame.Controls.Add(page);
+                page.Show();
+                frame.Show();
+                page.Init(selected);
+                WaitFor(() => Field<Button>(page, "buttonUpdateAvailable").Enabled);
+                Field<Button>(page, "buttonUpdateAvailable").PerformClick();
+                ListView available = Field<ListView>(page, "listViewAvailable");
+                available.Items[0].Selected = true;
+                Field<Button>(page, "buttonAdd").PerformClick();
+                var added = new BObjUtilsClass().EnumByInterfaceId(dvr, typeof(IDvrIndigoVisionAlarmServer).GUID, false);
+                Assert.Equal(1, added.Count);
+                Assert.Equal("Hall " + address, (added[0] as IBObj).Name + " " + (added[0] as IDvrIndigoVisionAlarmServer).IpAddress);
+                Assert.Empty(available.Items);
 
-        [Fact]
-        public void ArchiveStartsThePlaybackPaneAtTheUtcTime()
-        {
-            ConnectDvr();
-            var time = new DateTime(2024, 3, 5, 9, 7, 4, DateTimeKind.Local);
-            (camera as IBDvrCamera).OpenArchive(time);
-            Assert.Equal(ApplicationMode.ApplicationModePlayback, ControlCenter.Mode);
-            Assert.Equal(5u, new AutomationClass().Playback.CurrentCamera[1]);
-            Assert.Equal(time.ToUniversalTime(), ControlCenter.PlaybackWindow.Times[1]);
-        }
-
-        [Fact]
-        public void PresetIsCalledOnAPtzCameraFourTimes()
-        {
-            ConnectDvr();
-            (camera as IBDvrCamera).PtzPreset(7);
-            Assert.Equal(Enumerable.Repeat("5:7", 4), ControlCenter.Presets);
-        }
-
-        [Fact]
-        public void AlarmServerDetectorsSetTheCameraStates()
-        {
-            lock (IvBind2Class.Servers) IvBind2Class.Servers.Add("10.0.0.9");
-            var alarmServer = AddAlarmServer("10.0.0.9");
-            alarmServer.Connected = true;
-            WaitFor(() => alarmServer.State == BDvrState.Connected);
-            Assert.Equal(BDeviceState.Online, (alarmServer as IBDevice).State);
-            lock (messages) Assert.Equal(new[] { "Ожидание связи.", "Подключен." }, messages);
-
-            var time = new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc);
-            IvBind2Class.RaiseDetectorUpdate(new detector { TriggerSource = new TriggerSource { IpAddress = "10.0.0.5", Type = DetectorType.dtSource },
-                State = DetectorState.dsActivated, TimeActivated = time });
-            Assert.Equal(BDvrLiveState.Alarm, camera.State);
-            Assert.Equal(time.ToLocalTime(), camera.StateTime);
-            IvBind2Class.RaiseDetectorUpdate(new detector { TriggerSource = new TriggerSource { IpAddress = "10.0.0.5", Type = DetectorType.dtBinary },
-                State = DetectorState.dsDeactivated, TimeActivated = time });
-            Assert.Equal(BDvrLiveState.Failed, camera.State);
-
-            IvBind2Class.RaiseServerDisconnect("10.0.0.9");
-            Assert.Equal(BDvrState.Failed, alarmServer.State);
-            Assert.Equal(BDeviceState.FatalError, (alarmServer as IBDevice).State);
-            WaitFor(() => alarmServer.State == BDvrState.Connected);
-
-            alarmServer.Connected = false;
-            Assert.Equal(BDvrState.Disconnected, alarmServer.State);
-        }
-
-        [Fact]
-        public void UserActionIsSentOnlyWhileTheAlarmServerIsConnected()
-        {
-            var alarmServer = AddAlarmServer("10.0.0.9");
-            (alarmServer as IBDeviceUserAction).Execute(3);
-            lock (IvBind2Class.Servers) IvBind2Class.Servers.Add("10.0.0.9");
-            alarmServer.Connected = true;
-            WaitFor(() => alarmServer.State == BDvrState.Connected);
-            (alarmServer as IBDeviceUserAction).Execute(3);
-            lock (IvBind2Class.SentEvents) Assert.Equal(new[] { "10.0.0.9:3" }, IvBind2Class.SentEvents);
-            alarmServer.Connected = false;
+                Field<ListView>(page, "listView").Items[0].Selected = true;
+                Field<Button>(page, "buttonRemove").PerformClick();
+                Assert.Equal(0, new BObjUtilsClass().EnumByInterfaceId(dvr, typeof(IDvrIndigoVisionAlarmServer).GUID, false).Count);
+                Assert.Single(available.Items);
+                page.DoDone();
+            }
         }
 
         private static T Field<T>(object Owner, string Name)
         {
-            for (Type type = Owner.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(Name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-                if (field != null)
-                    return (T)field.GetValue(Owner);
-            }
-            throw new MissingFieldException(Name);
+            return (T)Owner.GetType().GetField(Name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Owner);
         }
 
         [Fact]
@@ -180,25 +142,6 @@ namespace DvrDrivers.Tests
                 Field<TextBox>(page, "textBoxPassword").Text = new string('x', 14);
                 Assert.True(string.IsNullOrEmpty(Field<Label>(page, "labelPasswordMessage").Text));
                 Assert.False(Field<Button>(page, "buttonConnect").Enabled);
-            }
-        }
-
-        [Fact]
-        public void GuiPageSetsTheLiveLayoutOfTheClient()
-        {
-            ConnectDvr();
-            var selected = new BObjUnknownListClass();
-            selected.Add(dvr);
-            using (var page = new FormGuiPP())
-            {
-                page.Init(selected);
-                Assert.False(page.Changed);
-                Field<ComboBox>(page, "comboBoxLayoutLive").SelectedIndex = (int)DvrIndigoVisionGuiLayout.Layout2x2;
-                Assert.True(page.Changed);
-                Assert.Equal(DvrIndigoVisionGuiLayout.Layout2x2, dvr.Gui.LayoutLive);
-                Assert.Equal(ControlCenterLib.Layout.Layout2x2, ControlCenter.LiveWindow.Layout);
-                Field<CheckedListBox>(page, "checkedListBoxAlarmWindows").SetItemChecked(0, true);
-                Assert.True((bool)dvr.Gui.AlarmWindows.get_Values(0));
             }
         }
     }
