@@ -96,12 +96,12 @@ namespace DvrIndigoVision
                 }
                 automation = new AutomationClass();
                 gui.Init(automation);
-                SetState(BDvrState.Connected);
+                Dvr.State = BDvrState.Connected;
             }
             catch (Exception exception)
             {
                 automation = null;
-                SetState(BDvrState.Failed);
+                Dvr.State = BDvrState.Failed;
                 IndigoVisionEventLog.WriteEntry(exception.Message + "\r\n" + exception.StackTrace + "\r\n" + exception.InnerException,
                     System.Diagnostics.EventLogEntryType.Error);
             }
@@ -126,24 +126,7 @@ namespace DvrIndigoVision
             }
             automation = null;
             updateAvailableCamerasComplite = false;
-            SetState(BDvrState.Disabled);
-        }
-
-        /// <summary>
-        /// A real state change is told to the host as a state message with the matching entry of the
-        /// module's message list (the alarm-server page waits for it).
-        /// </summary>
-        private void SetState(BDvrState State)
-        {
-            if (Dvr.State != State)
-            {
-                Dvr.State = State;
-                BObjMessage msg = new BObjMessageClass();
-                msg.DateTime = DateTime.Now;
-                msg.Data = State;
-                msg.MessageInfo = (this as IBObjCnfg).GetMessageInfoList().GetItemFor(this, State);
-                new BObjUtilsClass().FireOnState(this, msg);
-            }
+            Dvr.State = BDvrState.Disabled;
         }
 
         /// <summary>
