@@ -11,10 +11,10 @@ namespace BDvrLib
     {
         Disabled = 0, BDvrStateDisable = 0, BDvrState_NULL = 0, dsDisabled = 0,
         /// <summary>Waiting for the link (connect requested).</summary>
-        Get = 1, BDvrStateConnect = 1, dsGet = 1,
+        Get = 1, dsGet = 1,
         Connected = 2, BDvrState_PROC = 2, BDvrState_ONLINE = 2, dsConnected = 2, bdsExist = 2,
         /// <summary>Link lost.</summary>
-        Disconnected = 3, BDvrState_DISCONNECT = 3, dsDisconnected = 3,
+        Disconnected = 3, BDvrState_DISCONNECT = 3, BDvrStateConnect = 3, dsDisconnected = 3,
         Reconnect = 4, BDvrState_RECONNECT = 4, dsReconnect = 4,
         Failed = 5, BDvrState_OFFLINE = 5, dsFailed = 5,
     }
@@ -174,14 +174,16 @@ namespace BDvrLib
         int Height { get; }
     }
 
-    /// <summary>The framework's archive state object (aggregated by DVR lists).</summary>
+    /// <summary>The framework's archive state object (aggregated by DVR lists, which answer what is supported).</summary>
     [Guid("5A1F0002-0000-4000-8000-000000000008")]
     public class BDvrArchiveClass : IBDvrArchive
     {
         private readonly BDvrCnfg.PropEnum speed = new BDvrCnfg.PropEnum();
+        private readonly object outer;
 
-        public BDvrArchiveClass()
+        public BDvrArchiveClass(object Outer)
         {
+            outer = Outer ?? this;
             speed.Add("1x", 1);
         }
 
@@ -189,7 +191,10 @@ namespace BDvrLib
         public BDvrArchiveMode Mode { get; set; }
         public IBObjPropEnum Speed { get { return speed; } }
         public BDvrArchiveState State { get; set; }
-        public bool IsSupported(BDvrArchiveSupported Supported) { return false; }
+        public bool IsSupported(BDvrArchiveSupported Supported)
+        {
+            return outer != this && outer is IBDvrArchive && (outer as IBDvrArchive).IsSupported(Supported);
+        }
         public bool NeedNewConnection { get { return false; } }
         public int Width { get { return 0; } }
         public int Height { get { return 0; } }
@@ -198,7 +203,7 @@ namespace BDvrLib
     [Guid("5A1F0002-0000-4000-8000-000000000009")]
     public interface IBDvrUtils
     {
-        /// <summary>The camera with that input among the children of Dvr (Available: also among its available cameras).</summary>
+        /// <summary>The camera with that input among the children of Dvr, or (Available) among its available cameras.</summary>
         BDvrCamera GetBDvrCameraByInput(object Dvr, int Input, bool Available);
         string GetBDvrStateDescription(BDvrState State);
     }
@@ -208,10 +213,9 @@ namespace BDvrLib
     {
         public BDvrCamera GetBDvrCameraByInput(object Dvr, int Input, bool Available)
         {
-            BDvrCamera found = Find((Dvr as IBObjChildren) == null ? null : (Dvr as IBObjChildren).Children, Input);
-            if (found == null && Available && Dvr is IBDvr)
-                found = Find((Dvr as IBDvr).AvailableCameras, Input);
-            return found;
+            if (Available)
+                return Find(Dvr is IBDvr ? (Dvr as IBDvr).AvailableCameras : null, Input);
+            return Find((Dvr as IBObjChildren) == null ? null : (Dvr as IBObjChildren).Children, Input);
         }
 
         public string GetBDvrStateDescription(BDvrState State)
