@@ -92,6 +92,17 @@ namespace DvrDrivers.Tests
             server.Connected = false;
         }
 
+        [Fact]
+        public void AlarmServerIsSavedAndLoaded()
+        {
+            var server = Add("Сервер тревог", s => { s.WriteStr("Name", "Hall"); s.WriteStr("nvrIpAddress", address); });
+            var storage = new BObjStorageClass();
+            (server as IBObjPersistStorage).Save(storage, false);
+            var loaded = (ClassAlarmServer)Add("Сервер тревог", s => { });
+            (loaded as IBObjPersistStorage).Load(storage, false, false);
+            Assert.Equal("Hall " + address, (loaded as IBObj).Name + " " + loaded.IpAddress);
+        }
+
         private static T Field<T>(object Owner, string Name)
         {
             return (T)Owner.GetType().GetField(Name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Owner);
