@@ -44,8 +44,8 @@ namespace DvrDomination
         private bool objectInspectorVisible = true;
         private bool eventLogVisible = true;
         /// <summary>
-        /// Thread that built the form. CloseLive compares against it to decide whether it can touch
-        /// the cells directly or must marshal the call.
+        /// Thread that built the form. OpenLive, CloseLive and OpenArchive compare against it to
+        /// decide whether they can touch the form directly or must marshal the call.
         /// </summary>
         private Thread startupThread;
         private System.Windows.Forms.Timer timerLive;
@@ -483,6 +483,13 @@ namespace DvrDomination
 
         public void OpenLive(IDvrDominationCamera Camera, bool AutoClose)
         {
+            // Shown from another thread the form hangs the windowing layer, so the call runs on the
+            // form's own thread and returns when it is done there.
+            if (this.startupThread != Thread.CurrentThread)
+            {
+                base.Invoke(new invokerOpenLive(this.OpenLive), new object[] { Camera, AutoClose });
+                return;
+            }
             // Setting live mode starts the auto-hide timer before the window is brought back.
             this.LiveMode = true;
             this.RestoreWindowState();
@@ -553,6 +560,12 @@ namespace DvrDomination
 
         public void OpenArchive(IDvrDominationCamera Camera)
         {
+            // Runs on the form's own thread, as OpenLive does.
+            if (this.startupThread != Thread.CurrentThread)
+            {
+                base.Invoke(new invokerCloseLive(this.OpenArchive), new object[] { Camera });
+                return;
+            }
             // Turning live mode off stops the timer, so the window is not auto-hidden while
             // recordings are shown.
             this.LiveMode = false;
@@ -712,5 +725,10 @@ namespace DvrDomination
         /// Signature matches OnCloseLiveDelegate for the BeginInvoke call in CloseLive.
         /// </summary>
         private delegate void invokerCloseLive(IDvrDominationCamera Camera);
+
+        /// <summary>
+        /// Signature matches OpenLive for the Invoke call in OpenLive.
+        /// </summary>
+        private delegate void invokerOpenLive(IDvrDominationCamera Camera, bool AutoClose);
     }
 }
