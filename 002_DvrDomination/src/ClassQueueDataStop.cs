@@ -10,8 +10,7 @@ namespace DvrDomination
 
     /// <summary>
     /// Queued request that opens a camera's archive and starts playback at a given time. Source
-    /// must be a camera that is both IDvrDominationCamera and IBDvrArchive and whose grandparent is
-    /// the list.
+    /// must be an IDvrDominationCamera whose grandparent is the list; the archive is the list's.
     /// </summary>
     internal class ClassQueueDataStop : ClassBObjQueueData
     {
@@ -29,7 +28,7 @@ namespace DvrDomination
         }
         private IBDvrArchive Archive
         {
-            get { return Source as IBDvrArchive; }
+            get { return DvrList as IBDvrArchive; }
         }
         private IBDvr Dvr
         {
