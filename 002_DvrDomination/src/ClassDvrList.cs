@@ -375,7 +375,7 @@ namespace DvrDomination
             // storage, and the file is deleted after saving. Example: lines "x=1" and "t=5" give
             // StayOnTop true and AutoCloseTime 5.
             string FilePath = Application.ExecutablePath;
-            FilePath = Path.GetDirectoryName(FilePath) + "\\" + "DominationPol";
+            FilePath = Path.Combine(Path.GetDirectoryName(FilePath), "DominationPol");
             // If the file exists.
             if (System.IO.File.Exists(FilePath))
             {
@@ -639,10 +639,11 @@ namespace DvrDomination
                 }
                 finally
                 {
-                    // The enumerated list is a COM object, so it is cleared and released in
+                    // The enumerated list is cleared, and released when it is a COM object, in
                     // finally even if the loop throws.
                     DvrList.Clear();
-                    Marshal.ReleaseComObject(DvrList);
+                    if (Marshal.IsComObject(DvrList))
+                        Marshal.ReleaseComObject(DvrList);
                     DvrList = null;
                 }
 
