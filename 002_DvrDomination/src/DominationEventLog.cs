@@ -10,12 +10,42 @@ namespace DvrDomination
         static int minMemoryValue = 10;
         static int logLevel = 0;
         static bool isInit = false;
+        static object syncRoot = new object();
 
         /// <summary>
-        /// This method has no body, so every WriteEntry call in the plug-in currently does nothing.
+        /// Appends the message to DominationLogs/year.month.day.log beside the executable. logLevel 0
+        /// writes every level, otherwise levels up to it (Error 1, Warning 2, Information 4). While
+        /// the drive has less than minMemoryValue megabytes free the oldest log is deleted, and the
+        /// message is dropped if that did not free enough. Failures are ignored.
         /// </summary>
         public static void WriteEntry(string Message, int messageLevel)
         {
+            if (logLevel != 0 && messageLevel > logLevel)
+                return;
+            try
+            {
+                string strDirectory = Path.Combine(exePath, "DominationLogs");
+                lock (syncRoot)
+                {
+                    if (!isInit)
+                    {
+                        Directory.CreateDirectory(strDirectory);
+                        isInit = true;
+                    }
+                    if (!isMemoryEnough(minMemoryValue))
+                    {
+                        ReleaseDiskSpace();
+                        if (!isMemoryEnough(minMemoryValue))
+                            return;
+                    }
+                    DateTime now = DateTime.Now;
+                    File.AppendAllText(Path.Combine(strDirectory, now.Year + "." + now.Month + "." + now.Day + ".log"),
+                        now.ToString("HH:mm:ss.fff") + " " + (System.Diagnostics.EventLogEntryType)messageLevel + ": " + Message + "\r\n");
+                }
+            }
+            catch (Exception)
+            {
+            }
         }
 
         public static void WriteEntry(string Message, System.Diagnostics.EventLogEntryType Type)
@@ -34,11 +64,11 @@ namespace DvrDomination
             int min = 0;
             int minMonth = 0;
             int minDay = 0;
-            string strDirectory = exePath + "\\DominationLogs\\";
+            string strDirectory = Path.Combine(exePath, "DominationLogs");
             string[] arrFiles = Directory.GetFiles(strDirectory);
             for (int i = 0, c = arrFiles.Length; i < c; i++)
             {
-                int slashPos = arrFiles[i].LastIndexOf(@"\");
+                int slashPos = arrFiles[i].LastIndexOf(Path.DirectorySeparatorChar);
                 int logPos = arrFiles[i].LastIndexOf(".log");
                 if ((slashPos != -1) && (logPos != -1))
                 {
@@ -91,11 +121,11 @@ namespace DvrDomination
             if ((isFirst) || (arrFiles.Length > 1))
             {
                 string fileName = min.ToString() + "." + minMonth.ToString() + "." + minDay.ToString() + ".log";
-                if (File.Exists(strDirectory + fileName))
+                if (File.Exists(Path.Combine(strDirectory, fileName)))
                 {
                     try
                     {
-                        File.Delete(strDirectory + fileName);
+                        File.Delete(Path.Combine(strDirectory, fileName));
                     }
                     catch (Exception)
                     {
@@ -105,13 +135,13 @@ namespace DvrDomination
         }
         /// <summary>
         /// Checks the free space on the executable's drive against a limit in megabytes; for
-        /// example, 10 gives 10,485,760 bytes. The drive is taken as the first three characters of
-        /// the path, such as "C:\", so a network path never matches and the result is false.
+        /// example, 10 gives 10,485,760 bytes. The drive is taken as the root of the path, such as
+        /// "C:\" or "/", so a network path never matches and the result is false.
         /// </summary>
         private static bool isMemoryEnough(int minMemoryValue)
         {
             long safyMem = minMemoryValue * 1024L * 1024L;
-            string exeDrive = exePath.Substring(0, 3);
+            string exeDrive = Path.GetPathRoot(exePath);
             DriveInfo[] allDrives = DriveInfo.GetDrives();
 
             foreach (DriveInfo d in allDrives)

@@ -12,9 +12,43 @@ namespace DvrIndigoVision
         private static int logLevel = 0;
 
         private static bool isInit = false;
-        
+
+        private static Object syncRoot = new Object();
+
+        /// <summary>
+        /// Appends the message to IndigoVisionLogs/year.month.day.log beside the executable.
+        /// logLevel 0 writes every level, otherwise levels up to it (see EventCode). While the drive
+        /// has less than minMemoryValue megabytes free the oldest log is deleted, and the message is
+        /// dropped if that did not free enough. Failures are ignored.
+        /// </summary>
         public static void WriteEntry(String Message, Int32 messageLevel)
         {
+            if (logLevel != 0 && messageLevel > logLevel)
+                return;
+            try
+            {
+                String directory = Path.Combine(exePath, "IndigoVisionLogs");
+                lock (syncRoot)
+                {
+                    if (!isInit)
+                    {
+                        Directory.CreateDirectory(directory);
+                        isInit = true;
+                    }
+                    if (!isMemoryEnough(minMemoryValue))
+                    {
+                        ReleaseDiskSpace();
+                        if (!isMemoryEnough(minMemoryValue))
+                            return;
+                    }
+                    DateTime now = DateTime.Now;
+                    File.AppendAllText(Path.Combine(directory, now.Year + "." + now.Month + "." + now.Day + ".log"),
+                        now.ToString("HH:mm:ss.fff") + " " + (System.Diagnostics.EventLogEntryType)messageLevel + ": " + Message + "\r\n");
+                }
+            }
+            catch (Exception)
+            {
+            }
         }
 
         public static void WriteEntry(String Message, System.Diagnostics.EventLogEntryType Type)
@@ -43,7 +77,7 @@ namespace DvrIndigoVision
             Int32 lessMonth = 0;
             Int32 lessDay = 0;
 
-            String[] allFiles = Directory.GetFiles(exePath + "\\IndigoVisionLogs\\");
+            String[] allFiles = Directory.GetFiles(Path.Combine(exePath, "IndigoVisionLogs"));
             Int32 startIndex;
             int endIndex;
 
@@ -53,11 +87,11 @@ namespace DvrIndigoVision
 
             foreach (String file in allFiles)
             {
-                startIndex = file.LastIndexOf("\\");
+                startIndex = file.LastIndexOf(Path.DirectorySeparatorChar);
                 endIndex = file.LastIndexOf(".log");
                 if (startIndex != -1 && endIndex != -1)
                 {
-                    // The text between the last backslash and ".log" is split on dots, so
+                    // The text between the last separator and ".log" is split on dots, so
                     // "2014.3.7.log" yields "2014", "3" and "7".
                     String[] dates = file.Substring(startIndex+1, endIndex - startIndex-1).Split('.');
                     tmpYear = -1;
@@ -110,13 +144,13 @@ namespace DvrIndigoVision
                 // The name is rebuilt from integers without padding, so it matches only files
                 // named that way; "2014.03.07.log" would be rebuilt as "2014.3.7.log".
                 String candidateFile = lessYear.ToString() + "." + lessMonth.ToString() + "." + lessDay.ToString() + ".log";
-                if (File.Exists(exePath + "\\IndigoVisionLogs\\" + candidateFile))
+                if (File.Exists(Path.Combine(exePath, "IndigoVisionLogs", candidateFile)))
                 {
                     // A failed delete, such as a file still open, is ignored and the file stays
                     // until a later call.
                     try
                     {
-                        File.Delete(exePath + "\\IndigoVisionLogs\\" + candidateFile);
+                        File.Delete(Path.Combine(exePath, "IndigoVisionLogs", candidateFile));
                     }
                     catch (Exception)
                     {
@@ -134,9 +168,8 @@ namespace DvrIndigoVision
             // Converts megabytes to bytes: 10 gives 10,485,760. The long literal keeps the product
             // out of Int32 arithmetic.
             long minMemoryValueB = minMemoryValue*1024L*1024L;
-            // The first three characters, such as "C:\", are compared with DriveInfo.Name for a
-            // lettered drive.
-            String driveNmae = exePath.Substring(0, 3);
+            // The root of the path, such as "C:\" or "/", is compared with DriveInfo.Name.
+            String driveNmae = Path.GetPathRoot(exePath);
             DriveInfo[] ds = DriveInfo.GetDrives();
             foreach (DriveInfo d in ds)
             {
