@@ -141,10 +141,16 @@ namespace ВидеоКлиент
 			Controls.AddRange(new Control[] { панельВидео, инспектор, log, панельПроигрывателя, panel_менюИТулбаров });
 		}
 
+		/// <summary>Logs in and opens the layout's view: the project's first saved view, else one real-time cell.</summary>
 		public override void start(string login, string password)
 		{
 			вошлиАнонимно = string.IsNullOrEmpty(login);
 			base.start(login, password);
+			ВидType вид = null;
+			foreach (ВидType сохранённый in рабочийПроект.GetViewList(вошлиАнонимно))
+				if (вид == null)
+					вид = сохранённый;
+			открытьВид(вид ?? new ВидType(string.Empty) { Panels = new[] { PanelConfiguration.OneToOne } });
 		}
 
 		protected override void создатьВнутреннийОбъекты()
@@ -167,7 +173,13 @@ namespace ВидеоКлиент
 		public void установитьВидимостьКнопкиЗакрытьПанелиСвойств(bool visible) => кнопкаЗакрытьПанельСвойств.Visible = visible;
 
 		#region Views
-		void IViewManager.открытьВиртуальныйВид(ВидType вид) => открытьВид(вид);
+		void IViewManager.открытьВиртуальныйВид(ВидType вид)
+		{
+			if (InvokeRequired)
+				Invoke(new Action<ВидType>(открытьВид), вид);
+			else
+				открытьВид(вид);
+		}
 
 		/// <summary>Opens a saved view of the working project by name; an unknown name changes nothing.</summary>
 		protected void сменаВида(string имя)
@@ -206,6 +218,9 @@ namespace ВидеоКлиент
 		/// <summary>Binds a camera of a known server or storage to the given cell, or to the first free one.</summary>
 		packetParser.ErrorCodes IViewManager.добавитьКамеруВВид(string host, int source, TVideoCell cell, bool изАрхива, NoArgsHandler готово)
 		{
+			if (InvokeRequired)
+				return (packetParser.ErrorCodes)Invoke(new Func<string, int, TVideoCell, bool, NoArgsHandler, packetParser.ErrorCodes>(
+					((IViewManager)this).добавитьКамеруВВид), host, source, cell, изАрхива, готово);
 			Сервер сервер = диспетчерСерверов?.найти(host, СостоянияСерверов.Конец) as Сервер;
 			if (сервер == null && диспетчерХранилищ?.Найти(host) == null)
 				return packetParser.ErrorCodes.InvalidHost;

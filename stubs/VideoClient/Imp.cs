@@ -341,7 +341,7 @@ namespace ВидеоКлиент.Imp
 		public delegate void ИзменилосьСостояниеСервераHandler(IНеподключённыйСервер сервер, СостоянияСерверов состояние, int действие);
 
 		/// <summary>Action codes passed with ИзменилосьСостояниеСервера.</summary>
-		public const int Создан = 0, Удалён = 1, НачатоСоединение = 4, Соединён = 5, СоединениеПотеряно = 6;
+		public const int Создан = 0, Удалён = 1, НачатоСоединение = 4, Соединён = 5, СоединениеПотеряно = 6, ПлеерПодключён = 8;
 
 		private static readonly TimeSpan ConnectLimit = TimeSpan.FromSeconds(3);
 		private readonly List<Сервер> сервера = new List<Сервер>();
@@ -385,21 +385,39 @@ namespace ВидеоКлиент.Imp
 			}
 			if (сервер.Подключён)
 				return сервер;
+			if (сервер.Состояние == СостоянияСерверов.Соединяемое)
+				return сервер;
 			сервер.Состояние = СостоянияСерверов.Соединяемое;
 			Сообщить(сервер, НачатоСоединение);
-			if (сервер.Соединиться(ConnectLimit))
-			{
-				сервер.Состояние = СостоянияСерверов.Подключённое;
-				Сообщить(сервер, Соединён);
-				сервер.OnСерверПодключён();
-			}
-			else
-			{
-				сервер.Состояние = СостоянияСерверов.Пустое;
-				// Reported from another thread after подключить has returned, as a connection thread would.
-				ThreadPool.QueueUserWorkItem(_ => Сообщить(сервер, СоединениеПотеряно));
-			}
+			// Connected on a connection thread after подключить has returned, as the client does.
+			ThreadPool.QueueUserWorkItem(_ => Соединить(сервер));
 			return сервер;
+		}
+
+		private void Соединить(Сервер сервер)
+		{
+			bool connected = сервер.Соединиться(ConnectLimit);
+			// The state changes under SyncRoot: a caller that looks the server up under it and
+			// subscribes to СерверПодключён there misses no connected event.
+			lock (SyncRoot)
+			{
+				bool known;
+				lock (сервера) known = сервера.Contains(сервер);
+				if (!known)
+				{
+					сервер.Разъединить();
+					return;
+				}
+				сервер.Состояние = connected ? СостоянияСерверов.Подключённое : СостоянияСерверов.Пустое;
+			}
+			if (!connected)
+			{
+				Сообщить(сервер, СоединениеПотеряно);
+				return;
+			}
+			Сообщить(сервер, Соединён);
+			сервер.OnСерверПодключён();
+			Сообщить(сервер, ПлеерПодключён);
 		}
 
 		public void удалитьСервер(IСерверВДиспетчере сервер) => удалить((Сервер)сервер);

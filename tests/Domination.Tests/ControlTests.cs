@@ -91,6 +91,7 @@ namespace Domination.Tests
 				shown.Control.start("operator", "");
 
 				IServer server = shown.Control.addServer2(shown.Server);
+				ShownControl.Pump(() => server.State == ConnectionState.Connected);
 
 				Assert.Equal(ConnectionState.Connected, server.State);
 				Assert.Contains(changes, c => c.Item2 == ServerAction.ConnectionComplete && c.Item1.State == ConnectionState.Connected && c.Item1.Server.port == shown.Server.port);
@@ -115,6 +116,7 @@ namespace Domination.Tests
 
 				Assert.True(shown.Control.addServer(closed));
 				Assert.False(shown.Control.addServer(new HOST { ip = "", port = 1 }));
+				ShownControl.Pump(() => Enumerate<ServerState>(shown.Control.Servers).Single().State == ConnectionState.Disconnected);
 
 				Assert.Equal(ConnectionState.Disconnected, Enumerate<ServerState>(shown.Control.Servers).Single().State);
 				Assert.Equal(ErrorCodes.ServerDisconnect, shown.Control.PTZCommandDispatcher.Home(closed, 1));
@@ -128,7 +130,8 @@ namespace Domination.Tests
 			using (var shown = new ShownControl())
 			{
 				shown.Control.start("operator", "");
-				shown.Control.addServer2(shown.Server);
+				IServer server = shown.Control.addServer2(shown.Server);
+				ShownControl.Pump(() => server.State == ConnectionState.Connected);
 				var сервер = (ВидеоКлиент.Imp.Сервер)shown.Control.ДиспетчерСерверов.найти(shown.Server.ToString(), ВидеоКлиент.Imp.СостоянияСерверов.Подключён);
 				var камера = new ВидеоКлиент.Imp.Видеовход(сервер, 1, "Door");
 				сервер.Видеоустройства.Add(камера);
@@ -160,8 +163,8 @@ namespace Domination.Tests
 			using (var shown = new ShownControl())
 			{
 				int changed = 0;
-				shown.Control.CurrentViewChanged += () => changed++;
 				shown.Control.start("operator", "");
+				shown.Control.CurrentViewChanged += () => changed++;
 
 				shown.Control.openVirtualView(new ViewType
 				{
