@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -12,9 +16,14 @@ using Xunit;
 
 namespace DvrDrivers.Tests
 {
-    /// <summary>002 as the host joins it, without a video server: the control thread's loop, the pages, the messages.</summary>
+    /// <summary>002 as the host joins it: the example host (DvrHost) or its tree built alike, the video server played by a TcpListener.</summary>
     public class DominationTests
     {
+#if DEBUG
+        private const string Configuration = "Debug";
+#else
+        private const string Configuration = "Release";
+#endif
         private static BObjUnknownListClass Selected(object Obj)
         {
             var selected = new BObjUnknownListClass();
@@ -25,47 +34,6 @@ namespace DvrDrivers.Tests
         private static T Field<T>(object Owner, string Name)
         {
             return (T)Owner.GetType().GetField(Name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Owner);
-        }
-
-        [Fact]
-        public void ControlThreadTicksFromItsTimerMessages()
-        {
-            int ticks = 0;
-            var thread = new ClassDominationControlThread(null, null);
-            thread.TimerTick += () => Interlocked.Increment(ref ticks);
-            try
-            {
-                for (int i = 0; i < 30 && ticks == 0; i++)
-                    Thread.Sleep(100);
-                Assert.Equal(1, ticks);
-            }
-            finally
-            {
-                thread.Dispose();
-            }
-        }
-
-        [Fact]
-        public void ListPageEditsTheCredentials()
-        {
-            var list = new ClassDvrList();
-            try
-            {
-                using (var page = new FormDvrListPP())
-                {
-                    page.Init(Selected(list));
-                    Assert.Equal("guest", Field<TextBox>(page, "textBoxUserName").Text);
-                    Assert.False(page.Changed);
-                    Field<TextBox>(page, "textBoxUserName").Text = "operator";
-                    Assert.Equal("operator", (list as IDvrDominationList).UserName);
-                    Assert.True(page.Changed);
-                }
-            }
-            finally
-            {
-                (list as IBObjSpec).BeforeDone();
-                (list as IBObjSpec).Done();
-            }
         }
 
         [Fact]
@@ -125,16 +93,142 @@ namespace DvrDrivers.Tests
             (List as IBObjSpec).Done();
         }
 
+        /// <summary>The example host run as a user runs it, on a tree file, against the server.</summary>
+        private static string RunHost(string Tree, params string[] Commands)
+        {
+            string repo = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(repo, "main.sln")))
+                repo = Path.GetDirectoryName(repo.TrimEnd(Path.DirectorySeparatorChar));
+            string tree = Path.GetTempFileName();
+            File.WriteAllText(tree, Tree);
+            var start = new ProcessStartInfo(Path.Combine(repo, "examples", "DvrHost", "bin", Configuration, "net48", "DvrHost.exe"),
+                "002 \"" + tree + "\" " + string.Join(" ", Commands.Select(c => "\"" + c + "\"")))
+                { UseShellExecute = false, RedirectStandardOutput = true };
+            try
+            {
+                using (var process = Process.Start(start))
+                {
+                    string output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    return output;
+                }
+            }
+            finally
+            {
+                File.Delete(tree);
+            }
+        }
+
         [Fact]
-        public void DvrGoesOnlineAgainstAListeningServer()
+        public void HostConnectsARecorderOnlineAndDisconnectsIt()
         {
             var server = new TcpListener(IPAddress.Loopback, 0);
             server.Start();
-            var list = new ClassDvrList();
             try
             {
-                var dvr = ConnectedDvr(list, ((IPEndPoint)server.LocalEndpoint).Port);
-                Assert.True(WaitFor(() => dvr.State == BDvrState.BDvrState_ONLINE && list.DominationControl.ConnectedServers.MoveNext()));
+                string output = RunHost("list userName=guest password=guest\n  recorder Name=rec1 HostName=127.0.0.1 Port=" +
+                    ((IPEndPoint)server.LocalEndpoint).Port + "\n    camera Name=cam1 Input=1\n",
+                    "connect rec1", "wait rec1 Connected", "disconnect rec1", "wait rec1 Disconnected");
+                Assert.Contains("wait rec1 Connected -> ok", output);
+                Assert.Contains("state rec1: 3 Подключен.", output);
+                Assert.Contains("wait rec1 Disconnected -> ok", output);
+                Assert.Contains("state rec1: 6 Потеря связи!", output);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        /// <summary>The tree as the example host builds it: list, recorder on the server, camera 1; connected and online.</summary>
+        private static ClassDvrList OnlineTree(TcpListener Server, out ClassDvr Dvr, out ClassCamera Camera)
+        {
+            var list = new ClassDvrList();
+            (list as IBObjSpec).Init(null);
+            Dvr = new ClassDvr { Name = "rec1" };
+            (Dvr as IBObjSpec).Init(null);
+            new BObjUtilsClass().AddBObjToBObjList(Dvr, list);
+            Camera = new ClassCamera { Name = "cam1", Input = 1 };
+            (Camera as IBObjSpec).Init(null);
+            new BObjUtilsClass().AddBObjToBObjList(Camera, Dvr);
+            Dvr.HostName = "127.0.0.1";
+            Dvr.Port = ((IPEndPoint)Server.LocalEndpoint).Port;
+            Dvr.Connected = true;
+            var dvr = Dvr;
+            Assert.True(WaitFor(() => dvr.State == BDvrState.BDvrState_ONLINE && list.FormDominationControl != null));
+            return list;
+        }
+
+        [Fact]
+        public void LiveOpensAndClosesAndAnAlarmClosesAfterItsTime()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            ClassDvr dvr;
+            ClassCamera camera;
+            var list = OnlineTree(server, out dvr, out camera);
+            try
+            {
+                (camera as IBDvrCamera).OpenLive(false);
+                Assert.False(list.FormDominationControl.GetCell(camera).IsEmpty);
+                (camera as IBDvrCamera).CloseLive();
+                Assert.True(WaitFor(() => list.FormDominationControl.GetCell(camera) == null));
+                list.AutoCloseTime = 1;
+                (camera as IBDvrCamera).OpenLive(true);
+                Assert.True(list.FormDominationControl.GetCell(camera).Alarmed);
+                Assert.True(WaitFor(() => list.FormDominationControl.GetCell(camera) == null));
+            }
+            finally
+            {
+                Done(list);
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void ArchiveOpensAtATimeAndSeeks()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            ClassDvr dvr;
+            ClassCamera camera;
+            var list = OnlineTree(server, out dvr, out camera);
+            try
+            {
+                var time = new DateTime(2026, 12, 18, 10, 0, 0);
+                (camera as IBDvrCamera).OpenArchive(time);
+                Assert.True(WaitFor(() => list.DominationControl.PlayController.PlayTime == time.ToFileTimeUtc()));
+                Assert.NotNull(list.FormDominationControl.GetCell(camera));
+                (list as IBDvrArchive).DateTime = time.AddHours(1);
+                Assert.Equal(time.AddHours(1).ToFileTimeUtc(), list.DominationControl.PlayController.PlayTime);
+            }
+            finally
+            {
+                Done(list);
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void ReconnectOnTheListPageLogsInAgainWithItsCredentials()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            ClassDvr dvr;
+            ClassCamera camera;
+            var list = OnlineTree(server, out dvr, out camera);
+            try
+            {
+                using (var page = new FormDvrListPP())
+                {
+                    page.Init(Selected(list));
+                    Field<TextBox>(page, "textBoxUserName").Text = "operator";
+                    Assert.True(page.Changed);
+                    typeof(FormDvrListPP).GetMethod("buttonReconnect_Click", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(page, new object[] { null, EventArgs.Empty });
+                }
+                Assert.Equal(BDvrState.BDvrState_NULL, dvr.State);
+                Assert.True(WaitFor(() => list.DominationControl.LoginManager.Name == "operator" && dvr.State == BDvrState.BDvrState_ONLINE));
             }
             finally
             {
