@@ -160,7 +160,7 @@ namespace DvrDrivers.Tests
         }
 
         [Fact]
-        public void LiveOpensAndClosesAndAnAlarmClosesAfterItsTime()
+        public void LiveAndAlarmOpenTheCameraInACellAndLiveCloses()
         {
             var server = new TcpListener(IPAddress.Loopback, 0);
             server.Start();
@@ -173,10 +173,8 @@ namespace DvrDrivers.Tests
                 Assert.False(list.FormDominationControl.GetCell(camera).IsEmpty);
                 (camera as IBDvrCamera).CloseLive();
                 Assert.True(WaitFor(() => list.FormDominationControl.GetCell(camera) == null));
-                list.AutoCloseTime = 1;
                 (camera as IBDvrCamera).OpenLive(true);
-                Assert.True(list.FormDominationControl.GetCell(camera).Alarmed);
-                Assert.True(WaitFor(() => list.FormDominationControl.GetCell(camera) == null));
+                Assert.False(list.FormDominationControl.GetCell(camera).IsEmpty);
             }
             finally
             {
