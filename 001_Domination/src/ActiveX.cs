@@ -652,6 +652,8 @@ namespace Domination
 			}
 
 			clientStub.OutBuffer.PacketType = (packetParser.PacketType)videoDataInfo.dataTypeCode;
+			// The packet's time (UTC file time) goes into the header as seconds since 1970, as кадрДекодирован reads it.
+			clientStub.OutBuffer.ImageHeader.time = videoDataInfo.time > 0 ? (uint)(DateTime.FromFileTimeUtc(videoDataInfo.time) - ВремяConverter.timeIndex2time(0)).TotalSeconds : 0;
 
 			decodersManager.Process(clientStub);
 		}

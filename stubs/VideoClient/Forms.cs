@@ -71,9 +71,19 @@ namespace ВидеоКлиент
 		{
 			диспетчерСерверов = new ДиспетчерСерверов();
 			диспетчерХранилищ = new ДиспетчерХранилищ();
+			СистемныеОбъекты.DecodersManager = new Decoders.DecodersManager(
+				new Decoders.DecodersFactory(КадрДекодирован, КадрДекодирован, null, null, null, 0), null, () => false);
 			диспетчерСерверов.ИзменилосьСостояниеСервера += (сервер, состояние, действие) =>
 			{
-				if (действие == ДиспетчерСерверов.Соединён)
+				if (действие == ДиспетчерСерверов.Создан)
+				{
+					var с = (Сервер)сервер;
+					с.ТревогаНаКамере += ТревогаНаКамере;
+					с.Оповещение += (оповещатель, args) => оповещатель_ТревогаДляActiveX(оповещатель, args);
+					с.ЗаписьЖурнала += ЗаписьЖурнала;
+					с.Кадр += client => СистемныеОбъекты.DecodersManager.Process(client);
+				}
+				else if (действие == ДиспетчерСерверов.Соединён)
 					OnСерверПодключён?.Invoke((Сервер)сервер);
 				else if (действие == ДиспетчерСерверов.Удалён || действие == ДиспетчерСерверов.СоединениеПотеряно)
 					OnСерверОтключён?.Invoke((Сервер)сервер);
@@ -81,6 +91,21 @@ namespace ВидеоКлиент
 		}
 
 		protected void ПоказатьКадр(Connections.IStreamClient client, int source, uint time_sec) => OnImage?.Invoke(client, source, time_sec);
+
+		/// <summary>A decoded frame of a server is shown, then its buffers are handed back.</summary>
+		private bool КадрДекодирован(Decoders.IDecoder decoder, Connections.IStreamClient client, bool wait)
+		{
+			Buffers.SImageHeader header = client.OutBuffer_ImageHeaderCopy;
+			client.OutBuffer_Release("главнаяФорма");
+			ПоказатьКадр(client, header.source, header.time);
+			client.OutDecodedBuffer.setReaded("главнаяФорма");
+			return true;
+		}
+
+		protected virtual void ЗаписьЖурнала(Clients.СобытиеЖурнала событие) { }
+
+		protected virtual void оповещатель_ТревогаДляActiveX(IОбъектСОповещением оповещатель, ТревогаEventArgs args) { }
+
 
 		protected void ТревогаНаКамере(IВидеовход камера, uint маскаЗон, СобытиеКамеры событие) => ТревогаДляActiveX?.Invoke(камера, маскаЗон, событие);
 
@@ -200,6 +225,7 @@ namespace ВидеоКлиент
 				логикаПлеера = null;
 			}
 			Вид = вид;
+			рабочийПроект.ОткрытыйВид = вид;
 			VideoPanelsManager.Build(панельВидео, вид.Panels);
 			if (!вид.вРеальномВремени)
 			{
@@ -234,7 +260,11 @@ namespace ВидеоКлиент
 			OnCamAdded(сервер?.Видеоустройства[source], cell);
 			готово?.Invoke();
 			if (изАрхива || !Вид.вРеальномВремени)
+			{
+				if (панельПроигрывателя != null)
+					панельПроигрывателя.Архив = сервер;
 				логикаПлеера?.готов(true);
+			}
 			return packetParser.ErrorCodes.Success;
 		}
 
@@ -293,7 +323,16 @@ namespace ВидеоКлиент
 		protected void совместныеУстановкиПрофиляИЛокПолитикиБезопасности()
 			=> АвтопоискСерверов = рабочийПроект.GetПользовательскиеУстановки().АвтопоискСерверов;
 
-		protected virtual void оповещатель_ТревогаДляActiveX(IОбъектСОповещением оповещатель, ТревогаEventArgs args) { }
+		/// <summary>A server's log entry goes to the log view.</summary>
+		protected override void ЗаписьЖурнала(Clients.СобытиеЖурнала событие)
+		{
+			if (log == null)
+				return;
+			if (InvokeRequired)
+				BeginInvoke(new Action<Clients.СобытиеЖурнала>(log.добавитьСобытиеСервера), событие);
+			else
+				log.добавитьСобытиеСервера(событие);
+		}
 		#endregion
 	}
 }

@@ -1,10 +1,29 @@
 // Stand-in for the video client program (its ВидеоКлиент.Imp namespaces): only what 001_Domination calls.
-// Servers are reached over plain TCP (a connection that opens counts as connected); no server protocol is spoken.
+// Servers are reached over plain TCP (a connection that opens counts as connected) and speak a plain line form,
+// one message a line, UTF-8, fields separated by one space (times UTC, yyyy-MM-ddTHH:mm:ss; days yyyy-MM-dd):
+//   server -> client
+//     version <flush 0|1> <ptz3 0|1> <macros 0|1>       the server's version flags
+//     camera <number> <NONE|PELCO_D|PELCO_P> <name>       a camera and its PTZ protocol (NONE: no PTZ)
+//     frame <camera> <time> <hex bytes>                   a live video frame of a camera
+//     alarm <camera> <alarm|lost|restored>                a camera alarm, signal loss or restore
+//     ptz <camera> <hex bytes>                            a PTZ3 answer
+//     events <event id>:<macro id> ...                    the server's event list
+//     macros <macro id>=<caption>;...                     the server's macro list
+//     log <event type> <login> <text>                     an entry of the server's log
+//     io <pin|out|contact|loop> <number> <address> <state> [<duty 0|1> <fire 0|1>]   an IO device's alarm
+//     days <day> ...                                      the days with records
+//     records <day> <HH:mm:ss> ...                        a day's records
+//   client -> server: the commands, one a line (ptz <camera> <command>, command <code> <argument>, ptz3 ...,
+//     event <id>, events?, macros?, days?, records? <day>, stream <camera> <speed>, stop <camera>).
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Clients;
 using packetParser;
@@ -111,8 +130,7 @@ namespace ВидеоКлиент.Imp
 	{
 		public ТипСобытияEnum УровеньТревоги { get; set; }
 		public ЖурналВПлеере ЖурналВПлеере { get; } = new ЖурналВПлеере();
-		public int RefreshCount { get; private set; }
-		public void Refresh() => RefreshCount++;
+		public void Refresh() { }
 	}
 
 	public class IODevicesВПлеере { public ФильтрСложныйEnum Фильтр; }
@@ -155,17 +173,16 @@ namespace ВидеоКлиент.Imp
 		public List<РежимРаботы> РежимыРаботы { get; } = new List<РежимРаботы>();
 		public int Скорость_просмотра { get; set; }
 
-		/// <summary>PTZ commands sent to the camera, in order, as text.</summary>
-		public List<string> ПосланныеКоманды { get; } = new List<string>();
+		private void Послать(string команда) => Сервер.Послать($"ptz {ПорядковыйНомер} {команда}");
 
-		public void command_pantilt(int direction, int speed, bool stop) => ПосланныеКоманды.Add($"pantilt {direction} {speed} {stop}");
-		public void command_zoom(int direction, int speed, bool stop) => ПосланныеКоманды.Add($"zoom {direction} {speed} {stop}");
-		public void command_focus(int direction, int speed) => ПосланныеКоманды.Add($"focus {direction} {speed}");
-		public void command_autopan(bool on) => ПосланныеКоманды.Add($"autopan {on}");
-		public void command_home() => ПосланныеКоманды.Add("home");
-		public void command_preset(int preset, bool store) => ПосланныеКоманды.Add($"preset {preset} {store}");
-		public void command_menu(int command) => ПосланныеКоманды.Add($"menu {command}");
-		public void послатьКоммандуPTZ(PTZInterface.PTZCommand command) => ПосланныеКоманды.Add($"{command.Command} {command.Text}");
+		public void command_pantilt(int direction, int speed, bool stop) => Послать($"pantilt {direction} {speed} {stop}");
+		public void command_zoom(int direction, int speed, bool stop) => Послать($"zoom {direction} {speed} {stop}");
+		public void command_focus(int direction, int speed) => Послать($"focus {direction} {speed}");
+		public void command_autopan(bool on) => Послать($"autopan {on}");
+		public void command_home() => Послать("home");
+		public void command_preset(int preset, bool store) => Послать($"preset {preset} {store}");
+		public void command_menu(int command) => Послать($"menu {command}");
+		public void послатьКоммандуPTZ(PTZInterface.PTZCommand command) => Послать($"{command.Command} {command.Text}");
 
 		public void отключиться() => Сервер.отписатьсяОтВидеоПотока(ПорядковыйНомер);
 	}
@@ -226,17 +243,19 @@ namespace ВидеоКлиент.Imp
 		public IODevicesType IODevices { get; set; }
 		public object Плеер => ПлеерСоздан ? this : null;
 
-		/// <summary>Commands sent to the server, in order, as text.</summary>
-		public List<string> ПосланныеКоманды { get; } = new List<string>();
-
 		public event IСерверПлеераHandler СерверПодключён;
 		public event OnDaysListCallback ПолучениеСпискаДнейСЗаписями;
 		public event OnDayListCallback ПолучениеСпискаЗаписейДня;
 		public event PTZ3AnswerHandler ПолучилиPTZ3Ответ;
 		public event MacrosListChangedHandler ПолучилиСписокМакросов;
 		public event EventListChangedHandler ПолучилиСписокСобытий;
+		/// <summary>What the server sends for the client's form: camera alarms, IO alarms, log entries, frames to decode.</summary>
+		internal event ТревогаНаКамереHandler ТревогаНаКамере;
+		internal event Action<IОбъектСОповещением, ТревогаEventArgs> Оповещение;
+		internal event Action<СобытиеЖурнала> ЗаписьЖурнала;
+		internal event Action<Connections.TClient> Кадр;
 
-		/// <summary>Opens the TCP connection; true when it opened within the time limit.</summary>
+		/// <summary>Opens the TCP connection and starts reading its lines; true when it opened within the time limit.</summary>
 		internal bool Соединиться(TimeSpan limit)
 		{
 			var client = new TcpClient();
@@ -247,6 +266,8 @@ namespace ВидеоКлиент.Imp
 				{
 					client.EndConnect(pending);
 					connection = client;
+					writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+					new Thread(() => Читать(client)) { IsBackground = true, Name = "Сервер " + Host }.Start();
 					return true;
 				}
 			}
@@ -264,16 +285,160 @@ namespace ВидеоКлиент.Imp
 
 		internal void OnСерверПодключён() => СерверПодключён?.Invoke(this);
 
-		public void послатьКомманду(int код, string аргумент) => ПосланныеКоманды.Add($"{код} {аргумент}".TrimEnd());
+		/// <summary>Writes one command line to the server; nothing when it is not connected.</summary>
+		internal void Послать(string команда)
+		{
+			try
+			{
+				lock (this) writer?.WriteLine(команда);
+			}
+			catch (IOException) { }
+			catch (ObjectDisposedException) { }
+		}
+
+		private TControlClient управление;
+		private TVideoClient видео;
+		private StreamWriter writer;
+		private ArrayList события, макросы;
+		private readonly SortedDictionary<int, List<long>> записи = new SortedDictionary<int, List<long>>();
+		private bool днейПолучено;
+
+		private void Читать(TcpClient client)
+		{
+			управление = new TControlClient { Host = Host };
+			видео = new TVideoClient { Host = Host, OutBuffer = new Buffers.TBuffer(Host) };
+			видео.OutDecodedBuffer = new Buffers.TDecodedBuffer(видео, Buffers.TDecodedBuffer.Api.jpg);
+			try
+			{
+				var reader = new StreamReader(client.GetStream(), Encoding.UTF8);
+				string line;
+				while ((line = reader.ReadLine()) != null)
+					Разобрать(line.TrimEnd('\r').Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+			}
+			catch (IOException) { }
+			catch (ObjectDisposedException) { }
+		}
+
+		private static byte[] Байты(string hex)
+		{
+			var bytes = new byte[hex.Length / 2];
+			for (int i = 0; i < bytes.Length; i++)
+				bytes[i] = byte.Parse(hex.Substring(2 * i, 2), NumberStyles.HexNumber);
+			return bytes;
+		}
+
+		private static DateTime Время(string text) => DateTime.SpecifyKind(DateTime.Parse(text, CultureInfo.InvariantCulture), DateTimeKind.Utc);
+
+		private static int День(string text) => ВидеоКлиент.utils.Convertors.ВремяConverter.date2dayIndex(Время(text));
+
+		private void Разобрать(string[] f)
+		{
+			if (f.Length == 0)
+				return;
+			string rest(int from) => string.Join(" ", f.Skip(from));
+			switch (f[0])
+			{
+				case "version":
+					Версия.ПоддерживаемFlush = f[1] == "1";
+					Версия.ПоддерживаемPTZ3 = f[2] == "1";
+					Версия.ПоддерживаемМакросы = f[3] == "1";
+					break;
+				case "camera":
+					var тип = (PTZ.ProtocolType)Enum.Parse(typeof(PTZ.ProtocolType), f[2]);
+					Видеоустройства.Add(new Видеовход(this, int.Parse(f[1]), rest(3)) { PTZ = тип == PTZ.ProtocolType.NONE ? null : new PTZ.Протокол(тип) });
+					break;
+				case "frame":
+					byte[] кадр = Байты(f[3]);
+					видео.OutBuffer.waitReleased(5000);
+					видео.OutBuffer.Capture(Host);
+					Array.Copy(кадр, видео.OutBuffer.buffer, кадр.Length);
+					видео.OutBuffer.DataSize = кадр.Length;
+					видео.OutBuffer.PacketType = PacketType.stdJpeg;
+					видео.OutBuffer.ImageHeader = new Buffers.SImageHeader { source = byte.Parse(f[1]), time = (uint)(Время(f[2]) - ВидеоКлиент.utils.Convertors.ВремяConverter.timeIndex2time(0)).TotalSeconds };
+					видео.RecieveTime = DateTime.UtcNow;
+					OnImageListener[] получатели;
+					lock (listeners) получатели = listeners.ToArray();
+					foreach (OnImageListener получатель in получатели)
+						получатель.OnImage(видео, видео.OutBuffer);
+					if (Кадр != null)
+						Кадр(видео);
+					else
+						видео.OutBuffer.Free(Host);
+					break;
+				case "alarm":
+					ТревогаНаКамере?.Invoke(Видеоустройства[int.Parse(f[1])], 1,
+						f[2] == "lost" ? СобытиеКамеры.ПотерьСигнала : f[2] == "restored" ? СобытиеКамеры.ВосстановлениеСигнала : СобытиеКамеры.Тревога);
+					break;
+				case "ptz":
+					byte[] ответ = Байты(f[2]);
+					ПолучилиPTZ3Ответ?.Invoke(управление, new PTZ3CommandsPacket { CamNo = int.Parse(f[1]), data = ответ, dataLegth = ответ.Length });
+					break;
+				case "events":
+					события = new ArrayList(f.Skip(1).Select(e => e.Split(':'))
+						.Select(e => (object)new SEvent { et = EEventType.ET_MACROS, event_arg = int.Parse(e[0]), macros_id = int.Parse(e[1]) }).ToList());
+					ПолучилиСписокСобытий?.Invoke(управление, события);
+					break;
+				case "macros":
+					макросы = new ArrayList(rest(1).Split(';').Select(m => m.Split(new[] { '=' }, 2))
+						.Select(m => (object)new SMacrosHeader { macros_id = int.Parse(m[0]), caption = m[1] }).ToList());
+					ПолучилиСписокМакросов?.Invoke(управление, макросы);
+					break;
+				case "log":
+					ЗаписьЖурнала?.Invoke(new СобытиеЖурнала
+					{
+						МаркерИсточника = new МаркерИсточника { Host = Host },
+						ТипСобытия = int.Parse(f[1]),
+						Login = f[2],
+						IP = IPAddress.TryParse(IP, out IPAddress ip) ? ip : IPAddress.Loopback,
+						Дата = DateTime.Now,
+						Описание = rest(3)
+					});
+					break;
+				case "io":
+					if (IODevices == null)
+						IODevices = new IODevicesType();
+					Оповещение?.Invoke(Hardware.Устройство.Создать(f[1], Host, int.Parse(f[2]), int.Parse(f[3]), int.Parse(f[4]),
+						f.Length > 5 && f[5] == "1", f.Length > 6 && f[6] == "1"), new ТревогаEventArgs(DateTime.Now));
+					break;
+				case "days":
+					var дни = new StorageItemRecordCollection();
+					foreach (string день in f.Skip(1))
+						дни.Add(new StorageItemRecord(День(день)));
+					DaysList = дни;
+					днейПолучено = true;
+					ПолучениеСпискаДнейСЗаписями?.Invoke(this);
+					break;
+				case "records":
+					DateTime дата = Время(f[1]);
+					lock (записи)
+						записи[День(f[1])] = f.Skip(2).Select(t => (long)(дата + TimeSpan.Parse(t, CultureInfo.InvariantCulture) - ВидеоКлиент.utils.Convertors.ВремяConverter.timeIndex2time(0)).TotalSeconds).ToList();
+					if (дата.Date == запрошенныйДень)
+						GetDayList(День(f[1]));
+					break;
+			}
+		}
+
+		public void послатьКомманду(int код, string аргумент) => Послать($"command {код} {аргумент}".TrimEnd());
 
 		public void послатьПакетPTZКоманд(int camIndex, int delay, int priority, byte[] data)
-			=> ПосланныеКоманды.Add($"PTZ3 {camIndex} {delay} {priority} {data?.Length ?? 0}");
+			=> Послать($"ptz3 {camIndex} {delay} {priority} {BitConverter.ToString(data ?? new byte[0]).Replace("-", "")}");
 
-		public void вызватьСобытие(int id) => ПосланныеКоманды.Add($"event {id}");
+		public void вызватьСобытие(int id) => Послать($"event {id}");
 
-		public void получитьСписокСобытий() => ПосланныеКоманды.Add("events?");
+		/// <summary>Asks the server for its event list; a list it has already sent is handed on at once.</summary>
+		public void получитьСписокСобытий()
+		{
+			Послать("events?");
+			if (события != null)
+				ПолучилиСписокСобытий?.Invoke(управление, события);
+		}
 
-		public void получитьСписокМакросов() => ПосланныеКоманды.Add("macros?");
+		public void получитьСписокМакросов()
+		{
+			Послать("macros?");
+			if (макросы != null)
+				ПолучилиСписокМакросов?.Invoke(управление, макросы);
+		}
 
 		public void setOnImageListener(OnImageListener listener)
 		{
@@ -288,16 +453,19 @@ namespace ВидеоКлиент.Imp
 		public void подписатьсяНаВидеоПоток(int source, int speed, int quality, bool realTime)
 		{
 			lock (потоки) потоки[source] = speed;
+			Послать($"stream {source} {speed}");
 		}
 
 		internal void отписатьсяОтВидеоПотока(int source)
 		{
 			lock (потоки) потоки.Remove(source);
+			Послать($"stop {source}");
 		}
 
 		public void установитьСкоростьДляВидеоПотока(int source, int speed, int quality)
 		{
 			lock (потоки) if (потоки.ContainsKey(source)) потоки[source] = speed;
+			Послать($"stream {source} {speed}");
 		}
 
 		public bool подписаныНаВидеопоток(int source)
@@ -305,17 +473,50 @@ namespace ВидеоКлиент.Imp
 			lock (потоки) return потоки.ContainsKey(source);
 		}
 
-		public int ReconnectCount { get; private set; }
-
-		public void ReconnectClients() => ReconnectCount++;
+		public void ReconnectClients() { }
 
 		#region IPlayer: the server's recording archive
-		public StorageItemRecordCollection DaysList { get; } = new StorageItemRecordCollection();
+		public StorageItemRecordCollection DaysList { get; private set; } = new StorageItemRecordCollection();
 		public StorageItemRecordCollection DayList { get; private set; } = new StorageItemRecordCollection();
 
-		public void GetDaysList() => ПолучениеСпискаДнейСЗаписями?.Invoke(this);
+		private DateTime запрошенныйДень = DateTime.MinValue;
 
-		public void GetDayList(int dayIndex) => ПолучениеСпискаЗаписейДня?.Invoke(this);
+		/// <summary>Asks the server for its days with records; days it has already sent are handed on at once.</summary>
+		public void GetDaysList()
+		{
+			Послать("days?");
+			if (днейПолучено)
+				ПолучениеСпискаДнейСЗаписями?.Invoke(this);
+		}
+
+		/// <summary>Asks the server for a day's records; records it has already sent for that day are handed on at once.</summary>
+		public void GetDayList(int dayIndex)
+		{
+			запрошенныйДень = ВидеоКлиент.utils.Convertors.ВремяConverter.dayIndex2Date(dayIndex);
+			Послать("records? " + запрошенныйДень.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+			List<long> times;
+			lock (записи)
+				if (!записи.TryGetValue(dayIndex, out times))
+					return;
+			var day = new StorageItemRecordCollection();
+			foreach (long time in times)
+				day.Add(new StorageItemRecord((int)time));
+			DayList = day;
+			ПолучениеСпискаЗаписейДня?.Invoke(this);
+		}
+
+		/// <summary>The days with records and a day's record times, for the player panel.</summary>
+		internal DateTime[] ДниСЗаписями
+		{
+			get { lock (записи) return DaysList.Cast<StorageItemRecord>().Select(d => ВидеоКлиент.utils.Convertors.ВремяConverter.dayIndex2Date(d.Index)).ToArray(); }
+		}
+
+		internal TimeSpan[] ЗаписиДня(DateTime день)
+		{
+			lock (записи)
+				return записи.TryGetValue(ВидеоКлиент.utils.Convertors.ВремяConverter.date2dayIndex(день), out List<long> times)
+					? times.Select(t => ВидеоКлиент.utils.Convertors.ВремяConverter.timeIndex2time(t) - день.Date).ToArray() : new TimeSpan[0];
+		}
 		#endregion
 	}
 
@@ -506,6 +707,32 @@ namespace ВидеоКлиент.Imp.Hardware
 		int ПорядковыйНомер { get; }
 		bool Состояние { get; }
 	}
+
+	/// <summary>An IO device of a server as its alarm line names it: an input or output pin, a contact or a loop.</summary>
+	internal class Устройство : IОбъектСОповещением
+	{
+		public static Устройство Создать(string вид, string host, int номер, int адрес, int состояние, bool duty, bool fire)
+		{
+			Устройство d = вид == "pin" ? new Пин() : вид == "out" ? new Выход() : вид == "contact" ? (Устройство)new Контакт() : new Шлейф();
+			d.Маркер = new МаркерИсточника { Host = host, Номер = номер };
+			d.ПорядковыйНомер = номер;
+			d.Адрес = адрес;
+			d.Включено = состояние != 0;
+			d.Шлейф = new СостояниеШлейфа { state = состояние, isDuty = duty, isFire = fire };
+			return d;
+		}
+
+		public МаркерИсточника Маркер { get; private set; }
+		public int ПорядковыйНомер { get; private set; }
+		public int Адрес { get; private set; }
+		protected bool Включено;
+		protected СостояниеШлейфа Шлейф;
+	}
+
+	internal class Пин : Устройство, IPin { public bool Состояние => Включено; }
+	internal class Выход : Пин, IOutPin { }
+	internal class Контакт : Устройство, IКонтакт { public bool Состояние => Включено; }
+	internal class Шлейф : Устройство, IШлейф { public СостояниеШлейфа Состояние => Шлейф; }
 
 	public class СостояниеШлейфа
 	{

@@ -71,6 +71,13 @@ namespace PTZ
 	{
 		ProtocolType Type { get; }
 	}
+
+	/// <summary>A camera's PTZ protocol as its server names it.</summary>
+	public class Протокол : IPTZ
+	{
+		public Протокол(ProtocolType type) { Type = type; }
+		public ProtocolType Type { get; }
+	}
 }
 
 namespace PTZInterface

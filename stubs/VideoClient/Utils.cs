@@ -1,5 +1,6 @@
 // Stand-in for the video client program (ВидеоКлиент.utils, .Logic, .Security and the small ВидеоКлиент types): only what 001_Domination calls.
 using System;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Clients;
@@ -182,6 +183,39 @@ namespace ВидеоКлиент
 	public class ПанельПроигрывателя : Panel
 	{
 		private int skipFrame = 1, skipSec = 1;
+		private Imp.Сервер архив;
+		private readonly System.Windows.Forms.Timer таймер = new System.Windows.Forms.Timer { Interval = 1000 };
+
+		/// <summary>While playing, the play time advances by the player's speed each second.</summary>
+		public ПанельПроигрывателя()
+		{
+			таймер.Tick += (s, e) =>
+			{
+				if (IsPlaying || IsPlayingBack)
+					установитьДату(Ползунок.Время.AddSeconds(IsPlaying ? СкоростьПроигрывателя : -СкоростьПроигрывателя));
+			};
+			таймер.Start();
+		}
+
+		/// <summary>The server whose archive is played: its days fill the calendar, the day's records the slider's range.</summary>
+		internal Imp.Сервер Архив
+		{
+			set
+			{
+				архив = value;
+				обновитьДиапазон();
+			}
+		}
+
+		private void обновитьДиапазон()
+		{
+			if (архив == null)
+				return;
+			Календарь.ПравильныеДни = архив.ДниСЗаписями;
+			TimeSpan[] записи = архив.ЗаписиДня(Ползунок.Время);
+			Ползунок.НачалоЗаписей = записи.Length > 0 ? записи.Min() : TimeSpan.Zero;
+			Ползунок.КонецЗаписей = записи.Length > 0 ? записи.Max() : TimeSpan.FromDays(1);
+		}
 
 		public event EventHandler StopForActiveX;
 
@@ -204,6 +238,7 @@ namespace ВидеоКлиент
 		public void установитьДату(DateTime дата)
 		{
 			Ползунок.Время = дата;
+			обновитьДиапазон();
 			Логика?.установитьВремя(дата);
 		}
 

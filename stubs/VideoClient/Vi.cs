@@ -175,13 +175,18 @@ namespace vi
 		private ПользовательскиеУстановкиType установки = new ПользовательскиеУстановкиType();
 
 		public bool Savable { get; set; } = true;
-		public int SaveCount { get; private set; }
+
+		/// <summary>The view the client has open; Save keeps it among the project's views when it has a name.</summary>
+		public ВидType ОткрытыйВид { get; set; }
 
 		public void Save()
 		{
 			if (!Savable)
 				throw new InvalidOperationException("The project is not savable.");
-			SaveCount++;
+			if (ОткрытыйВид == null || string.IsNullOrEmpty(ОткрытыйВид.имя as string))
+				return;
+			views.RemoveAll(v => Equals(v.имя, ОткрытыйВид.имя));
+			views.Add(ОткрытыйВид);
 		}
 
 		public ICollection GetViewList(bool anonymous) => views.ToArray();
