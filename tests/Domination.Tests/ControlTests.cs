@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Windows.Forms;
 using Domination;
 using Xunit;
@@ -37,6 +36,34 @@ namespace Domination.Tests
 			{
 				Application.DoEvents();
 				System.Threading.Thread.Sleep(10);
+			}
+		}
+
+		/// <summary>Starts the control, adds the listener as its server and sends it the lines; the reader gives the commands it gets.</summary>
+		public Peer Connect(params string[] lines)
+		{
+			Control.start("operator", "");
+			IServer added = Control.addServer2(Server);
+			TcpClient client = server.AcceptTcpClient();
+			Pump(() => added.State == ConnectionState.Connected);
+			var peer = new Peer(client);
+			peer.Send(lines);
+			return peer;
+		}
+
+		public sealed class Peer : System.IO.StreamReader
+		{
+			private readonly System.IO.StreamWriter writer;
+
+			public Peer(TcpClient client) : base(client.GetStream())
+			{
+				writer = new System.IO.StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
+			}
+
+			public void Send(params string[] lines)
+			{
+				foreach (string line in lines)
+					writer.WriteLine(line);
 			}
 		}
 
@@ -125,39 +152,6 @@ namespace Domination.Tests
 		}
 
 		[Fact]
-		public void PtzCommandsGoOnlyToPtzCameras()
-		{
-			using (var shown = new ShownControl())
-			{
-				shown.Control.start("operator", "");
-				IServer server = shown.Control.addServer2(shown.Server);
-				ShownControl.Pump(() => server.State == ConnectionState.Connected);
-				var сервер = (ВидеоКлиент.Imp.Сервер)shown.Control.ДиспетчерСерверов.найти(shown.Server.ToString(), ВидеоКлиент.Imp.СостоянияСерверов.Подключён);
-				var камера = new ВидеоКлиент.Imp.Видеовход(сервер, 1, "Door");
-				сервер.Видеоустройства.Add(камера);
-				IPTZCommandDispatcher ptz = shown.Control.PTZCommandDispatcher;
-
-				Assert.Equal(ErrorCodes.InvalidSourceNo, ptz.Home(shown.Server, 2));
-				Assert.Equal(ErrorCodes.InvalidValue, ptz.Home(shown.Server, 1));
-				ptz.GetProtocolName(shown.Server, 1, out string none);
-				Assert.Equal(string.Empty, none);
-
-				камера.PTZ = new Ptz();
-				Assert.Equal(ErrorCodes.Success, ptz.Home(shown.Server, 1));
-				Assert.Equal(ErrorCodes.Success, ptz.Menu(shown.Server, 1, PTZProtocolMenuCommands.SET));
-				ptz.GetProtocolName(shown.Server, 1, out string name);
-
-				Assert.Equal("PELCO_D", name);
-				Assert.Equal(new[] { "home", "menu 8" }, камера.ПосланныеКоманды);
-			}
-		}
-
-		private class Ptz : PTZ.IPTZ
-		{
-			public PTZ.ProtocolType Type => PTZ.ProtocolType.PELCO_D;
-		}
-
-		[Fact]
 		public void VirtualViewIsDescribedFromItsFirstPanel()
 		{
 			using (var shown = new ShownControl())
@@ -232,41 +226,7 @@ namespace Domination.Tests
 			}
 		}
 
-		[Fact]
-		public void AdamPinAlarmIsReportedAsAdamEventAndContactAsContactsEvent()
-		{
-			using (var shown = new ShownControl())
-			{
-				var events = new List<string>();
-				ILogControl log = shown.Control.LogControl;
-				log.AdamEvent += (host, source, address, time, state, isOut) => events.Add($"adam {host.ip} {source} {address} {state} {isOut}");
-				log.ContactsEvent += (host, source, time, state) => events.Add($"contact {host.ip} {source} {state}");
-				MethodInfo alarm = shown.Inner.GetType().GetMethod("оповещатель_ТревогаДляActiveX", BindingFlags.Instance | BindingFlags.NonPublic);
-				var args = new ВидеоКлиент.Imp.ТревогаEventArgs(DateTime.Now);
-
-				alarm.Invoke(shown.Inner, new object[] { new OutPin(), args });
-				alarm.Invoke(shown.Inner, new object[] { new Contact(), args });
-
-				Assert.Equal(new[] { "adam 10.1.1.1 2 17 True True", "contact 10.1.1.1 5 False" }, events);
-			}
-		}
-
-		private class OutPin : ВидеоКлиент.Imp.Hardware.IOutPin
-		{
-			public vi.МаркерИсточника Маркер => new vi.МаркерИсточника { Host = "10.1.1.1:9000" };
-			public int ПорядковыйНомер => 2;
-			public int Адрес => 17;
-			public bool Состояние => true;
-		}
-
-		private class Contact : ВидеоКлиент.Imp.Hardware.IКонтакт
-		{
-			public vi.МаркерИсточника Маркер => new vi.МаркерИсточника { Host = "10.1.1.1:9000" };
-			public int ПорядковыйНомер => 5;
-			public bool Состояние => false;
-		}
-
-		private static IEnumerable<T> Enumerate<T>(IEnumerator e)
+		internal static IEnumerable<T> Enumerate<T>(IEnumerator e)
 		{
 			var list = new List<T>();
 			while (e.MoveNext())

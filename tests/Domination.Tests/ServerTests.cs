@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+namespace Domination.Tests
+{
+	/// <summary>The control's jobs fed by a server that a TcpListener plays in the stand-in's line form.</summary>
+	[Collection("forms")]
+	public class ServerTests
+	{
+		[Fact]
+		public void CamerasAreListedAndPtzCommandsGoToPtzCameras()
+		{
+			using (var shown = new ShownControl())
+			{
+				var commands = shown.Connect("camera 1 PELCO_D Door", "camera 2 NONE Hall");
+				ShownControl.Pump(() => ControlTests.Enumerate<IServer>(shown.Control.ConnectedServers).Single().Cameras.MoveNext() && ControlTests.Enumerate<ICamera>(ControlTests.Enumerate<IServer>(shown.Control.ConnectedServers).Single().Cameras).Count() == 2);
+				var cameras = ControlTests.Enumerate<ICamera>(ControlTests.Enumerate<IServer>(shown.Control.ConnectedServers).Single().Cameras);
+				IPTZCommandDispatcher ptz = shown.Control.PTZCommandDispatcher;
+
+				Assert.Equal(new[] { "1 Door", "2 Hall" }, cameras.Select(c => c.Index + " " + c.Name));
+				Assert.Equal(ErrorCodes.InvalidValue, ptz.Home(shown.Server, 2));
+				Assert.Equal(ErrorCodes.InvalidSourceNo, ptz.Home(shown.Server, 3));
+				Assert.Equal(ErrorCodes.Success, ptz.Home(shown.Server, 1));
+				ptz.GetProtocolName(shown.Server, 1, out string name);
+				Assert.Equal("PELCO_D", name);
+				Assert.Equal("ptz 1 home", commands.ReadLine());
+			}
+		}
+
+		[Fact]
+		public void FramesBecomeImagesOfSubscribedCameras()
+		{
+			using (var shown = new ShownControl())
+			{
+				var misc = (MiscUtils)shown.Control.MiscUtils;
+				var images = new List<ImageInfo>();
+				int packets = 0;
+				misc.ImageRecieved += (ref ImageInfo i) => images.Add(i);
+				misc.VideoDataRecieved += (ref VideoDataInfo v) => packets++;
+				var server = shown.Connect("camera 1 NONE Door");
+				ShownControl.Pump(() => misc.subscribeImage(shown.Server, 1, true, true) == ErrorCodes.Success);
+				Assert.Equal("stream 1 1", server.ReadLine());
+				server.Send("frame 1 2026-12-18T10:00:00 0a0b0c", "frame 2 2026-12-18T10:00:01 01");
+				ShownControl.Pump(() => images.Count > 0);
+
+				Assert.True(misc.Decoding);
+				Assert.Equal(1, images.Count);
+				Assert.Equal(1, packets);
+				Assert.Equal(new byte[] { 10, 11, 12 }, images[0].data.Take(images[0].width));
+				Assert.Equal(new DateTime(2026, 12, 18, 10, 0, 0, DateTimeKind.Utc), DateTime.FromFileTimeUtc(images[0].time));
+			}
+		}
+	}
+}
