@@ -44,6 +44,7 @@ namespace Domination.Tests
 		{
 			Control.start("operator", "");
 			IServer added = Control.addServer2(Server);
+			Pump(() => server.Pending());
 			TcpClient client = server.AcceptTcpClient();
 			Pump(() => added.State == ConnectionState.Connected);
 			var peer = new Peer(client);
@@ -57,6 +58,7 @@ namespace Domination.Tests
 
 			public Peer(TcpClient client) : base(client.GetStream())
 			{
+				client.ReceiveTimeout = 5000;
 				writer = new System.IO.StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
 			}
 

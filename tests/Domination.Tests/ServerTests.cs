@@ -40,7 +40,8 @@ namespace Domination.Tests
 				misc.ImageRecieved += (ref ImageInfo i) => images.Add(i);
 				misc.VideoDataRecieved += (ref VideoDataInfo v) => packets++;
 				var server = shown.Connect("camera 1 NONE Door");
-				ShownControl.Pump(() => misc.subscribeImage(shown.Server, 1, true, true) == ErrorCodes.Success);
+				ShownControl.Pump(() => ControlTests.Enumerate<ICamera>(ControlTests.Enumerate<IServer>(shown.Control.ConnectedServers).Single().Cameras).Any());
+				Assert.Equal(ErrorCodes.Success, misc.subscribeImage(shown.Server, 1, true, true));
 				Assert.Equal("stream 1 1", server.ReadLine());
 				server.Send("frame 1 2026-12-18T10:00:00 0a0b0c", "frame 2 2026-12-18T10:00:01 01");
 				ShownControl.Pump(() => images.Count > 0);
