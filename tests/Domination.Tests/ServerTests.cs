@@ -53,5 +53,24 @@ namespace Domination.Tests
 				Assert.Equal(new DateTime(2026, 12, 18, 10, 0, 0, DateTimeKind.Utc), DateTime.FromFileTimeUtc(images[0].time));
 			}
 		}
+
+		[Fact]
+		public void AlarmsOfSubscribedCamerasReachCamAlarm()
+		{
+			using (var shown = new ShownControl())
+			{
+				var misc = (MiscUtils)shown.Control.MiscUtils;
+				var alarms = new List<string>();
+				misc.CamAlarm += (host, index, e) => { lock (alarms) alarms.Add(host.port + " " + index + " " + e); };
+				var server = shown.Connect("camera 1 NONE Door", "camera 2 NONE Hall");
+				ShownControl.Pump(() => ControlTests.Enumerate<ICamera>(ControlTests.Enumerate<IServer>(shown.Control.ConnectedServers).Single().Cameras).Count() == 2);
+				Assert.Equal(ErrorCodes.Success, misc.alarmsSubscribe(shown.Server, 1, true));
+				server.Send("alarm 2 alarm", "alarm 1 lost", "alarm 1 alarm");
+				ShownControl.Pump(() => { lock (alarms) return alarms.Count >= 2; });
+				ShownControl.Pump(() => false, 200);
+
+				Assert.Equal(new[] { shown.Server.port + " 1 SignalLost", shown.Server.port + " 1 Alarm" }, alarms);
+			}
+		}
 	}
 }
