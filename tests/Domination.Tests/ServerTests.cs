@@ -72,5 +72,25 @@ namespace Domination.Tests
 				Assert.Equal(new[] { shown.Server.port + " 1 SignalLost", shown.Server.port + " 1 Alarm" }, alarms);
 			}
 		}
+
+		[Fact]
+		public void ArchiveDaysAndDayRecordsComeFromTheServer()
+		{
+			using (var shown = new ShownControl())
+			{
+				var player = (IPlayController2)shown.Control.PlayController;
+				long[] days = null, records = null;
+				player.DaysListRecieved += (host, d) => days = d;
+				player.DayRecordsListRecieved += (host, r) => records = r;
+				shown.Connect("days 2026-12-17 2026-12-18", "records 2026-12-18 10:00:00 11:30:00");
+				DateTime day = new DateTime(2026, 12, 18, 0, 0, 0, DateTimeKind.Utc);
+
+				ShownControl.Pump(() => player.GetDaysList(shown.Server) == ErrorCodes.Success && days != null && days.Length == 2);
+				Assert.Equal(new[] { day.AddDays(-1).ToFileTimeUtc(), day.ToFileTimeUtc() }, days);
+				Assert.Equal(ErrorCodes.Success, player.GetDayRecordsList(shown.Server, day.ToFileTimeUtc()));
+				ShownControl.Pump(() => records != null);
+				Assert.Equal(new[] { day.AddHours(10).ToFileTimeUtc(), day.AddHours(11.5).ToFileTimeUtc() }, records);
+			}
+		}
 	}
 }
