@@ -92,5 +92,24 @@ namespace Domination.Tests
 				Assert.Equal(new[] { day.AddHours(10).ToFileTimeUtc(), day.AddHours(11.5).ToFileTimeUtc() }, records);
 			}
 		}
+
+		[Fact]
+		public void ShowArchiveOfAServerNotConnectedOpensItsViewAfterConnecting()
+		{
+			using (var shown = new ShownControl())
+			{
+				ICell added = null;
+				shown.Control.CamAdded += (view, cell) => added = cell;
+				shown.Control.start("operator", "");
+				DateTime time = new DateTime(2026, 12, 18, 10, 0, 0, DateTimeKind.Utc);
+
+				Assert.Equal(ErrorCodes.Success, shown.Control.OneSHelper.ShowArchive("127.0.0.1", shown.Server.port, 3, time, 30));
+				Assert.Null(added);
+				ShownControl.Pump(() => added != null);
+
+				Assert.Equal(3, added.VideoSource);
+				Assert.Equal(3, shown.Control.CurrentView.findCam(shown.Server, 3).VideoSource);
+			}
+		}
 	}
 }
