@@ -111,5 +111,21 @@ namespace Domination.Tests
 				Assert.Equal(3, shown.Control.CurrentView.findCam(shown.Server, 3).VideoSource);
 			}
 		}
+
+		[Fact]
+		public void TitlesSetAfterStartAreKeptByTheVideoPanel()
+		{
+			using (var shown = new ShownControl())
+			{
+				var misc = (MiscUtils)shown.Control.MiscUtils;
+				shown.Connect("camera 1 NONE Door");
+				shown.Control.openVirtualView(new ViewType { Name = "One", RealTime = true, VideoPanelConfiguration = new VideoPanelType { Rows = 1, Columns = 1 } });
+
+				misc.Titles = TitlesType.Name | TitlesType.Date;
+				Assert.Equal(TitlesType.Name | TitlesType.Date, misc.Titles);
+				misc.Titles = TitlesType.Time;
+				Assert.Equal(TitlesType.Time, misc.Titles);
+			}
+		}
 	}
 }
