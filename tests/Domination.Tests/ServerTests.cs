@@ -109,6 +109,9 @@ namespace Domination.Tests
 
 				Assert.Equal(3, added.VideoSource);
 				Assert.Equal(3, shown.Control.CurrentView.findCam(shown.Server, 3).VideoSource);
+				var player = (IPlayController)shown.Control.PlayController;
+				ShownControl.Pump(() => player.PlayTime >= time.ToFileTimeUtc());
+				Assert.InRange(DateTime.FromFileTimeUtc(player.PlayTime), time, time.AddSeconds(30));
 			}
 		}
 
