@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using BDeviceLib;
@@ -191,18 +192,26 @@ namespace DvrDrivers.Tests
             ClassDvr dvr;
             ClassCamera camera;
             var list = OnlineTree(server, out dvr, out camera);
+            var peer = server.AcceptTcpClient();
             try
             {
+                // The server's days with records connect the recorder's player.
+                var line = Encoding.UTF8.GetBytes("days 2026-12-18\n");
+                peer.GetStream().Write(line, 0, line.Length);
                 var time = new DateTime(2026, 12, 18, 10, 0, 0);
                 (camera as IBDvrCamera).OpenArchive(time);
-                Assert.True(WaitFor(() => list.DominationControl.PlayController.PlayTime == time.ToFileTimeUtc()));
+                // The player plays on from the time it is given, a second a second.
+                Func<DateTime, bool> playsFrom = start => DateTime.FromFileTimeUtc(list.DominationControl.PlayController.PlayTime) - start.ToUniversalTime() is TimeSpan d
+                    && d >= TimeSpan.Zero && d < TimeSpan.FromSeconds(30);
+                Assert.True(WaitFor(() => playsFrom(time)));
                 Assert.NotNull(list.FormDominationControl.GetCell(camera));
                 (list as IBDvrArchive).DateTime = time.AddHours(1);
-                Assert.Equal(time.AddHours(1).ToFileTimeUtc(), list.DominationControl.PlayController.PlayTime);
+                Assert.True(WaitFor(() => playsFrom(time.AddHours(1))));
             }
             finally
             {
                 Done(list);
+                peer.Close();
                 server.Stop();
             }
         }
