@@ -13,7 +13,7 @@ namespace DvrIndigoVision
 {
     [Guid("E7924EB9-85B1-4AC9-AC42-1E6A93A52639")]
     public partial class ClassAlarmServer : 
-        IBObjSpec, IBObj, IBObjCnfgInfo, BObjLib.IBObjPersistStorage,
+        IBObjSpec, BObj, IBObjCnfgInfo, BObjLib.IBObjPersistStorage,
         IBDevice, IBDeviceUserAction, IDvrIndigoVisionAlarmServer
     {
         #region Data
