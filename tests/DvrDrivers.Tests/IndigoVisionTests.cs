@@ -109,6 +109,37 @@ namespace DvrDrivers.Tests
         }
 
         [Fact]
+        public void AlarmServerIsAddedAndRemovedOnItsPage()
+        {
+            dvr.Connected = true;
+            var selected = new BObjUnknownListClass();
+            selected.Add(dvr);
+            using (var frame = new Form())
+            using (var page = new FormAlarmServerListPP())
+            {
+                frame.Controls.Add(page);
+                page.Show();
+                frame.Show();
+                page.Init(selected);
+                WaitFor(() => Field<Button>(page, "buttonUpdateAvailable").Enabled);
+                Field<Button>(page, "buttonUpdateAvailable").PerformClick();
+                ListView available = Field<ListView>(page, "listViewAvailable");
+                available.Items[0].Selected = true;
+                Field<Button>(page, "buttonAdd").PerformClick();
+                var added = new BObjUtilsClass().EnumByInterfaceId(dvr, typeof(IDvrIndigoVisionAlarmServer).GUID, false);
+                Assert.Equal(1, added.Count);
+                Assert.Equal("Hall " + address, (added[0] as IBObj).Name + " " + (added[0] as IDvrIndigoVisionAlarmServer).IpAddress);
+                Assert.Empty(available.Items);
+
+                Field<ListView>(page, "listView").Items[0].Selected = true;
+                Field<Button>(page, "buttonRemove").PerformClick();
+                Assert.Equal(0, new BObjUtilsClass().EnumByInterfaceId(dvr, typeof(IDvrIndigoVisionAlarmServer).GUID, false).Count);
+                Assert.Single(available.Items);
+                page.DoDone();
+            }
+        }
+
+        [Fact]
         public void DvrPageNeedsTheClientFileAndAShortPassword()
         {
             var selected = new BObjUnknownListClass();
