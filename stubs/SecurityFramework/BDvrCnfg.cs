@@ -80,7 +80,7 @@ namespace BDvrCnfg
 
         /// <summary>A change is told to the host as a state message of the module's list (the base list when the module
         /// has none); entering Connected
-        /// makes the DVR bind its cameras.</summary>
+        /// makes the DVR bind its cameras first.</summary>
         public BDvrState State
         {
             get { return state; }
@@ -88,13 +88,13 @@ namespace BDvrCnfg
             {
                 if (state == value)
                     return;
+                if (value == BDvrState.Connected)
+                    DvrInitCameras();
                 state = value;
                 IBObjCnfg cnfg = new BObjUtilsClass().FindInterface(this, typeof(IBObjCnfg).GUID) as IBObjCnfg;
                 IBObjCnfgMessageInfoList messages = cnfg != null ? cnfg.GetMessageInfoList() : new ClassBObjCnfgMessageInfoList();
                 new BObjUtilsClass().FireOnState(this, new BObjMessageClass { DateTime = DateTime.Now, Data = value,
                     MessageInfo = messages.GetItemFor(this, value) });
-                if (value == BDvrState.Connected)
-                    DvrInitCameras();
             }
         }
 

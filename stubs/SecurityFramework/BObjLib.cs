@@ -410,8 +410,8 @@ namespace BObjLib
             BObjEvents.Fire<_IBObjList>(Obj as IBObj, e => e.OnAdded(Obj as BObj));
         }
 
-        /// <summary>Takes Obj from under Parent: the list sinks hear OnRemoving, the object BeforeDone, it leaves its
-        /// parent, then it is done and the sinks hear OnRemoved.</summary>
+        /// <summary>Takes Obj from under Parent: the list sinks hear OnRemoving, the object BeforeDone, the sinks hear
+        /// OnRemoved (the object still names its parent), then it leaves its parent and is done.</summary>
         public void RemoveBObjFromBObjList(object Obj, object Parent)
         {
             IBObj obj = Obj as IBObj;
@@ -419,10 +419,10 @@ namespace BObjLib
             BObjEvents.Fire<_IBObjList>(root, e => e.OnRemoving(Obj as BObj));
             if (Obj is IBObjSpec)
                 (Obj as IBObjSpec).BeforeDone();
+            BObjEvents.Fire<_IBObjList>(root, e => e.OnRemoved(Obj as BObj));
             obj.Parent = null;
             if (Obj is IBObjSpec)
                 (Obj as IBObjSpec).Done();
-            BObjEvents.Fire<_IBObjList>(root, e => e.OnRemoved(Obj as BObj));
         }
     }
 

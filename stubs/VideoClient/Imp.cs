@@ -1,9 +1,10 @@
 // Stand-in for the video client program (its ВидеоКлиент.Imp namespaces): only what 001_Domination calls.
-// Servers are reached over plain TCP (a connection that opens counts as connected) and speak a plain line form,
+// Servers are reached over plain TCP and speak a plain line form (a server counts as connected once its greeting, the
+// lines it sends before its version line, such as its cameras, has ended with that line),
 // one message a line, UTF-8, fields separated by one space (times UTC, yyyy-MM-ddTHH:mm:ss; days yyyy-MM-dd):
 //   server -> client
 //     version <flush 0|1> <ptz3 0|1> <macros 0|1>       the server's version flags
-//     camera <number> <NONE|PELCO_D|PELCO_P> <name>       a camera and its PTZ protocol (NONE: no PTZ)
+//     camera <number> <NONE|PELCO_D|PELCO_P> <name>       a camera (numbered from 0) and its PTZ protocol (NONE: no PTZ)
 //     frame <camera> <time> <hex bytes>                   a live video frame of a camera
 //     alarm <camera> <alarm|lost|restored>                a camera alarm, signal loss or restore
 //     ptz <camera> <hex bytes>                            a PTZ3 answer
@@ -255,7 +256,7 @@ namespace ВидеоКлиент.Imp
 		internal event Action<СобытиеЖурнала> ЗаписьЖурнала;
 		internal event Action<Connections.TClient> Кадр;
 
-		/// <summary>Opens the TCP connection and starts reading its lines; true when it opened within the time limit.</summary>
+		/// <summary>Opens the TCP connection and starts reading its lines; true when the server has greeted within the time limit.</summary>
 		internal bool Соединиться(TimeSpan limit)
 		{
 			var client = new TcpClient();
@@ -267,8 +268,12 @@ namespace ВидеоКлиент.Imp
 					client.EndConnect(pending);
 					connection = client;
 					writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+					поздоровался.Reset();
 					new Thread(() => Читать(client)) { IsBackground = true, Name = "Сервер " + Host }.Start();
-					return true;
+					// The server's greeting ends with its version line: connected once that has come.
+					if (поздоровался.WaitOne(limit))
+						return true;
+					connection = null;
 				}
 			}
 			catch (SocketException) { }
@@ -302,6 +307,7 @@ namespace ВидеоКлиент.Imp
 		private ArrayList события, макросы;
 		private readonly SortedDictionary<int, List<long>> записи = new SortedDictionary<int, List<long>>();
 		private bool днейПолучено;
+		private readonly ManualResetEvent поздоровался = new ManualResetEvent(false);
 
 		private void Читать(TcpClient client)
 		{
@@ -342,6 +348,7 @@ namespace ВидеоКлиент.Imp
 					Версия.ПоддерживаемFlush = f[1] == "1";
 					Версия.ПоддерживаемPTZ3 = f[2] == "1";
 					Версия.ПоддерживаемМакросы = f[3] == "1";
+					поздоровался.Set();
 					break;
 				case "camera":
 					var тип = (PTZ.ProtocolType)Enum.Parse(typeof(PTZ.ProtocolType), f[2]);
@@ -589,7 +596,6 @@ namespace ВидеоКлиент.Imp
 			if (сервер.Состояние == СостоянияСерверов.Соединяемое)
 				return сервер;
 			сервер.Состояние = СостоянияСерверов.Соединяемое;
-			Сообщить(сервер, НачатоСоединение);
 			// Connected on a connection thread after подключить has returned, as the client does.
 			ThreadPool.QueueUserWorkItem(_ => Соединить(сервер));
 			return сервер;
@@ -611,6 +617,8 @@ namespace ВидеоКлиент.Imp
 				}
 				сервер.Состояние = connected ? СостоянияСерверов.Подключённое : СостоянияСерверов.Пустое;
 			}
+			// The start is told once the attempt has ended: a greeted server's cameras are known by then.
+			ИзменилосьСостояниеСервера?.Invoke(сервер, СостоянияСерверов.Соединяемое, НачатоСоединение);
 			if (!connected)
 			{
 				Сообщить(сервер, СоединениеПотеряно);

@@ -39,16 +39,23 @@ namespace Domination.Tests
 			}
 		}
 
-		/// <summary>Starts the control, adds the listener as its server and sends it the lines; the reader gives the commands it gets.</summary>
+		/// <summary>Starts the control, adds the listener as its server and greets it with the lines; the reader gives the commands it gets.</summary>
 		public Peer Connect(params string[] lines)
 		{
 			Control.start("operator", "");
 			IServer added = Control.addServer2(Server);
-			Pump(() => server.Pending());
-			TcpClient client = server.AcceptTcpClient();
+			Peer peer = Accept(lines);
 			Pump(() => added.State == ConnectionState.Connected);
-			var peer = new Peer(client);
+			return peer;
+		}
+
+		/// <summary>Accepts the control's connection and sends the lines, then the version line that ends the server's greeting.</summary>
+		public Peer Accept(params string[] lines)
+		{
+			Pump(() => server.Pending());
+			var peer = new Peer(server.AcceptTcpClient());
 			peer.Send(lines);
+			peer.Send("version 0 0 0");
 			return peer;
 		}
 
@@ -120,6 +127,7 @@ namespace Domination.Tests
 				shown.Control.start("operator", "");
 
 				IServer server = shown.Control.addServer2(shown.Server);
+				shown.Accept();
 				ShownControl.Pump(() => server.State == ConnectionState.Connected);
 
 				Assert.Equal(ConnectionState.Connected, server.State);

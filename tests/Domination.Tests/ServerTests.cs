@@ -105,6 +105,7 @@ namespace Domination.Tests
 
 				Assert.Equal(ErrorCodes.Success, shown.Control.OneSHelper.ShowArchive("127.0.0.1", shown.Server.port, 3, time, 30));
 				Assert.Null(added);
+				shown.Accept();
 				ShownControl.Pump(() => added != null);
 
 				Assert.Equal(3, added.VideoSource);

@@ -25,8 +25,7 @@ namespace DvrDrivers.Tests
         [Fact]
         public void RecorderStatesReachTheHostAndADisconnectedRecorderStaysDisconnected()
         {
-            var server = new TcpListener(IPAddress.Loopback, 0);
-            server.Start();
+            var server = new VideoServer(0);
             var list = new ClassDvrList();
             try
             {
@@ -34,7 +33,7 @@ namespace DvrDrivers.Tests
                 var dvr = new ClassDvr { Name = "rec" };
                 new BObjUtilsClass().AddBObjToBObjList(dvr, list);
                 dvr.HostName = "127.0.0.1";
-                dvr.Port = ((IPEndPoint)server.LocalEndpoint).Port;
+                dvr.Port = server.Port;
                 dvr.Connected = true;
                 for (int i = 0; i < 200 && dvr.State != BDvrState.Connected; i++)
                     Thread.Sleep(50);
@@ -47,7 +46,7 @@ namespace DvrDrivers.Tests
             {
                 (list as IBObjSpec).BeforeDone();
                 (list as IBObjSpec).Done();
-                server.Stop();
+                server.Dispose();
             }
         }
     }

@@ -135,6 +135,7 @@ namespace DvrDrivers.Tests
                 Field<Button>(page, "buttonRemove").PerformClick();
                 Assert.Equal(0, new BObjUtilsClass().EnumByInterfaceId(dvr, typeof(IDvrIndigoVisionAlarmServer).GUID, false).Count);
                 Assert.Single(available.Items);
+                Assert.Empty(Field<ListView>(page, "listView").Items);
                 page.DoDone();
             }
         }

@@ -15,7 +15,6 @@ namespace Domination.View
 		/// Used to marshal clear() onto the UI thread; callers pass the cell's parent panel.
 		/// </summary>
 		private ISynchronizeInvoke synchronizeInvoke = null;
-		private bool alarmed = false;
 
 		internal CellWraper(Cells.TVideoCell cell, CurrentViewManager currentViewManager, ISynchronizeInvoke synchronizeInvoke)
 		{
@@ -111,13 +110,11 @@ namespace Domination.View
 			set 
 			{
 				// Repeated sets of the same value are skipped, so the border delegate is only
-				// replaced on a change.
-				if (alarmed == value)
+				// replaced on a change. The state is the cell's: a wrapper is made on each lookup.
+				if (Alarmed == value)
 					return;
 
-				alarmed = value;
-
-				if (alarmed)
+				if (value)
 				{					
 					// While alarmed the border is always red; null hands colour choice back to the
 					// cell's default logic.
@@ -133,7 +130,7 @@ namespace Domination.View
 			}
 			get 
 			{
-				return alarmed;
+				return cell.EvaluateBorderColor != null;
 			}
 		}
 

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace DvrDrivers.Tests
 {
-    /// <summary>002 as the host joins it: the example host (DvrHost) or its tree built alike, the video server played by a TcpListener.</summary>
+    /// <summary>002 as the host joins it: the example host (DvrHost) or its tree built alike, the video server played by a VideoServer.</summary>
     public class DominationTests
     {
 #if DEBUG
@@ -123,26 +123,22 @@ namespace DvrDrivers.Tests
         [Fact]
         public void HostConnectsARecorderOnlineAndDisconnectsIt()
         {
-            var server = new TcpListener(IPAddress.Loopback, 0);
-            server.Start();
-            try
+            using (var server = new VideoServer(0, "camera 0 PELCO_D Door", "camera 1 NONE Hall"))
             {
                 string output = RunHost("list userName=guest password=guest\n  recorder Name=rec1 HostName=127.0.0.1 Port=" +
-                    ((IPEndPoint)server.LocalEndpoint).Port + "\n    camera Name=cam1 Input=1\n",
-                    "connect rec1", "wait rec1 Connected", "disconnect rec1", "wait rec1 Disconnected");
+                    server.Port + "\n    camera Name=cam1 Input=1\n",
+                    "connect rec1", "wait rec1 Connected", "cameras rec1", "disconnect rec1", "wait rec1 Disconnected");
                 Assert.Contains("wait rec1 Connected -> ok", output);
                 Assert.Contains("state rec1: 3 Подключен.", output);
+                Assert.Contains("state cam1: 0 (no message info) BDvrLiveStateOpen", output);
+                Assert.Contains("cameras rec1 -> 2: 1 Door; 2 Hall", output);
                 Assert.Contains("wait rec1 Disconnected -> ok", output);
                 Assert.Contains("state rec1: 6 Потеря связи!", output);
-            }
-            finally
-            {
-                server.Stop();
             }
         }
 
         /// <summary>The tree as the example host builds it: list, recorder on the server, camera 1; connected and online.</summary>
-        private static ClassDvrList OnlineTree(TcpListener Server, out ClassDvr Dvr, out ClassCamera Camera)
+        private static ClassDvrList OnlineTree(VideoServer Server, out ClassDvr Dvr, out ClassCamera Camera)
         {
             var list = new ClassDvrList();
             (list as IBObjSpec).Init(null);
@@ -153,7 +149,7 @@ namespace DvrDrivers.Tests
             (Camera as IBObjSpec).Init(null);
             new BObjUtilsClass().AddBObjToBObjList(Camera, Dvr);
             Dvr.HostName = "127.0.0.1";
-            Dvr.Port = ((IPEndPoint)Server.LocalEndpoint).Port;
+            Dvr.Port = Server.Port;
             Dvr.Connected = true;
             var dvr = Dvr;
             Assert.True(WaitFor(() => dvr.State == BDvrState.BDvrState_ONLINE && list.FormDominationControl != null));
@@ -161,43 +157,46 @@ namespace DvrDrivers.Tests
         }
 
         [Fact]
-        public void LiveAndAlarmOpenTheCameraInACellAndLiveCloses()
+        public void LiveOpensAndClosesAndAnAlarmEndsAfterItsTime()
         {
-            var server = new TcpListener(IPAddress.Loopback, 0);
-            server.Start();
+            var server = new VideoServer(0, "camera 0 NONE Door");
             ClassDvr dvr;
             ClassCamera camera;
             var list = OnlineTree(server, out dvr, out camera);
             try
             {
+                (list as IBDvrListWindowLess).AutoCloseTime = 1;
                 (camera as IBDvrCamera).OpenLive(false);
                 Assert.False(list.FormDominationControl.GetCell(camera).IsEmpty);
+                // An alarm of a camera shown in a regular cell marks the cell for its time.
+                (camera as IBDvrCamera).OpenLive(true);
+                Assert.True(list.FormDominationControl.GetCell(camera).Alarmed);
+                Assert.True(WaitFor(() => !list.FormDominationControl.GetCell(camera).Alarmed));
                 (camera as IBDvrCamera).CloseLive();
                 Assert.True(WaitFor(() => list.FormDominationControl.GetCell(camera) == null));
+                // Otherwise it opens the camera in an alarm cell, which closes after its time.
                 (camera as IBDvrCamera).OpenLive(true);
                 Assert.False(list.FormDominationControl.GetCell(camera).IsEmpty);
+                Assert.True(WaitFor(() => list.FormDominationControl.GetCell(camera) == null));
             }
             finally
             {
                 Done(list);
-                server.Stop();
+                server.Dispose();
             }
         }
 
         [Fact]
         public void ArchiveOpensAtATimeAndSeeks()
         {
-            var server = new TcpListener(IPAddress.Loopback, 0);
-            server.Start();
+            var server = new VideoServer(0);
             ClassDvr dvr;
             ClassCamera camera;
             var list = OnlineTree(server, out dvr, out camera);
-            var peer = server.AcceptTcpClient();
             try
             {
                 // The server's days with records connect the recorder's player.
-                var line = Encoding.UTF8.GetBytes("days 2026-12-18\n");
-                peer.GetStream().Write(line, 0, line.Length);
+                server.Send("days 2026-12-18");
                 var time = new DateTime(2026, 12, 18, 10, 0, 0);
                 (camera as IBDvrCamera).OpenArchive(time);
                 // The player plays on from the time it is given, a second a second.
@@ -211,16 +210,14 @@ namespace DvrDrivers.Tests
             finally
             {
                 Done(list);
-                peer.Close();
-                server.Stop();
+                server.Dispose();
             }
         }
 
         [Fact]
         public void ReconnectOnTheListPageLogsInAgainWithItsCredentials()
         {
-            var server = new TcpListener(IPAddress.Loopback, 0);
-            server.Start();
+            var server = new VideoServer(0);
             ClassDvr dvr;
             ClassCamera camera;
             var list = OnlineTree(server, out dvr, out camera);
@@ -240,7 +237,7 @@ namespace DvrDrivers.Tests
             finally
             {
                 Done(list);
-                server.Stop();
+                server.Dispose();
             }
         }
 
@@ -256,14 +253,12 @@ namespace DvrDrivers.Tests
             {
                 var dvr = ConnectedDvr(list, port);
                 Assert.True(WaitFor(() => dvr.State == BDvrState.BDvrState_RECONNECT));
-                server = new TcpListener(IPAddress.Loopback, port);
-                server.Start();
-                Assert.True(WaitFor(() => dvr.State == BDvrState.BDvrState_ONLINE && list.DominationControl.ConnectedServers.MoveNext()));
+                using (new VideoServer(port))
+                    Assert.True(WaitFor(() => dvr.State == BDvrState.BDvrState_ONLINE && list.DominationControl.ConnectedServers.MoveNext()));
             }
             finally
             {
                 Done(list);
-                server.Stop();
             }
         }
     }
