@@ -74,6 +74,61 @@ namespace Domination.Tests
 		}
 
 		[Fact]
+		public void PtzAnswerOfTheServerReachesPtzAnswerRecieved()
+		{
+			using (var shown = new ShownControl())
+			{
+				var ptz = (PTZCommandDispatcher)shown.Control.PTZCommandDispatcher;
+				string answer = null;
+				ptz.PTZAnswerRecieved += (host, index, data, size) => answer = host.port + " " + index + " " + BitConverter.ToString(data, 0, size);
+				var server = shown.Connect("version 0 1 0");
+				ShownControl.Pump(() => ((IPTZCommandDispatcher)ptz).SendPTZCommansPacket(shown.Server, 2, 0, 1, new byte[] { 0xA0, 0x01 }) == ErrorCodes.Success);
+				Assert.Equal("ptz3 2 0 1 A001", server.ReadLine());
+				server.Send("ptz 2 a00102");
+				ShownControl.Pump(() => answer != null);
+
+				Assert.Equal(shown.Server.port + " 2 A0-01-02", answer);
+			}
+		}
+
+		[Fact]
+		public void UserEventsAreTheServersMacroEventsWithTheirCaptions()
+		{
+			using (var shown = new ShownControl())
+			{
+				var misc = (MiscUtils)shown.Control.MiscUtils;
+				List<string> events = null;
+				misc.UserEventsRecieved += (host, e) => events = ControlTests.Enumerate<UserEvent>(e).Select(u => host.port + " " + u.ID + " " + u.MacrosTitle).ToList();
+				var server = shown.Connect("version 0 0 1");
+				ShownControl.Pump(() => misc.getUserEvents(shown.Server) == ErrorCodes.Success);
+				Assert.Equal("events?", server.ReadLine());
+				Assert.Equal("macros?", server.ReadLine());
+				server.Send("events 5:1 6:2 7:9", "macros 1=Open door;2=Lights");
+				ShownControl.Pump(() => events != null);
+
+				Assert.Equal(new[] { shown.Server.port + " 5 Open door", shown.Server.port + " 6 Lights" }, events);
+			}
+		}
+
+		[Fact]
+		public void IoAlarmsOfPinsContactsAndLoopsReachTheirLogEvents()
+		{
+			using (var shown = new ShownControl())
+			{
+				ILogControl log = shown.Control.LogControl;
+				var events = new List<string>();
+				log.AdamEvent += (host, index, address, time, state, isOut) => { lock (events) events.Add($"adam {host.port} {index} {address} {state} {isOut}"); };
+				log.ContactsEvent += (host, index, time, state) => { lock (events) events.Add($"contact {host.port} {index} {state}"); };
+				log.VersEvent += (host, index, address, time, state, duty, fire) => { lock (events) events.Add($"vers {host.port} {index} {address} {state} {duty} {fire}"); };
+				shown.Connect("io pin 1 7 1", "io out 2 8 0", "io contact 3 0 1", "io loop 4 9 2 1 0");
+				ShownControl.Pump(() => { lock (events) return events.Count >= 4; });
+
+				int port = shown.Server.port;
+				Assert.Equal(new[] { $"adam {port} 1 7 True False", $"adam {port} 2 8 False True", $"contact {port} 3 True", $"vers {port} 4 9 2 True False" }, events);
+			}
+		}
+
+		[Fact]
 		public void ArchiveDaysAndDayRecordsComeFromTheServer()
 		{
 			using (var shown = new ShownControl())
