@@ -25,16 +25,12 @@ namespace Buffers
 
 		private readonly ManualResetEvent released = new ManualResetEvent(true);
 
-		public readonly string Name;
 		public byte[] buffer = new byte[DefaultSize];
 		public int DataSize;
 		public packetParser.PacketType PacketType;
 		public SImageHeader ImageHeader;
 
-		public TBuffer(string name)
-		{
-			Name = name;
-		}
+		public TBuffer(string name) { }
 
 		public bool IsFree => released.WaitOne(0);
 
@@ -50,18 +46,11 @@ namespace Buffers
 	{
 		public enum Api { wav, jpg }
 
-		public readonly Connections.TClient Owner;
-		public readonly Api Kind;
 		public TBitmapBuffer BmpBuf = new TBitmapBuffer();
 		public long DecoderTimeStamp;
-		public bool Readed = true;
 
-		public TDecodedBuffer(Connections.TClient owner, Api kind)
-		{
-			Owner = owner;
-			Kind = kind;
-		}
+		public TDecodedBuffer(Connections.TClient owner, Api kind) { }
 
-		public void setReaded(string who) => Readed = true;
+		public void setReaded(string who) { }
 	}
 }

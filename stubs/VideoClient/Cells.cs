@@ -122,13 +122,11 @@ namespace Cells
 
 	public class TVideoPanel : Domination.VideoOutput.VideoPanelControl
 	{
-		public bool Suspended { get; private set; }
-
 		public TitlesSettings TitlesSettings { get; set; } = new TitlesSettings();
 
-		public void Suspend() => Suspended = true;
+		public void Suspend() { }
 
-		public void Resume() => Suspended = false;
+		public void Resume() { }
 	}
 
 	/// <summary>The video panels of the current view and their cells.</summary>

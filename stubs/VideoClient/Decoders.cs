@@ -30,8 +30,7 @@ namespace Decoders
 
 	public class DecodeContext
 	{
-		public readonly string Name;
-		public DecodeContext(string name) { Name = name; }
+		public DecodeContext(string name) { }
 	}
 
 	/// <summary>Wraps a client's data for decoding off its own buffers.</summary>
@@ -62,7 +61,6 @@ namespace Decoders
 			bmp.Height = 1;
 			bmp.ColorSpace = Codecs.J_COLOR_SPACE.G8;
 			client.OutDecodedBuffer.DecoderTimeStamp = DateTime.UtcNow.ToFileTimeUtc();
-			client.OutDecodedBuffer.Readed = false;
 		}
 	}
 

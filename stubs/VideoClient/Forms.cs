@@ -36,16 +36,13 @@ namespace ВидеоКлиент
 		public ВидType Вид { get; protected set; }
 		public bool ВключенМеханизмПереходаКПоследнейЗаписи { get; set; } = true;
 		public bool LocalSecurityMenuItemEnabled { get; set; } = true;
-		public bool OEMmode { get; private set; }
-		public string ИмяПрограммы { get; private set; }
 		public string Login { get; protected set; }
-		public ПолитикаБезопасностиНастраиваемая ПолитикаБезопасности { get; private set; }
 
-		public void setOEMmode() => OEMmode = true;
+		public void setOEMmode() { }
 
-		public void impersonateSettings(string programName) => ИмяПрограммы = programName;
+		public void impersonateSettings(string programName) { }
 
-		public void установитьПолитикуБезопасности(ПолитикаБезопасностиНастраиваемая политика) => ПолитикаБезопасности = политика;
+		public void установитьПолитикуБезопасности(ПолитикаБезопасностиНастраиваемая политика) { }
 
 		/// <summary>Logs in (any login; an empty one is anonymous) and creates the working objects.</summary>
 		public virtual void start(string login, string password)

@@ -91,15 +91,11 @@ namespace PTZInterface
 	{
 		public readonly PTZCommands Command;
 		public readonly string Text;
-		public readonly int Arg1;
-		public readonly int Arg2;
 
 		public PTZCommand(PTZCommands command, string text, int arg1, int arg2)
 		{
 			Command = command;
 			Text = text;
-			Arg1 = arg1;
-			Arg2 = arg2;
 		}
 	}
 }

@@ -147,18 +147,7 @@ namespace vi
 
 	public class ServerAttributes
 	{
-		public readonly string Host;
-		public readonly bool Storage;
-		public readonly string Name;
-		public readonly bool AutoConnect;
-
-		public ServerAttributes(string host, bool storage, string name, bool autoConnect)
-		{
-			Host = host;
-			Storage = storage;
-			Name = name;
-			AutoConnect = autoConnect;
-		}
+		public ServerAttributes(string host, bool storage, string name, bool autoConnect) { }
 	}
 
 	public class ПользовательскиеУстановкиType
@@ -166,11 +155,10 @@ namespace vi
 		public bool АвтопоискСерверов;
 	}
 
-	/// <summary>The client's project: views, servers, cell bindings and user settings, kept in memory.</summary>
+	/// <summary>The client's project: views, cell bindings and user settings, kept in memory (it keeps no server list: nothing reads one).</summary>
 	public class TProject
 	{
 		internal readonly List<ВидType> views = new List<ВидType>();
-		internal readonly Dictionary<string, ServerAttributes> servers = new Dictionary<string, ServerAttributes>();
 		internal readonly Dictionary<string, CellType> cells = new Dictionary<string, CellType>();
 		private ПользовательскиеУстановкиType установки = new ПользовательскиеУстановкиType();
 
@@ -191,9 +179,9 @@ namespace vi
 
 		public ICollection GetViewList(bool anonymous) => views.ToArray();
 
-		public void SetServer(ServerAttributes attributes) => servers[attributes.Host] = attributes;
+		public void SetServer(ServerAttributes attributes) { }
 
-		public void RemoveServer(string host) => servers.Remove(host);
+		public void RemoveServer(string host) { }
 
 		internal void SetCellAttributes(string view, int cellNo, CellType cell) => cells[view + "\n" + cellNo] = cell;
 
