@@ -49,13 +49,14 @@ namespace Domination.Tests
 			return peer;
 		}
 
-		/// <summary>Accepts the control's connection and sends the lines, then the version line that ends the server's greeting.</summary>
+		/// <summary>Accepts the control's connection and sends the lines, ended by a version line (the end of the server's greeting).</summary>
 		public Peer Accept(params string[] lines)
 		{
 			Pump(() => server.Pending());
 			var peer = new Peer(server.AcceptTcpClient());
 			peer.Send(lines);
-			peer.Send("version 0 0 0");
+			if (!lines.Any(l => l.StartsWith("version ")))
+				peer.Send("version 0 0 0");
 			return peer;
 		}
 

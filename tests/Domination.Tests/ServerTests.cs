@@ -129,6 +129,22 @@ namespace Domination.Tests
 		}
 
 		[Fact]
+		public void ServerLogEntriesReachServerLogEvent()
+		{
+			using (var shown = new ShownControl())
+			{
+				string entry = null;
+				shown.Control.LogControl.ServerLogEvent += (host, login, ip, time, type, message) => entry = $"{host.port} {login} {ip} {(int)type} {message}";
+				var server = shown.Connect();
+				Assert.Equal(ErrorCodes.Success, shown.Control.MiscUtils.subscribeServerLogEvents(shown.Server, true));
+				server.Send("log 3 operator Door opened");
+				ShownControl.Pump(() => entry != null);
+
+				Assert.Equal($"{shown.Server.port} operator 127.0.0.1 3 Door opened", entry);
+			}
+		}
+
+		[Fact]
 		public void ArchiveDaysAndDayRecordsComeFromTheServer()
 		{
 			using (var shown = new ShownControl())
