@@ -313,10 +313,9 @@ namespace Domination
 				subscribedCameras.Add(cameraname);
 				if (!subscribedServers.Contains(camHost.ToString()))
 				{
-					// The per-server counter starts at 0, not 1, for the first camera. On
-					// unsubscribe the listener is removed when the decremented value is 0 or less,
-					// so with one camera it drops to -1 and with two cameras 1 then 0.
-					subscribedServers.Add(camHost.ToString(), 0);
+					// The per-server counter is the number of cameras subscribed on that server;
+					// on unsubscribe the listener is removed when it drops to 0.
+					subscribedServers.Add(camHost.ToString(), 1);
 					// The listener is attached once per server; later cameras on the same server
 					// only bump the counter.
 					сервер.setOnImageListener(this);

@@ -154,7 +154,7 @@ namespace Domination.Tests
 
 				Assert.True(shown.Control.addServer(closed));
 				Assert.False(shown.Control.addServer(new HOST { ip = "", port = 1 }));
-				ShownControl.Pump(() => Enumerate<ServerState>(shown.Control.Servers).Single().State == ConnectionState.Disconnected);
+				ShownControl.Pump(() => Enumerate<ServerState>(shown.Control.Servers).Any(s => s.State == ConnectionState.Disconnected));
 
 				Assert.Equal(ConnectionState.Disconnected, Enumerate<ServerState>(shown.Control.Servers).Single().State);
 				Assert.Equal(ErrorCodes.ServerDisconnect, shown.Control.PTZCommandDispatcher.Home(closed, 1));

@@ -55,6 +55,29 @@ namespace Domination.Tests
 		}
 
 		[Fact]
+		public void PacketsOfACameraKeepComingUntilItIsItselfUnsubscribed()
+		{
+			using (var shown = new ShownControl())
+			{
+				var misc = (MiscUtils)shown.Control.MiscUtils;
+				var packets = new List<string>();
+				misc.VideoDataRecieved += (ref VideoDataInfo v) => { lock (packets) packets.Add(v.camIndex + " " + v.dataSize); };
+				var server = shown.Connect("camera 1 NONE Door", "camera 2 NONE Hall");
+				ShownControl.Pump(() => ControlTests.Enumerate<ICamera>(ControlTests.Enumerate<IServer>(shown.Control.ConnectedServers).Single().Cameras).Count() == 2);
+				misc.subscribeImage(shown.Server, 1, true, true);
+				misc.subscribeImage(shown.Server, 2, true, true);
+				misc.subscribeImage(shown.Server, 1, false, true);
+				server.Send("frame 1 2026-12-18T10:00:00 0a", "frame 2 2026-12-18T10:00:00 0a0b");
+				ShownControl.Pump(() => { lock (packets) return packets.Count > 0; });
+				misc.subscribeImage(shown.Server, 2, false, true);
+				server.Send("frame 2 2026-12-18T10:00:01 0a0b0c");
+				ShownControl.Pump(() => false, 300);
+
+				Assert.Equal(new[] { "2 2" }, packets);
+			}
+		}
+
+		[Fact]
 		public void AlarmsOfSubscribedCamerasReachCamAlarm()
 		{
 			using (var shown = new ShownControl())
