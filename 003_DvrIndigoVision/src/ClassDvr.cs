@@ -88,6 +88,13 @@ namespace DvrIndigoVision
         /// </summary>
         private void Connect()
         {
+            for (int i = 0; i < List.Count; i++)
+            {
+                if (List[i] is IDvrIndigoVisionAlarmServer)
+                {
+                    (List[i] as IDvrIndigoVisionAlarmServer).Connected = true;
+                }
+            }
             try
             {
                 if (!ClientRunning && File.Exists(clientPath))
@@ -117,6 +124,10 @@ namespace DvrIndigoVision
                 if (List[i] is IDvrIndigoVisionCamera)
                 {
                     (List[i] as IDvrIndigoVisionCamera).Done();
+                }
+                if (List[i] is IDvrIndigoVisionAlarmServer)
+                {
+                    (List[i] as IDvrIndigoVisionAlarmServer).Connected = false;
                 }
             }
             gui.Done();

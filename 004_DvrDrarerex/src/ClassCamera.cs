@@ -137,6 +137,18 @@ namespace DvrDrarerex
             return true;
         }
 
+        protected override void ObjSave(BObjStorage pStorage, bool Recursive)
+        {
+            base.ObjSave(pStorage, Recursive);
+            pStorage.WriteStr("PtzControlId", ptzControlId);
+        }
+
+        protected override void ObjLoad(BObjStorage pStorage, bool Init, bool Recursive)
+        {
+            base.ObjLoad(pStorage, Init, Recursive);
+            ptzControlId = pStorage.ReadStr("PtzControlId", ptzControlId);
+        }
+
         protected override int CameraGetLicenseId()
         {
             return 25;
@@ -162,8 +174,8 @@ namespace DvrDrarerex
 
         protected override void CameraSetPtzControl(BDvrPtzCommand Command)
         {
-            // PTZ commands are dropped silently until a control id has been assigned through
-            // IDvrDrarerexCamera.PtzControlId.
+            // PTZ commands are dropped silently while the camera has no control id (stored with
+            // the camera as PtzControlId).
             if (!String.IsNullOrEmpty(ptzControlId))
             {
                 // Divides the platform speed by ten using integer division. For example, 75

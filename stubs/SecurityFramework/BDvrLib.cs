@@ -41,11 +41,11 @@ namespace BDvrLib
 
     public enum BDvrPtzSupported
     {
-        PTZ_SUPPORT_PAN_TILT = 0, dpsHorizontalVertical = 0, Enable = 0,
+        PTZ_SUPPORT_PAN_TILT = 0, dpsHorizontalVertical = 0,
         dpsHorizontal = 1,
         dpsVertical = 2,
         PTZ_SUPPORT_ZOOM = 3, dpsZoom = 3,
-        PTZ_SUPPORT_PRESET = 4, dpsPreset = 4,
+        PTZ_SUPPORT_PRESET = 4, dpsPreset = 4, Enable = 4,
         PTZ_SUPPORT_PRESET_WRITE_PROTECT = 5,
         PTZ_SUPPORT_PRESET_CCD = 6,
     }

@@ -33,7 +33,7 @@ namespace DvrDrivers.Tests
                 foreach (string file in Directory.GetFiles(Path.Combine(repo, project, "bin", Configuration, "net48")))
                     File.Copy(file, Path.Combine(program, Path.GetFileName(file)), true);
             File.WriteAllText(Path.Combine(program, "tree.txt"),
-                "list AutoStartClientEnabled=False\n  recorder Name=rec1 HostName=127.0.0.1 IidkId=7\n    camera Name=cam1 Input=3\n");
+                "list AutoStartClientEnabled=False\n  recorder Name=rec1 HostName=127.0.0.1 IidkId=7\n    camera Name=cam1 Input=3 PtzControlId=1\n");
         }
 
         public void Dispose()
@@ -80,6 +80,30 @@ namespace DvrDrivers.Tests
                     Assert.Equal(new[] { "MONITOR|1|DEACTIVATE", "MONITOR|1|ACTIVATE", "MONITOR|1|DEACTIVATE", "MONITOR|1|ACTIVATE",
                         "MONITOR|1|SETUP|x<0>,y<0>,w<640>,h<480>,overlay<2>,enabled<1>,topmost<1>", "MONITOR|1|ADD_SHOW|cam<3>",
                         "MONITOR|1|DEACTIVATE", "MONITOR|1|REMOVE|cam<3>" }, received.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+                }
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void LoadedCameraSendsPtzCommandsAndPresetsUnderItsControlId()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 900);
+            server.Start();
+            try
+            {
+                Task<string> host = Task.Run(() => Run("connect rec1", "wait rec1 Connected 10", "ptz cam1 left", "preset cam1 2"));
+                Task<TcpClient> accepted = server.AcceptTcpClientAsync();
+                Assert.True(accepted.Wait(30000), "the recorder never connected");
+                using (TcpClient client = accepted.Result)
+                {
+                    client.ReceiveTimeout = 60000;
+                    Assert.Equal(new[] { "TELEMETRY|1|LEFT|speed<5>,tel_prior<2>", "TELEMETRY|1|GO_PRESET|preset<2>,tel_prior<2>" },
+                        new StreamReader(client.GetStream()).ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+                    Assert.Contains("preset cam1 2 -> ok", host.Result);
                 }
             }
             finally

@@ -70,10 +70,11 @@ namespace DvrDrivers.Tests
         }
 
         [Fact]
-        public void DetectorLinesOfTheAlarmServerSetTheCameraStateAndUserActionsReachIt()
+        public void RecorderConnectsItsAlarmServerWhoseDetectorLinesSetTheCameraStateAndUserActionsReachIt()
         {
             var server = (ClassAlarmServer)Add("Сервер тревог", s => s.WriteStr("nvrIpAddress", address));
-            server.Connected = true;
+            dvr.Connected = true;
+            WaitFor(() => alarmServer.Pending());
             using (TcpClient connection = alarmServer.AcceptTcpClient())
             {
                 WaitFor(() => server.State == BDvrState.Connected);
@@ -89,7 +90,8 @@ namespace DvrDrivers.Tests
             }
             WaitFor(() => server.State == BDvrState.Failed);
             alarmServer.AcceptTcpClient().Close();
-            server.Connected = false;
+            dvr.Connected = false;
+            WaitFor(() => !server.Connected);
         }
 
         [Fact]
