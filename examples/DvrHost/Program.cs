@@ -14,8 +14,9 @@
 // Commands (one argument each; objects by Name), each printing one line "<command> -> <result>":
 //   connect <recorder>, disconnect <recorder>, state <recorder>, wait <recorder> <state> [seconds], sleep <ms>,
 //   cameras <recorder>, live <camera>, alarm <camera>, close <camera>, archive <camera> <time>, seek <camera> <time>,
-//   closearchive <camera>, ptz <camera> <LEFT|RIGHT|UP|DOWN|UP_LEFT|...|ZOOM_IN|ZOOM_OUT|STOP>, preset <camera> <n>,
-//   record <camera> <NONE|MANUAL|ALARM>, action <recorder> <index>, time <recorder> [<time>], page <object> [<n>],
+//   closearchive <camera>, mode <camera> <PLAY|SLOW|STOP>,
+//   ptz <camera> <LEFT|RIGHT|UP|DOWN|UP_LEFT|...|ZOOM_IN|ZOOM_OUT|STOP>, preset <camera> <n>,
+//   record <camera> <NONE|MANUAL|ALARM>, action <object> <index>, time <recorder> [<time>], page <object> [<n>],
 //   save [<file>]      (time: yyyy-MM-ddTHH:mm:ss)
 // Each state message received prints "state <object>: <code> <text>".
 namespace DvrHost
@@ -182,6 +183,13 @@ namespace DvrHost
             return node.Obj as T;
         }
 
+        /// <summary>The archive player of the camera's DVR list, where the list offers one (002); else null.</summary>
+        private IBDvrArchive Archive(string Camera)
+        {
+            Find<IBDvrCamera>(Camera);
+            return root as IBDvrArchive;
+        }
+
         private static readonly string[] StateNames = { "Disabled", "Get", "Connected", "Disconnected", "Reconnect", "Failed" };
 
         private static string StateName(BDvrState State)
@@ -248,11 +256,22 @@ namespace DvrHost
                     Find<IBDvrCamera>(a[1]).OpenArchive(Time(a[2]));
                     return "ok";
                 case "seek":
-                    Find<IBDvrCamera>(a[1]).ArchiveSetTime(Time(a[2]));
+                    if (Archive(a[1]) != null)
+                        Archive(a[1]).DateTime = Time(a[2]);
+                    else
+                        Find<IBDvrCamera>(a[1]).ArchiveSetTime(Time(a[2]));
                     return "ok";
                 case "closearchive":
-                    Find<IBDvrCamera>(a[1]).CloseArchive();
+                    if (Archive(a[1]) != null)
+                        Archive(a[1]).Mode = BDvrArchiveMode.BDvrArchiveMode_STOP;
+                    else
+                        Find<IBDvrCamera>(a[1]).CloseArchive();
                     return "ok";
+                case "mode":
+                    if (Archive(a[1]) == null)
+                        return "not supported";
+                    Archive(a[1]).Mode = (BDvrArchiveMode)Enum.Parse(typeof(BDvrArchiveMode), "BDvrArchiveMode_" + a[2].ToUpperInvariant());
+                    return "ok, " + Archive(a[1]).Mode;
                 case "ptz":
                 {
                     IBDvrCamera camera = Find<IBDvrCamera>(a[1]);
@@ -279,7 +298,7 @@ namespace DvrHost
                     return "ok, " + camera.RecordingMode;
                 }
                 case "action":
-                    (Find<IBDvr>(a[1]) as IBDeviceUserAction).Execute(int.Parse(a[2]));
+                    Find<IBDeviceUserAction>(a[1]).Execute(int.Parse(a[2]));
                     return "ok";
                 case "time":
                 {
@@ -345,6 +364,8 @@ namespace DvrHost
                     List.Add(prefix + control.Text);
                 else if (control is CheckBox)
                     List.Add(prefix + (control as CheckBox).Checked);
+                else if (control is ListView)
+                    List.Add(prefix + string.Join(", ", (control as ListView).Items.Cast<ListViewItem>().Select(i => i.Text)));
                 Fields(control, List);
             }
         }

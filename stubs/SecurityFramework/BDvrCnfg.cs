@@ -271,12 +271,14 @@ namespace BDvrCnfg
         {
             base.ObjLoad(pStorage, Init, Recursive);
             Input = pStorage.ReadInt("Input", Input);
+            Motion.AlarmEnabled = pStorage.ReadBool("AlarmEnabled", Motion.AlarmEnabled);
         }
 
         protected override void ObjSave(BObjStorage pStorage, bool Recursive)
         {
             base.ObjSave(pStorage, Recursive);
             pStorage.WriteInt("Input", Input);
+            pStorage.WriteBool("AlarmEnabled", Motion.AlarmEnabled);
         }
     }
 
@@ -411,6 +413,17 @@ namespace BDvrCnfg
             Controls.AddRange(new Control[] { labelMainProps, labelInput, labelRecordProps, labelRecordingRate, labelRecordingDuration,
                 labelAdjustProps, labelFrameRate, comboBoxInput, comboBoxRecordingRate, comboBoxRecordingDuration, comboBoxFrameRate,
                 checkBoxAlarmEnabled, buttonLive });
+        }
+
+        /// <summary>Shows the camera's input and whether its motion alarms are on.</summary>
+        public override void DoInit()
+        {
+            base.DoInit();
+            var camera = Obj as ClassBDvrCameraWindowLess;
+            if (camera == null)
+                return;
+            comboBoxInput.Text = camera.Input.ToString();
+            checkBoxAlarmEnabled.Checked = camera.Motion.AlarmEnabled;
         }
     }
 

@@ -136,7 +136,7 @@ namespace DvrDrivers.Tests
             }
         }
 
-        /// <summary>The tree as the example host builds it: list, recorder on the server, camera 1; connected and online.</summary>
+        /// <summary>The tree as the example host builds it: list, recorder on the server, camera 1 loaded with its motion alarms on; connected and online.</summary>
         private static ClassDvrList OnlineTree(VideoServer Server, out ClassDvr Dvr, out ClassCamera Camera)
         {
             var list = new ClassDvrList();
@@ -144,8 +144,13 @@ namespace DvrDrivers.Tests
             Dvr = new ClassDvr { Name = "rec1" };
             (Dvr as IBObjSpec).Init(null);
             new BObjUtilsClass().AddBObjToBObjList(Dvr, list);
-            Camera = new ClassCamera { Name = "cam1", Input = 1 };
+            Camera = new ClassCamera();
             (Camera as IBObjSpec).Init(null);
+            var storage = new BObjStorageClass();
+            storage.WriteStr("Name", "cam1");
+            storage.WriteInt("Input", 1);
+            storage.WriteBool("AlarmEnabled", true);
+            (Camera as IBObjPersistStorage).Load(storage, true, false);
             new BObjUtilsClass().AddBObjToBObjList(Camera, Dvr);
             Dvr.HostName = "127.0.0.1";
             Dvr.Port = Server.Port;
@@ -177,6 +182,27 @@ namespace DvrDrivers.Tests
                 (camera as IBDvrCamera).OpenLive(true);
                 Assert.False(list.FormDominationControl.GetCell(camera).IsEmpty);
                 Assert.True(WaitFor(() => list.FormDominationControl.GetCell(camera) == null));
+            }
+            finally
+            {
+                Done(list);
+                server.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AlarmLinesOfTheServerChangeTheStateOfACameraWithAlarmsOn()
+        {
+            var server = new VideoServer(0, "camera 0 NONE Door");
+            ClassDvr dvr;
+            ClassCamera camera;
+            var list = OnlineTree(server, out dvr, out camera);
+            try
+            {
+                server.Send("alarm 0 lost");
+                Assert.True(WaitFor(() => camera.State == BDvrLiveState.BDvrLiveState_LOSS));
+                server.Send("alarm 0 restored");
+                Assert.True(WaitFor(() => camera.State == BDvrLiveState.BDvrLiveState_OPENED));
             }
             finally
             {
