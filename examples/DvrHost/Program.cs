@@ -256,22 +256,31 @@ namespace DvrHost
                     Find<IBDvrCamera>(a[1]).OpenArchive(Time(a[2]));
                     return "ok";
                 case "seek":
-                    if (Archive(a[1]) != null)
-                        Archive(a[1]).DateTime = Time(a[2]);
+                {
+                    IBDvrArchive archive = Archive(a[1]);
+                    if (archive != null)
+                        archive.DateTime = Time(a[2]);
                     else
                         Find<IBDvrCamera>(a[1]).ArchiveSetTime(Time(a[2]));
                     return "ok";
+                }
                 case "closearchive":
-                    if (Archive(a[1]) != null)
-                        Archive(a[1]).Mode = BDvrArchiveMode.BDvrArchiveMode_STOP;
+                {
+                    IBDvrArchive archive = Archive(a[1]);
+                    if (archive != null)
+                        archive.Mode = BDvrArchiveMode.BDvrArchiveMode_STOP;
                     else
                         Find<IBDvrCamera>(a[1]).CloseArchive();
                     return "ok";
+                }
                 case "mode":
-                    if (Archive(a[1]) == null)
+                {
+                    IBDvrArchive archive = Archive(a[1]);
+                    if (archive == null)
                         return "not supported";
-                    Archive(a[1]).Mode = (BDvrArchiveMode)Enum.Parse(typeof(BDvrArchiveMode), "BDvrArchiveMode_" + a[2].ToUpperInvariant());
-                    return "ok, " + Archive(a[1]).Mode;
+                    archive.Mode = (BDvrArchiveMode)Enum.Parse(typeof(BDvrArchiveMode), "BDvrArchiveMode_" + a[2].ToUpperInvariant());
+                    return "ok, " + archive.Mode;
+                }
                 case "ptz":
                 {
                     IBDvrCamera camera = Find<IBDvrCamera>(a[1]);

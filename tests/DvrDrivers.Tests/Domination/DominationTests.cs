@@ -136,38 +136,44 @@ namespace DvrDrivers.Tests
             }
         }
 
-        /// <summary>The tree as the example host builds it: list, recorder on the server, camera 1 loaded with its motion alarms on; connected and online.</summary>
-        private static ClassDvrList OnlineTree(VideoServer Server, out ClassDvr Dvr, out ClassCamera Camera)
+        /// <summary>Runs Test on the tree as the example host builds it: list, recorder on a server that greets with Lines,
+        /// camera 1 loaded with its motion alarms on; connected and online. Then removes the tree and stops the server.</summary>
+        private static void OnlineTree(Action<VideoServer, ClassDvrList, ClassDvr, ClassCamera> Test, params string[] Lines)
         {
-            var list = new ClassDvrList();
-            (list as IBObjSpec).Init(null);
-            Dvr = new ClassDvr { Name = "rec1" };
-            (Dvr as IBObjSpec).Init(null);
-            new BObjUtilsClass().AddBObjToBObjList(Dvr, list);
-            Camera = new ClassCamera();
-            (Camera as IBObjSpec).Init(null);
-            var storage = new BObjStorageClass();
-            storage.WriteStr("Name", "cam1");
-            storage.WriteInt("Input", 1);
-            storage.WriteBool("AlarmEnabled", true);
-            (Camera as IBObjPersistStorage).Load(storage, true, false);
-            new BObjUtilsClass().AddBObjToBObjList(Camera, Dvr);
-            Dvr.HostName = "127.0.0.1";
-            Dvr.Port = Server.Port;
-            Dvr.Connected = true;
-            var dvr = Dvr;
-            Assert.True(WaitFor(() => dvr.State == BDvrState.BDvrState_ONLINE && list.FormDominationControl != null));
-            return list;
+            using (var server = new VideoServer(0, Lines))
+            {
+                var list = new ClassDvrList();
+                (list as IBObjSpec).Init(null);
+                var dvr = new ClassDvr { Name = "rec1" };
+                (dvr as IBObjSpec).Init(null);
+                new BObjUtilsClass().AddBObjToBObjList(dvr, list);
+                var camera = new ClassCamera();
+                (camera as IBObjSpec).Init(null);
+                var storage = new BObjStorageClass();
+                storage.WriteStr("Name", "cam1");
+                storage.WriteInt("Input", 1);
+                storage.WriteBool("AlarmEnabled", true);
+                (camera as IBObjPersistStorage).Load(storage, true, false);
+                new BObjUtilsClass().AddBObjToBObjList(camera, dvr);
+                dvr.HostName = "127.0.0.1";
+                dvr.Port = server.Port;
+                dvr.Connected = true;
+                Assert.True(WaitFor(() => dvr.State == BDvrState.BDvrState_ONLINE && list.FormDominationControl != null));
+                try
+                {
+                    Test(server, list, dvr, camera);
+                }
+                finally
+                {
+                    Done(list);
+                }
+            }
         }
 
         [Fact]
         public void LiveOpensAndClosesAndAnAlarmEndsAfterItsTime()
         {
-            var server = new VideoServer(0, "camera 0 NONE Door");
-            ClassDvr dvr;
-            ClassCamera camera;
-            var list = OnlineTree(server, out dvr, out camera);
-            try
+            OnlineTree((server, list, dvr, camera) =>
             {
                 (list as IBDvrListWindowLess).AutoCloseTime = 1;
                 (camera as IBDvrCamera).OpenLive(false);
@@ -182,43 +188,25 @@ namespace DvrDrivers.Tests
                 (camera as IBDvrCamera).OpenLive(true);
                 Assert.False(list.FormDominationControl.GetCell(camera).IsEmpty);
                 Assert.True(WaitFor(() => list.FormDominationControl.GetCell(camera) == null));
-            }
-            finally
-            {
-                Done(list);
-                server.Dispose();
-            }
+            }, "camera 0 NONE Door");
         }
 
         [Fact]
         public void AlarmLinesOfTheServerChangeTheStateOfACameraWithAlarmsOn()
         {
-            var server = new VideoServer(0, "camera 0 NONE Door");
-            ClassDvr dvr;
-            ClassCamera camera;
-            var list = OnlineTree(server, out dvr, out camera);
-            try
+            OnlineTree((server, list, dvr, camera) =>
             {
                 server.Send("alarm 0 lost");
                 Assert.True(WaitFor(() => camera.State == BDvrLiveState.BDvrLiveState_LOSS));
                 server.Send("alarm 0 restored");
                 Assert.True(WaitFor(() => camera.State == BDvrLiveState.BDvrLiveState_OPENED));
-            }
-            finally
-            {
-                Done(list);
-                server.Dispose();
-            }
+            }, "camera 0 NONE Door");
         }
 
         [Fact]
         public void ArchiveOpensAtATimeAndSeeks()
         {
-            var server = new VideoServer(0);
-            ClassDvr dvr;
-            ClassCamera camera;
-            var list = OnlineTree(server, out dvr, out camera);
-            try
+            OnlineTree((server, list, dvr, camera) =>
             {
                 // The server's days with records connect the recorder's player.
                 server.Send("days 2026-12-18");
@@ -231,22 +219,13 @@ namespace DvrDrivers.Tests
                 Assert.NotNull(list.FormDominationControl.GetCell(camera));
                 (list as IBDvrArchive).DateTime = time.AddHours(1);
                 Assert.True(WaitFor(() => playsFrom(time.AddHours(1))));
-            }
-            finally
-            {
-                Done(list);
-                server.Dispose();
-            }
+            });
         }
 
         [Fact]
         public void ReconnectOnTheListPageLogsInAgainWithItsCredentials()
         {
-            var server = new VideoServer(0);
-            ClassDvr dvr;
-            ClassCamera camera;
-            var list = OnlineTree(server, out dvr, out camera);
-            try
+            OnlineTree((server, list, dvr, camera) =>
             {
                 using (var page = new FormDvrListPP())
                 {
@@ -258,12 +237,7 @@ namespace DvrDrivers.Tests
                 }
                 Assert.Equal(BDvrState.BDvrState_NULL, dvr.State);
                 Assert.True(WaitFor(() => list.DominationControl.LoginManager.Name == "operator" && dvr.State == BDvrState.BDvrState_ONLINE));
-            }
-            finally
-            {
-                Done(list);
-                server.Dispose();
-            }
+            });
         }
 
         [Fact]
