@@ -61,9 +61,8 @@ namespace Domination
 				if (assemblyName.ToString() == args.Name)
 				{
 					string path = Path.GetDirectoryName(controlAssembly.Location);
-					// The code base is the control's directory plus the bare assembly name, with
-					// no file extension added.
-					assemblyName.CodeBase = path + Path.DirectorySeparatorChar + assemblyName.Name;
+					// The code base is the assembly's file in the control's directory.
+					assemblyName.CodeBase = path + Path.DirectorySeparatorChar + assemblyName.Name + ".dll";
 					return AppDomain.CurrentDomain.Load(assemblyName);
 				}
 			}
@@ -131,8 +130,9 @@ namespace Domination
 
 			// Next open up InprocServer32
 			RegistryKey inprocServer32 = regKey.OpenSubKey("InprocServer32", true);
-			// And delete the CodeBase key, again not throwing if missing 
-			regKey.DeleteSubKey("CodeBase", false);
+			// And delete the CodeBase value, again not throwing if missing 
+			inprocServer32.DeleteValue("CodeBase", false);
+			inprocServer32.Close();
 			// Finally close the main key
 			regKey.Close();
 		}

@@ -252,15 +252,16 @@ namespace Domination
         #region private methods
 
         /// <summary>
-        /// Forwards a server's PTZ3 answer to COM subscribers. Reading ap once into a local would
-        /// keep an unsubscribe between the check and the call from hitting null.
+        /// Forwards a server's PTZ3 answer to COM subscribers. ap is read once into a local, so an
+        /// unsubscribe between the check and the call cannot make it null.
         /// </summary>
         void сервер_ПолучилиPTZ3Ответ(Clients.TControlClient sender, PTZ3CommandsPacket commandsPacket)
         {
-            if (ap != null)
+            PTZAnswerRecievedHandler handler = ap;
+            if (handler != null)
             {
                 HOST host = new HOST(sender.Host);
-                ap(host, commandsPacket.CamNo, commandsPacket.data, commandsPacket.dataLegth);
+                handler(host, commandsPacket.CamNo, commandsPacket.data, commandsPacket.dataLegth);
             }
         }
 

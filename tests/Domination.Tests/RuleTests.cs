@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using Domination;
 using Xunit;
 
@@ -56,6 +59,42 @@ namespace Domination.Tests
 		{
 			Assert.Equal("10.0.0.5:8000", new HOST { ip = "10.0.0.5", port = 8000 }.ToString());
 			Assert.Equal("/var/records", new HOST { ip = "/var/records", port = 8000 }.ToString());
+		}
+	}
+
+	public class AssemblyResolverTests
+	{
+		/// <summary>A host program whose own folder lacks the control's references, as one that loads the control from the control's folder.</summary>
+		[Fact]
+		public void ReferencesOfTheControlLoadFromItsFolder()
+		{
+			string root = Path.Combine(Path.GetTempPath(), "ax_" + Guid.NewGuid().ToString("N"));
+			string host = Path.Combine(root, "host"), control = Path.Combine(root, "control");
+			Directory.CreateDirectory(host);
+			Directory.CreateDirectory(control);
+			string tests = typeof(AssemblyResolverTests).Assembly.Location;
+			File.Copy(tests, Path.Combine(host, Path.GetFileName(tests)));
+			foreach (string name in new[] { "ActiveXControl.dll", "VideoClient.dll" })
+				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name), Path.Combine(control, name));
+			AppDomain domain = AppDomain.CreateDomain("host", null, new AppDomainSetup { ApplicationBase = host });
+			try
+			{
+				domain.SetData("control", control);
+				domain.DoCallBack(LoadVideoClientThroughTheResolver);
+				Assert.Equal(Path.Combine(control, "VideoClient.dll"), domain.GetData("loaded"));
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+				Directory.Delete(root, true);
+			}
+		}
+
+		private static void LoadVideoClientThroughTheResolver()
+		{
+			Assembly control = Assembly.LoadFile(Path.Combine((string)AppDomain.CurrentDomain.GetData("control"), "ActiveXControl.dll"));
+			control.GetType("Domination.AssemblyResolver").GetMethod("addResolveHadler").Invoke(null, null);
+			AppDomain.CurrentDomain.SetData("loaded", Assembly.Load(control.GetReferencedAssemblies().Single(a => a.Name == "VideoClient")).Location);
 		}
 	}
 }
