@@ -12,8 +12,8 @@ namespace DvrDomination
     {
     /// <summary>
     /// Owns a dedicated thread that runs a Win32 message loop; the control form and its event
-    /// subscriptions are created by Start on whatever thread calls it and torn down by Stop on this
-    /// thread when the loop ends.
+    /// subscriptions are created by Start, which the DVR list calls from this thread's TimerTick,
+    /// and torn down by Stop on this thread when the loop ends.
     /// </summary>
     public class ClassDominationControlThread
         {

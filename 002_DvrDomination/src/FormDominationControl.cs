@@ -314,7 +314,11 @@ namespace DvrDomination
         public ICell2 GetCell(IDvrDominationCamera Camera)
         {
             // Looks up the cell already showing this camera on its host. The result is null when
-            // none is found or the cell is not an ICell2.
+            // none is found, the cell is not an ICell2 or the grid control failed to start.
+            if ((this.DominationControl) == null)
+            {
+                return null;
+            }
             return ((this.CurrentView).findCam((Camera).Host, (Camera as IBDvrCamera).Input - 1) as ICell2);
         }
 
@@ -425,9 +429,9 @@ namespace DvrDomination
 
         private bool IsAlarmWindow(int nDestId)
         {
-            // Reads the per-cell alarm flag from the GUI settings by cell index. Negative indexes
-            // give false.
-            if (((nDestId < 0) || (nDestId > this.dominationList.Gui.AlarmWindows.Count)) || !((bool)this.dominationList.Gui.AlarmWindows.get_Values(nDestId)))
+            // Reads the per-cell alarm flag from the GUI settings by cell index. Indexes outside
+            // the settings give false.
+            if (((nDestId < 0) || (nDestId >= this.dominationList.Gui.AlarmWindows.Count)) || !((bool)this.dominationList.Gui.AlarmWindows.get_Values(nDestId)))
             {
                 return false;
             }
@@ -650,13 +654,16 @@ namespace DvrDomination
             try
             {
                 this.visibleCells = 0;
-                IEnumerator enumerator = (this.CurrentView).Cells;
-                enumerator.Reset();
-                while (enumerator.MoveNext())
+                if ((this.DominationControl) != null)
                 {
-                    if (!(enumerator.Current as ICell2).IsEmpty)
+                    IEnumerator enumerator = (this.CurrentView).Cells;
+                    enumerator.Reset();
+                    while (enumerator.MoveNext())
                     {
-                        this.visibleCells++;
+                        if (!(enumerator.Current as ICell2).IsEmpty)
+                        {
+                            this.visibleCells++;
+                        }
                     }
                 }
                 // Hides the window when auto-hide is on and no cell holds a camera. Counting
