@@ -85,8 +85,9 @@ namespace DvrIndigoVision
             }
             if (eventConnect != null)
             {
-                // The handle is cleared only after the worker has stopped, because the worker's
+                // The handle is closed only after the worker has stopped, because the worker's
                 // loop waits on it.
+                eventConnect.Close();
                 eventConnect = null;
             }
         }

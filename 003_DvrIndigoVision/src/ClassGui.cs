@@ -249,7 +249,7 @@ namespace DvrIndigoVision
 				{
 					windowPlacement.rcNormalPosition = Properties.Settings.Default.Rectangle;
 					windowPlacement.showCmd = Properties.Settings.Default.ShowCmd;
-					windowPlacement.ptMinPosition = Properties.Settings.Default.MaxPosition;
+					windowPlacement.ptMinPosition = Properties.Settings.Default.MinPosition;
 					windowPlacement.ptMaxPosition = Properties.Settings.Default.MaxPosition;
 					windowPlacement.flags = Properties.Settings.Default.Flags;
 				}
@@ -526,7 +526,7 @@ namespace DvrIndigoVision
 					{
 						Properties.Settings.Default.Rectangle = windowPlacement.rcNormalPosition;
 						Properties.Settings.Default.ShowCmd = windowPlacement.showCmd;
-						Properties.Settings.Default.MaxPosition = windowPlacement.ptMinPosition;
+						Properties.Settings.Default.MinPosition = windowPlacement.ptMinPosition;
 						Properties.Settings.Default.MaxPosition = windowPlacement.ptMaxPosition;
 						Properties.Settings.Default.Flags = windowPlacement.flags;
 						Properties.Settings.Default.Save();

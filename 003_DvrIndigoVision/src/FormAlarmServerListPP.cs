@@ -99,7 +99,7 @@ namespace DvrIndigoVision
             Guid classID = (new BObjUtilsClass().FindInterface(Obj, typeof(IBObjCnfg).GUID) as IBObjCnfg).GetListInfo(Obj)[1].ClassId;
 
             // The loop relies on OnAdded removing the matching row from listViewAvailable, which
-            // also drops it from the selection.
+            // also drops it from the selection; a row the recorder no longer offers is deselected.
             while (listViewAvailable.SelectedItems.Count > 0)
             {
                 String IpAddress = listViewAvailable.SelectedItems[0].SubItems[1].Text;
@@ -117,6 +117,10 @@ namespace DvrIndigoVision
                     (alarmServer as IBObjPersistStorage).Load(storage, false, true);
 
                     new BObjUtilsClass().AddBObjToBObjList(alarmServer, Obj);
+                }
+                else
+                {
+                    listViewAvailable.SelectedItems[0].Selected = false;
                 }
             }
         }

@@ -38,12 +38,14 @@ namespace DvrIndigoVision
             {
                 eventWaitHandle.Set();
             }
-            if (thread != null)
+            // The worker clears the field as it ends, so it is read once.
+            Thread worker = thread;
+            if (worker != null)
             {
                 int i = 0;
                 for (; i < 100; i++)
                 {
-                    if (!thread.IsAlive)
+                    if (!worker.IsAlive)
                     {
                         break;
                     }
@@ -51,7 +53,7 @@ namespace DvrIndigoVision
                 }
                 if (i >= 100)
                 {
-                    thread.Abort();
+                    worker.Abort();
                 }
             }
 
@@ -110,8 +112,8 @@ namespace DvrIndigoVision
                     }
                     if (thread == null)
                     {
-                        // One worker per queue; the worker sets thread back to null when the queue
-                        // runs dry, so the next Enqueue starts a new one.
+                        // One worker per queue; the worker sets thread back to null, under this
+                        // lock, when it finds the queue dry, so the next Enqueue starts a new one.
                         thread = new Thread(ParameterizedThreadStart);
                         thread.Start();
                     }
@@ -129,6 +131,10 @@ namespace DvrIndigoVision
                 if (queue.Count > 0)
                 {
                     n = queue.Dequeue();
+                }
+                else
+                {
+                    thread = null;
                 }
                 return n;
             }
@@ -156,7 +162,13 @@ namespace DvrIndigoVision
                 }
             }
 
-            thread = null;
+            lock (this)
+            {
+                if (thread == Thread.CurrentThread)
+                {
+                    thread = null;
+                }
+            }
         }
 
         #endregion

@@ -110,10 +110,9 @@ namespace DvrDrivers.Tests
             return (T)Owner.GetType().GetField(Name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Owner);
         }
 
-        [Fact]
-        public void AlarmServerIsAddedAndRemovedOnItsPage()
+        /// <summary>Runs Test on the recorder's alarm-server page, shown in a parent form as the host shows it.</summary>
+        private void OnAlarmServerPage(Action<FormAlarmServerListPP> Test)
         {
-            dvr.Connected = true;
             var selected = new BObjUnknownListClass();
             selected.Add(dvr);
             using (var frame = new Form())
@@ -123,6 +122,17 @@ namespace DvrDrivers.Tests
                 page.Show();
                 frame.Show();
                 page.Init(selected);
+                Test(page);
+                page.DoDone();
+            }
+        }
+
+        [Fact]
+        public void AlarmServerIsAddedAndRemovedOnItsPage()
+        {
+            dvr.Connected = true;
+            OnAlarmServerPage(page =>
+            {
                 WaitFor(() => Field<Button>(page, "buttonUpdateAvailable").Enabled);
                 Field<Button>(page, "buttonUpdateAvailable").PerformClick();
                 ListView available = Field<ListView>(page, "listViewAvailable");
@@ -138,8 +148,38 @@ namespace DvrDrivers.Tests
                 Assert.Equal(0, new BObjUtilsClass().EnumByInterfaceId(dvr, typeof(IDvrIndigoVisionAlarmServer).GUID, false).Count);
                 Assert.Single(available.Items);
                 Assert.Empty(Field<ListView>(page, "listView").Items);
-                page.DoDone();
-            }
+            });
+        }
+
+        [Fact]
+        public void AlarmServerTheRecorderNoLongerOffersIsNotAddedFromThePage()
+        {
+            var server = Add("Сервер тревог", s => { s.WriteStr("Name", "Old"); s.WriteStr("nvrIpAddress", "127.0.0.1:1"); });
+            dvr.Connected = true;
+            WaitFor(() => dvr.State == BDvrState.Connected);
+            OnAlarmServerPage(page =>
+            {
+                // Removed elsewhere, the server comes back to the page's available list, though the client lists no such server.
+                new BObjUtilsClass().RemoveBObjFromBObjList(server, dvr);
+                ListView available = Field<ListView>(page, "listViewAvailable");
+                available.Items.Cast<ListViewItem>().Single(i => i.SubItems[1].Text == "127.0.0.1:1").Selected = true;
+                Field<Button>(page, "buttonAdd").PerformClick();
+                Assert.Empty(available.SelectedItems);
+                Assert.Equal(0, new BObjUtilsClass().EnumByInterfaceId(dvr, typeof(IDvrIndigoVisionAlarmServer).GUID, false).Count);
+            });
+        }
+
+        [Fact]
+        public void CameraIsRemovedWhileItsPresetQueueWaits()
+        {
+            var ptz = Add("Видеокамера", s => { s.WriteStr("Name", "ptz"); s.WriteStr("IpAddress", "127.0.0.5"); s.WriteInt("Input", 5); s.WriteInt("presetDelay", 6); });
+            dvr.Connected = true;
+            WaitFor(() => dvr.State == BDvrState.Connected);
+            // The first preset is called at once, the second waits 10 s behind it.
+            (ptz as IBDvrCamera).PtzPreset(2);
+            (ptz as IBDvrCamera).PtzPreset(3);
+            Thread.Sleep(500);
+            new BObjUtilsClass().RemoveBObjFromBObjList(ptz, dvr);
         }
 
         [Fact]

@@ -34,6 +34,14 @@ namespace DvrIndigoVision.Properties
 
         [UserScopedSetting]
         [DefaultSettingValue("0, 0")]
+        public Point MinPosition
+        {
+            get { return (Point)this["MinPosition"]; }
+            set { this["MinPosition"] = value; }
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("0, 0")]
         public Point MaxPosition
         {
             get { return (Point)this["MaxPosition"]; }
