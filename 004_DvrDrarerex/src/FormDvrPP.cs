@@ -95,6 +95,8 @@ namespace DvrDrarerex
 							break;
 						}
 					}
+					list.Clear();
+					if (Marshal.IsComObject(list)) Marshal.ReleaseComObject(list);
 				}
 				ValidateAll();
 			}
