@@ -437,11 +437,10 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml
             }
 
 
-            // The add/delete split uses the full comparer. A profile whose key stays but whose
-            // contents change is therefore marked not predefined on its old side and also inserted
-            // from its new side. It is still in the key-matched lists below as well.
-            List<DriverEntities.Profile> addList = newList.Except(oldList, new DriverEntities.ProfileFullComparer()).ToList();
-            List<DriverEntities.Profile> deleteList = oldList.Except(newList, new DriverEntities.ProfileFullComparer()).ToList();
+            // The add/delete split uses the key comparer, as for profile types. A profile whose key
+            // stays but whose contents change is updated in place below.
+            List<DriverEntities.Profile> addList = newList.Except(oldList, new DriverEntities.ProfileKeyComparer()).ToList();
+            List<DriverEntities.Profile> deleteList = oldList.Except(newList, new DriverEntities.ProfileKeyComparer()).ToList();
 
 
 
@@ -466,7 +465,8 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml
                 DriverEntities.Profile newProfile = allNew.First(x => profileKeyComparer.Equals(oldProfile, x));
                 if (!comparer.Equals(oldProfile, newProfile))
                 {
-                    newProfile.Update(conn, profileTypeId);
+                    // The profile read from the file has no DbId; the stored row takes its values.
+                    new DriverEntities.Profile(oldProfile.DbId, newProfile.Name, newProfile.Description, newProfile.IsPredefined).Update(conn, profileTypeId);
                 }
             }
         }

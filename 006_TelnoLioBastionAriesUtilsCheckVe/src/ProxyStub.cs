@@ -247,8 +247,16 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml  {
                 if (driver != null)
                 {
                     // Versions compare component by component, so 1.2.10 beats 1.2.9; an equal or
-                    // older file is skipped without further logging.
-                    if (new Version(newDriver.Version).CompareTo(new Version(driver.Version)) <= 0)
+                    // older file is skipped without further logging, one that is not a version is
+                    // logged and counted like an unreadable file.
+                    Version newVersion, oldVersion;
+                    if (!Version.TryParse(newDriver.Version, out newVersion) || !Version.TryParse(driver.Version, out oldVersion))
+                    {
+                        Logger.LogError($"Driver {newDriver.Name} Id: {newDriver.Id}: version {newDriver.Version} or installed version {driver.Version} is not a version");
+                        errorCount++;
+                        continue;
+                    }
+                    if (newVersion.CompareTo(oldVersion) <= 0)
                     {
                         continue;
                     }

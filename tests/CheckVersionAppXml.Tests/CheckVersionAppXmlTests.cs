@@ -5,7 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Xml.Linq;
 using Npgsql;
+using TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities;
 using Xunit;
 
 namespace CheckVersionAppXml.Tests
@@ -84,6 +86,8 @@ namespace CheckVersionAppXml.Tests
             Assert.Equal(new[] { "0|0|0" }, Rows("select (select count(*) from driver.message_types where device_type_id = 11), (select count(*) from driver.action_types where device_type_id = 11), (select count(*) from driver.device_menu where device_type_id = 11)"));
             Assert.Equal(new[] { "2" }, Rows("select count(*) from driver.device_menu where device_type_id = 10"));
             Assert.Equal(new[] { "Guests|True|2", "Staff|True|1" }, Rows("select p.name, p.predifined, s.setid from staff.profiles p join staff.profile_pass_sets s using (staff_profile_id) order by 1"));
+            // The kept profile's new description updates its row in place.
+            Assert.Equal(new[] { "Guests|Guest access", "Staff|Staff and contractors" }, Rows("select name, description from staff.profiles order by 1"));
             Assert.Equal(new[] { "Guests|4" }, Rows("select p.name, pp.pass_id from staff.profile_passes pp join staff.profiles p using (staff_profile_id) where p.name = 'Guests'"));
         }
 
@@ -210,5 +214,24 @@ namespace CheckVersionAppXml.Tests
             new NpgsqlConnectionStringBuilder { Host = Host, Port = int.Parse(Port), Username = User, Password = Password, Database = database }.ConnectionString;
 
         private static string Env(string name, string fallback) => Environment.GetEnvironmentVariable(name) ?? fallback;
+    }
+
+    public class DriverXmlTests
+    {
+        [Fact]
+        public void ActionsAndMenuItemsWrittenWithDefaultsReadBackTheSame()
+        {
+            foreach (var xml in new[] { "<action code='5' name='Open' executeInMainThread='true' executeOnServer='false'/>", "<action code='6' name='Lock' isScenarioAction='false'/>" })
+            {
+                var action = DeviceAction.GetFromXml(XElement.Parse(xml));
+                var back = DeviceAction.GetFromXml(action.ToXml(true));
+                Assert.Equal(new[] { action.IsScenarioAction, action.ExecuteInMainThread, action.ExecuteOnServer },
+                    new[] { back.IsScenarioAction, back.ExecuteInMainThread, back.ExecuteOnServer });
+            }
+
+            var item = DeviceMenu.GetFromXml(DeviceMenu.GetFromXml(XElement.Parse("<menuItem actionCode='5' caption='Open'/>"), 0).ToXml(true), 0);
+            Assert.False(item.LineBefore);
+            Assert.False(item.IsDefaultAction);
+        }
     }
 }

@@ -133,15 +133,15 @@ order by sc.code";
 
       if(withDefaults || !IsScenarioAction)
       {
-        elem.SetAttributeValue("isScenarioAction", false);
+        elem.SetAttributeValue("isScenarioAction", IsScenarioAction);
       }
       if(withDefaults || ExecuteInMainThread)
       {
-        elem.SetAttributeValue("executeInMainThread", true);
+        elem.SetAttributeValue("executeInMainThread", ExecuteInMainThread);
       }
       if(withDefaults || !ExecuteOnServer)
       {
-        elem.SetAttributeValue("executeOnServer", false);
+        elem.SetAttributeValue("executeOnServer", ExecuteOnServer);
       }
       // ImageNotSet marks no image; it is written to XML only with withDefaults and stored as NULL
       // in the database.
@@ -386,9 +386,9 @@ order by sc.code";
       result = result * 23 + codeh.IsScenarioAction.GetHashCode();
       result = result * 23 + codeh.Name.GetHashCode();
       var parameterComparer = new ParameterFullComparer();
-      // Parameters are folded in list order, so the same set in another order can hash differently
-      // while Equals still matches it.
-      return codeh.Parameters.Aggregate(result, (current, parameter) => current * 23 + parameterComparer.GetHashCode(parameter));
+      // Parameter hashes are summed, so the same set in another order hashes alike, as Equals
+      // matches it.
+      return codeh.Parameters.Aggregate(result, (current, parameter) => current + parameterComparer.GetHashCode(parameter));
     }
   }
 }

@@ -144,7 +144,7 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
 
             if (withDefaults || LineBefore)
             {
-                menuElement.SetAttributeValue("lineBefore", true);
+                menuElement.SetAttributeValue("lineBefore", LineBefore);
             }
 
             if (withDefaults || ActionCode != ActionNotSet)
@@ -171,7 +171,7 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
 
             if (withDefaults || IsDefaultAction)
             {
-                menuElement.SetAttributeValue("defaultAction", true);
+                menuElement.SetAttributeValue("defaultAction", IsDefaultAction);
             }
 
             return menuElement;
@@ -318,9 +318,8 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
             var hash = 17;
 
             hash = hash * 23 + codeh.ActionCode.GetHashCode();
-            // Throws on a null AllowedStates or Caption, which Load can produce for
-            // allowed_states.
-            hash = hash * 23 + codeh.AllowedStates.GetHashCode();
+            // Load can leave AllowedStates null (a NULL allowed_states); it hashes as 0.
+            hash = hash * 23 + (codeh.AllowedStates?.GetHashCode() ?? 0);
             hash = hash * 23 + codeh.Caption.GetHashCode();
             hash = hash * 23 + codeh.IsDefaultAction.GetHashCode();
             hash = hash * 23 + codeh.ItemOrder.GetHashCode();
