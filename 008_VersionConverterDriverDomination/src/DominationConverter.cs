@@ -65,9 +65,10 @@ namespace VersionConverter.Driver.Domination
             try
             {
                 // Takes the text after "User=" in the connection string up to the first character
-                // outside the allowed set, such as ';'. When there is no match, Value is empty,
-                // Split gives one element, and [1] throws, which selects the default.
-                User = Regex.Match(((DbConnection)context.Connection).ConnectionString, @"User=([а-яА-Я\w\s!@#$%^&*()\-=+?\/\\:\.<>,]*)").Value.Split('=')[1];
+                // outside the allowed set, such as ';'; an '=' inside the value stays in it. When
+                // there is no match, Value is empty, Split gives one element, and [1] throws, which
+                // selects the default.
+                User = Regex.Match(((DbConnection)context.Connection).ConnectionString, @"User=([а-яА-Я\w\s!@#$%^&*()\-=+?\/\\:\.<>,]*)").Value.Split(new[] { '=' }, 2)[1];
             }
             catch
             {
@@ -76,7 +77,7 @@ namespace VersionConverter.Driver.Domination
 
             try
             {
-                Password = Regex.Match(((DbConnection)context.Connection).ConnectionString, @"Password=([а-яА-Я\w\s!@#$%^&*()\-=+?\/\\:\.<>,]*)").Value.Split('=')[1];
+                Password = Regex.Match(((DbConnection)context.Connection).ConnectionString, @"Password=([а-яА-Я\w\s!@#$%^&*()\-=+?\/\\:\.<>,]*)").Value.Split(new[] { '=' }, 2)[1];
             }
             catch
             {
@@ -92,6 +93,7 @@ namespace VersionConverter.Driver.Domination
             RegDll.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
             RegDll.Start();
             RegDll.WaitForExit();
+            RegDll.Dispose();
 
             // выполняем преобразование
             Process startInfo = new Process();
@@ -100,13 +102,13 @@ namespace VersionConverter.Driver.Domination
             startInfo.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;
             startInfo.Start();
             startInfo.WaitForExit();
-
-            
+            int exitCode = startInfo.ExitCode;
+            startInfo.Dispose();
 
             // Stops only when the tool returned a negative code and also left no settings file.
             // With a negative code and an old file still present, the export goes on using that
             // file.
-            if (startInfo.ExitCode < 0 && !File.Exists(Path.Combine(SettingsPath, "DominationSettings.xml")))
+            if (exitCode < 0 && !File.Exists(Path.Combine(SettingsPath, "DominationSettings.xml")))
             {
                 return false;
             }
@@ -231,6 +233,7 @@ namespace VersionConverter.Driver.Domination
                     // afterwards gets embedded.
                     changeStgProcess.Start();
                     changeStgProcess.WaitForExit();
+                    changeStgProcess.Dispose();
 
             System.Xml.Linq.XElement configSettingsElement = specificParams.Descendants("Config").FirstOrDefault();
 
