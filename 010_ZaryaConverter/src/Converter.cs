@@ -144,9 +144,9 @@ namespace ZaryaConverter {
                         spParamsElem.Add(spParams2Elem);
                         copDevice.Add(spParamsElem);
                         newDrv.Add(copDevice);
-                        // Integer share of progress for this driver step. With drvCount = 2 and i
-                        // = 1, 12 * 1 / 2 adds 6.
-                        progress += 12 * i / drvCount;
+                        // Integer share of progress for this driver step: 12 / drvCount, so the
+                        // three steps of all drivers stay within 36. With drvCount = 2 it adds 6.
+                        progress += 12 / drvCount;
                         Context.ReportProgress(progress);
 
                         Context.LogEvent("Добавление контроллеров драйвера " + drvName);
@@ -385,7 +385,7 @@ namespace ZaryaConverter {
 
                         newDrv.Add(devElem);
                         // Second increment for the same driver, after its controllers are built.
-                        progress += 12 * i / drvCount;
+                        progress += 12 / drvCount;
                         Context.ReportProgress(progress);
                         Context.LogEvent("Добавление групп контроллеров драйвера " + drvName);
                         var pgroupsElem = new XElement("device",
@@ -432,9 +432,8 @@ namespace ZaryaConverter {
                         newDrv.Add(pgroupsElem);
                         driversElem.Add(newDrv);
                         i++;
-                        // Third increment, computed after i has been incremented for the next
-                        // driver.
-                        progress += 12 * i / drvCount;
+                        // Third increment for the same driver.
+                        progress += 12 / drvCount;
                         Context.ReportProgress(progress);
                     }
                 }
