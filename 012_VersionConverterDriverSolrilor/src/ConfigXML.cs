@@ -341,12 +341,12 @@ namespace VersionConverter.Driver.Solrilor
     private const string fnPCNDOORS_LIST = "DOORS_LIST";
     private const string fnPCNZONES_LIST = "ZONES_LIST";
     private string[] ElsPCNFields = {fnAddr, fnCONTROLPROGNO, fnPCNLATENCY, fnPCNACTHALFCYCLE, fnPCNINACTHALFCYCLE,
-      fnPCNREPEATCOUNT, fnPCNMEASUREUNIT, fnPCNMEASUREUNIT, fnPCNCONTROLOUT, fnPCNDOORS_LIST, fnPCNZONES_LIST
+      fnPCNREPEATCOUNT, fnPCNMEASUREUNIT, fnPCNCONTROLOUT, fnPCNDOORS_LIST, fnPCNZONES_LIST
     };
     /// <summary>
     /// Sizes the value array for ElsPCNFields. Slots are found by name through GetFieldIndex.
     /// </summary>
-    const int ElsPCNFieldsCount = 11;
+    const int ElsPCNFieldsCount = 10;
 
     //Out formula
     private const string fnLATENCY = "LATENCY";
@@ -466,9 +466,10 @@ namespace VersionConverter.Driver.Solrilor
       }
       catch ( Exception e )
       {
-        // A failure is only logged. The document built so far is still returned, and the sections
-        // added before the failure stay in it.
+        // A failure is logged and passed on, so no partial configuration is exported as if it
+        // were whole.
         fExportContext.LogEvent( string.Format( "Exception ConfigXML.GetDevConfig() Message: {0} Source: {1}", e.Message, e.Source ) );
+        throw;
       }
 
       // The declaration names windows-1251, but this method returns a .NET string. The bytes match
@@ -478,8 +479,8 @@ namespace VersionConverter.Driver.Solrilor
 
     /// <summary>
     /// Returns the position of the first matching name, or -1 if the name is not in the array. An
-    /// index of -1 used on lValues throws IndexOutOfRangeException. GetDevConfig catches it, so the
-    /// remaining sections are missing from the output.
+    /// index of -1 used on lValues throws IndexOutOfRangeException, which GetDevConfig logs and
+    /// passes on.
     /// </summary>
     private int GetFieldIndex( string[] aFieldNames, string aFieldName )
     {
@@ -1223,15 +1224,16 @@ namespace VersionConverter.Driver.Solrilor
           case 8: // ELSDEVTYPE_OUT
           case 12: // ELSDEVTYPE_INPUT
           case 21: // KNDEVTYPE_INPUT
-            // The input types and type 8 are appended to sOuts with prefix "INP", which is later
-            // written into ZONES_LIST.
+            // The input types (prefix "INP") and outputs (type 8, prefix "OUT") are appended to
+            // sOuts, which is later written into ZONES_LIST.
+            string prefix = T == 8 ? xmlnodename_out : "INP";
             if ( sOuts == "")
             {
-              sOuts = String.Format("{0}{1}", "INP", SolrilorXML.SolrilorGetDevAddress(lQuery.GetFieldByNameAsInt32("DEVNO", 0)));
+              sOuts = String.Format("{0}{1}", prefix, SolrilorXML.SolrilorGetDevAddress(lQuery.GetFieldByNameAsInt32("DEVNO", 0)));
             }
             else
             {
-              sOuts = sOuts + " " + String.Format("{0}{1}", "INP", SolrilorXML.SolrilorGetDevAddress(lQuery.GetFieldByNameAsInt32("DEVNO", 0)));
+              sOuts = sOuts + " " + String.Format("{0}{1}", prefix, SolrilorXML.SolrilorGetDevAddress(lQuery.GetFieldByNameAsInt32("DEVNO", 0)));
             }
             break;
         }

@@ -29,7 +29,7 @@ namespace VersionConverter.Driver.Solrilor
         }
 
         /// <summary>
-        /// The finalizer only clears fields; it runs the same steps as Close.
+        /// The finalizer only clears fields; Close also disposes the reader and command.
         /// </summary>
         ~Query()
         {
@@ -93,6 +93,8 @@ namespace VersionConverter.Driver.Solrilor
 
         public void Close()
         {
+            fReader?.Dispose();
+            fCommand?.Dispose();
             ClearQuery();
         }
 

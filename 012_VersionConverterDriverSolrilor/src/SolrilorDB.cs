@@ -869,12 +869,11 @@ namespace VersionConverter.Driver.Solrilor
         public bool ComportIsUsed(int aSocket, int aPortNo)
         {
             // This and the methods below read at most one row and close the query themselves,
-            // returning the default value when there is no row. They call ReadData on the result
-            // of OpenQuery without a null check.
+            // returning the default value when there is no row or the query failed to open.
             bool Res = false;
             Query q = this.OpenQuery(string.Format(qCheckUseComport, aSocket, aPortNo));
-            Res = q.ReadData();
-            q.Close();
+            Res = q != null && q.ReadData();
+            q?.Close();
             return Res;
         }
 
@@ -882,11 +881,11 @@ namespace VersionConverter.Driver.Solrilor
         {
             string Res = "";
             Query q = this.OpenQuery(string.Format(qGetCompName, aSocket));
-            if (q.ReadData())
+            if (q != null && q.ReadData())
             {
                 Res = q.GetFieldByNameAsString("COMPNAME", $"(сокет {aSocket})");
             }
-            q.Close();
+            q?.Close();
             return Res;
         }
 
@@ -894,14 +893,14 @@ namespace VersionConverter.Driver.Solrilor
         {
             int Res = 0;
             Query q = this.OpenQuery(string.Format(qGetOutAdr, aSDN));
-            if (q.ReadData())
+            if (q != null && q.ReadData())
             {
                 // Field names here are written in mixed case while the SQL aliases are upper case,
                 // so the lookup has to treat names as case-insensitive for these values to be
                 // read.
                 Res = q.GetFieldByNameAsInt32("OutAddr", 0);
             }
-            q.Close();
+            q?.Close();
             return Res;
         }
 
@@ -909,11 +908,11 @@ namespace VersionConverter.Driver.Solrilor
         {
             int Res = 0;
             Query q = this.OpenQuery(qGetPanelCount);
-            if (q.ReadData())
+            if (q != null && q.ReadData())
             {
                 Res = q.GetFieldByNameAsInt32("DevCount", 0);
             }
-            q.Close();
+            q?.Close();
             return Res;
         }
 
@@ -921,11 +920,11 @@ namespace VersionConverter.Driver.Solrilor
         {
             int Res = 0;
             Query q = this.OpenQuery(qGetPersCount);
-            if (q.ReadData())
+            if (q != null && q.ReadData())
             {
                 Res = q.GetFieldByNameAsInt32("PersCount", 0);
             }
-            q.Close();
+            q?.Close();
             return Res;
         }
 
@@ -933,11 +932,11 @@ namespace VersionConverter.Driver.Solrilor
         {
             int Res = 0;
             Query q = this.OpenQuery(qGetPassCount);
-            if (q.ReadData())
+            if (q != null && q.ReadData())
             {
                 Res = q.GetFieldByNameAsInt32("PassCount", 0);
             }
-            q.Close();
+            q?.Close();
             return Res;
         }
 

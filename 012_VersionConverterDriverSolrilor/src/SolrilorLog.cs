@@ -46,11 +46,9 @@ namespace VersionConverter.Driver.Solrilor
         {
             if (this.StepCount > 0)
             {
-                // The division is done in integers before the double cast, so Math.Round has
-                // nothing to round and the result is cut down. For example, 100 × 2 / 3 gives 66,
-                // not 67. If the counter goes past StepCount, values above 100 are ignored by
-                // LogProgress.
-                this.LogProgress((int)Math.Round((double)(0x64 * ++this.Counter / this.StepCount)));
+                // The division is done in doubles and rounded, so 100 × 2 / 3 gives 67. If the
+                // counter goes past StepCount, values above 100 are ignored by LogProgress.
+                this.LogProgress((int)Math.Round((double)(0x64 * ++this.Counter) / this.StepCount));
             }
         }
     }

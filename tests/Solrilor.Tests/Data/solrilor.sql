@@ -3,6 +3,7 @@
    (65.. for panel 64, 129.. for panel 128); parts 1001 and 1002 are numbered outside the blocks.
    Each panel: two inputs, two outputs, an output group of both, a door, a reader and a part.
    Interlocks of panel 64: input 65 switches output 67, part 1001 switches output group 69.
+   Control process 1 of panel 64 drives output 67 and is linked to output 68.
    Profiles 1 and 2 with items; passes 1-3 linked to them, pass 4 to none. */
 SET TERM ^ ;
 CREATE FUNCTION F_TRUNCATE (X DOUBLE PRECISION) RETURNS BIGINT AS BEGIN RETURN TRUNC(X); END^
@@ -125,6 +126,8 @@ INSERT INTO ELSPART VALUES (1001, 19, 71);
 INSERT INTO ELSPART VALUES (1002, 12, 129);
 INSERT INTO ELSIACT (ELSACTID, SOURCE, DESTINATION, MSGID, ELSACTION) VALUES (1, 65, 67, 5, 1);
 INSERT INTO ELSIACT (ELSACTID, SOURCE, DESTINATION, MSGID, ELSACTION) VALUES (2, 1001, 69, 7, 0);
+INSERT INTO ELSPCNOPT VALUES (64, 1, 67, 2, 10, 1, 1, 3, 1);
+INSERT INTO ELSPCN VALUES (64, 1, 8, 68);
 INSERT INTO ELSPERSPROF VALUES (1, 'Охрана');
 INSERT INTO ELSPERSPROF VALUES (2, 'Сотрудники');
 INSERT INTO ELSPPITEMS (PERSPROFID, PANELNO, CARDONLY, NOACCESS) VALUES (1, NULL, 1, 0);
