@@ -92,9 +92,8 @@ namespace VersionConverter.Common
             get { return _hint; }
             set
             {
-                // The comparison ignores case, so changing only the case of the hint neither
-                // stores the new text nor notifies.
-                if (string.Equals(_hint, value, StringComparison.OrdinalIgnoreCase))
+                // The comparison is ordinal, so a change of case alone is stored and notified.
+                if (string.Equals(_hint, value, StringComparison.Ordinal))
                     return;
 
                 _hint = value;

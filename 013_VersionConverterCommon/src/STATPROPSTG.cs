@@ -17,6 +17,5 @@ namespace VersionConverter.Common
     public UInt32 propid;
     public UInt16 vt;             /* actual type of the property */
     public UInt16 _pad;
-    public System.Runtime.InteropServices.ComTypes.FILETIME filetime;
   }
 }

@@ -90,18 +90,22 @@ namespace VersionConverter.Common
                 // even if the copy throws.
                 UnsafeNativeMethods.GlobalUnlock(new HandleRef(null, memory));
             }
+            ILockBytes lockBytes = null;
             try
             {
                 // CreateILockBytesOnHGlobal is told to free the memory when the lock bytes are
                 // released, so after success the block's lifetime follows the COM objects rather
                 // than this method.
-                return new StorageProxy(UnsafeNativeMethods.StgOpenStorageOnILockBytes(UnsafeNativeMethods.CreateILockBytesOnHGlobal(new HandleRef(null, memory), true), null, AccessMode, 0, 0));
+                lockBytes = UnsafeNativeMethods.CreateILockBytesOnHGlobal(new HandleRef(null, memory), true);
+                return new StorageProxy(UnsafeNativeMethods.StgOpenStorageOnILockBytes(lockBytes, null, AccessMode, 0, 0));
             }
             catch
             {
-                // If wrapping or opening throws, the block is freed here and the exception is
-                // passed on to the caller.
-                if (memory != IntPtr.Zero)
+                // If wrapping throws, the block is freed here; if opening throws, releasing the
+                // lock bytes frees it. The exception is passed on to the caller.
+                if (lockBytes != null)
+                    Marshal.ReleaseComObject(lockBytes);
+                else if (memory != IntPtr.Zero)
                     UnsafeNativeMethods.GlobalFree(new HandleRef(null, memory));
                 throw;
             }
@@ -135,6 +139,7 @@ namespace VersionConverter.Common
             finally
             {
                 Marshal.FreeCoTaskMem(spec[0].union.name);
+                UnsafeNativeMethods.PropVariantClear(ref variant[0]);
             }
         }
 
@@ -264,6 +269,7 @@ namespace VersionConverter.Common
             finally
             {
                 Marshal.FreeCoTaskMem(spec[0].union.name);
+                UnsafeNativeMethods.PropVariantClear(ref variant[0]);
             }
         }
 
@@ -423,6 +429,9 @@ namespace VersionConverter.Common
 
             [DllImport("ole32.dll", PreserveSig = false)]
             public static extern IStorage StgOpenStorageOnILockBytes(ILockBytes iLockBytes, IStorage pStgPriority, int grfMode, int sndExcluded, int reserved);
+
+            [DllImport("ole32.dll")]
+            public static extern int PropVariantClear(ref PROPVARIANT pvar);
 
             [DllImport("ole32.dll")]
             public static extern int StgOpenPropStg(IStorage storage, ref Guid fmtid, int grfMode, int reserved, out IPropertyStorage propertyStorage);

@@ -106,5 +106,15 @@ namespace VersionConverter.Common.Tests
             Assert.Equal(2, instance.Socket);
             Assert.Throws<VersionConverterException>(() => DriverInstance.LoadFromXml(XElement.Parse("<d din='4' driverId='258' name='Zarya'/>")));
         }
+
+        [Fact]
+        public void MessageProfileSavedLoadsBack()
+        {
+            var copy = MessageProfile.LoadFromXml(new MessageProfile { Priority = 3, Name = "Тревога", ExtendedMessage = true }.SaveToXml());
+            Assert.Equal(3, copy.Priority);
+            Assert.Equal("Тревога", copy.Name);
+            Assert.True(copy.ExtendedMessage);
+            Assert.False(copy.UseVars);
+        }
     }
 }

@@ -219,6 +219,7 @@ namespace VersionConverter.Common.Behaviours
                 }
 
                 _isDisposed = true;
+                _listBox.Loaded -= DelayFindScroll;
                 ((INotifyCollectionChanged)_listBox.Items).CollectionChanged -= OnCollectionChanged;
                 _scroll = null;
                 _listBox = null;

@@ -74,8 +74,7 @@ namespace VersionConverter.Common.Entities
         }
 
         /// <summary>
-        /// extendedMessage and useVars are written as "true"/"false", not 1/0, so LoadFromXml
-        /// throws when reading this output back in.
+        /// extendedMessage and useVars are written as the integer flags 1/0 that LoadFromXml reads.
         /// </summary>
         public XElement SaveToXml()
         {
@@ -84,8 +83,8 @@ namespace VersionConverter.Common.Entities
                 new XAttribute("fontColor", FontColor),
                 new XAttribute("backColor", BackColor),
                 new XAttribute("soundRepeat", SoundRepeat),
-                new XAttribute("extendedMessage", ExtendedMessage),
-                new XAttribute("useVars", UseVars));
+                new XAttribute("extendedMessage", ExtendedMessage ? 1 : 0),
+                new XAttribute("useVars", UseVars ? 1 : 0));
 
             if (Name != null)
             {
