@@ -293,8 +293,7 @@ namespace Domination
 		private Cells.Stretcher stretcher()
 		{
 			TVideoPanel videoPanel = dominationControlInternal.videoPanel.PrimaryVideoPanel;
-			Cells.Stretcher result = new Cells.Stretcher(videoPanel);
-			return result;
+			return new Cells.Stretcher(videoPanel);
 		}
 
 		#endregion
@@ -597,8 +596,7 @@ namespace Domination
 			using (UpgradeableReadLock clientStubsLock = UpgradeableReadLock.Lock(clientStubs_SyncRoot))
 			{
 				Dictionary<int, ClientStub> clients;
-				bool ok = clientStubs.TryGetValue(host, out clients);
-				if (!ok)
+				if (!clientStubs.TryGetValue(host, out clients))
 				{
 					clients = new Dictionary<int, ClientStub>();
 					// The stub is keyed by host string plus camIndex. ClientStub.Equals and
@@ -612,8 +610,7 @@ namespace Domination
 				}
 				else
 				{
-					bool clientOk = clients.TryGetValue(videoDataInfo.camIndex, out clientStub);
-					if (!clientOk)
+					if (!clients.TryGetValue(videoDataInfo.camIndex, out clientStub))
 					{
 						clientStub = new ClientStub(host, videoDataInfo.camIndex, camerasDecoders, this.logSystem);
 						using (clientStubsLock.UpgradeToWrite(TimeSpan.FromSeconds(4)))
@@ -683,8 +680,7 @@ namespace Domination
             using (WriteLock.Lock(clientStubs_SyncRoot))
             {
                 Dictionary<int, ClientStub> clustubs;
-				bool ok = clientStubs.TryGetValue(host, out clustubs);
-                if (ok)
+                if (clientStubs.TryGetValue(host, out clustubs))
                 {
 					// Every stub's input buffer is freed so that no Decode call stays blocked
 					// waiting on it.
@@ -714,9 +710,8 @@ namespace Domination
             using (WriteLock.Lock(clientStubs_SyncRoot))
             {
                 Dictionary<int, ClientStub> clientStubsForHost;
-				bool ok = clientStubs.TryGetValue(host, out clientStubsForHost);
 
-                if (ok)
+                if (clientStubs.TryGetValue(host, out clientStubsForHost))
                 {
    					ClientStub clientStub;
                     if (clientStubsForHost.TryGetValue(camIndex, out clientStub))

@@ -115,7 +115,7 @@ namespace Domination
                     // Time goes out as DateTime.Ticks, not as the FILETIME used by
                     // ServerWrapper.time. COM failures in a subscriber are swallowed so that one
                     // faulty host handler cannot break logging.
-                    ClientLogEvent((HOST)host, номер, тип, событие.Дата.Ticks, (EventType)событие.ТипСобытия, событие.Описание);
+                    ClientLogEvent(host, номер, тип, событие.Дата.Ticks, (EventType)событие.ТипСобытия, событие.Описание);
                 }
                 catch (System.Runtime.InteropServices.COMException) { }
             }
@@ -133,7 +133,7 @@ namespace Domination
                 }
                 try
                 {
-                    ServerLogEvent((HOST)host,
+                    ServerLogEvent(host,
                            событие.Login,
                            событие.IP.ToString(), 
                            событие.Дата.Ticks,

@@ -204,11 +204,10 @@ namespace Domination
 			}
 			set
 			{
-				var v = Tuple.Create(
+				titles(Tuple.Create(
 					value.HasFlag(TitlesType.Name),
 					value.HasFlag(TitlesType.Time),
-					value.HasFlag(TitlesType.Date));
-				titles(v);
+					value.HasFlag(TitlesType.Date)));
 			}
 		}
 

@@ -41,7 +41,7 @@ namespace Domination
 				PTZAnswerRecievedHandler a = ap;
 				for(;;)
 				{
-					PTZAnswerRecievedHandler b = (PTZAnswerRecievedHandler)Delegate.Combine((Delegate)a,value);
+					PTZAnswerRecievedHandler b = (PTZAnswerRecievedHandler)Delegate.Combine(a,value);
 					PTZAnswerRecievedHandler c = System.Threading.Interlocked.CompareExchange<PTZAnswerRecievedHandler>(ref ap, b, a);
 					// CompareExchange returns the value it found; equal to the snapshot means our
 					// combined delegate was stored.
@@ -58,7 +58,7 @@ namespace Domination
 				PTZAnswerRecievedHandler a = ap;
 				for(;;)
 				{
-					PTZAnswerRecievedHandler b = (PTZAnswerRecievedHandler)Delegate.Remove((Delegate)a,value);
+					PTZAnswerRecievedHandler b = (PTZAnswerRecievedHandler)Delegate.Remove(a,value);
 					PTZAnswerRecievedHandler c = System.Threading.Interlocked.CompareExchange<PTZAnswerRecievedHandler>(ref ap,b,a);
 					if(object.ReferenceEquals(a,c))
 						break;
