@@ -679,12 +679,12 @@ namespace Domination
 
             using (WriteLock.Lock(clientStubs_SyncRoot))
             {
-                Dictionary<int, ClientStub> clustubs;
-                if (clientStubs.TryGetValue(host, out clustubs))
+                Dictionary<int, ClientStub> clientStubsForHost;
+                if (clientStubs.TryGetValue(host, out clientStubsForHost))
                 {
 					// Every stub's input buffer is freed so that no Decode call stays blocked
 					// waiting on it.
-					foreach(var entry in clustubs)
+					foreach(var entry in clientStubsForHost)
 					{
 						entry.Value.OutBuffer.Free("DestroyDecoders");
 					}

@@ -379,13 +379,13 @@ namespace Domination
 		{
 			// The incoming speed is converted to the period value before it is applied to both the
 			// camera and the server stream.
-			int speed1 = ВидеоКлиент.utils.СкоростьЗаписиConverter.ПеревестиСкоростьВ_КадрСекВПериод(speed);
+			int period = ВидеоКлиент.utils.СкоростьЗаписиConverter.ПеревестиСкоростьВ_КадрСекВПериод(speed);
 			Видеовход видеоКамера;
 			ErrorCodes errorCode = найтиКамеру(главнаяФорма.ДиспетчерСерверов, camHost, camIndex, out видеоКамера);
 			if (errorCode != ErrorCodes.Success)
 				return errorCode;
-			видеоКамера.Скорость_просмотра = speed1;
-			видеоКамера.Сервер.установитьСкоростьДляВидеоПотока(видеоКамера.ПорядковыйНомер, speed1, -1);
+			видеоКамера.Скорость_просмотра = period;
+			видеоКамера.Сервер.установитьСкоростьДляВидеоПотока(видеоКамера.ПорядковыйНомер, period, -1);
 			return ErrorCodes.Success;
 		}
 
@@ -449,12 +449,12 @@ namespace Domination
 		}
 
 	    public bool Stretch(int width, int height, int sourcePitch
-	        , ColorModel сolorModel, byte[] sourceData
+	        , ColorModel colorModel, byte[] sourceData
 	        , int newWidth, int newHeigth, byte[] dstBuffer)
 	    {
 	        // A new stretcher is obtained from the factory on every call.
 	        var stretcher = getStretcher();
-	        var colorSpace = ColorModel2ColorSpace(сolorModel);
+	        var colorSpace = ColorModel2ColorSpace(colorModel);
 	        return stretcher.Stretch(width, height, sourcePitch
 	            , colorSpace, sourceData
 	            , newWidth, newHeigth, dstBuffer);

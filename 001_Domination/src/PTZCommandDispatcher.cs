@@ -17,7 +17,7 @@ namespace Domination
 		/// Head of the invocation list behind PTZAnswerRecieved; null when nobody is subscribed.
 		/// Only replaced whole, by the compare-exchange loops below.
 		/// </summary>
-		private PTZAnswerRecievedHandler ap;
+		private PTZAnswerRecievedHandler answerHandlers;
 		private ВидеоКлиент.главнаяФорма главнаяФорма = null;
 		private ВидеоКлиент.Imp.ДиспетчерСерверов диспетчерСерверов {get {return главнаяФорма.ДиспетчерСерверов;}}
 
@@ -34,36 +34,36 @@ namespace Domination
 		public event	PTZAnswerRecievedHandler PTZAnswerRecieved
 		{
 			// Lock-free subscribe: build the combined delegate from a snapshot and publish it only
-			// if ap still holds that snapshot, otherwise retry with the newer value. A concurrent
+			// if answerHandlers still holds that snapshot, otherwise retry with the newer value. A concurrent
 			// add or remove is never lost.
 			add
 			{
-				PTZAnswerRecievedHandler a = ap;
+				PTZAnswerRecievedHandler snapshot = answerHandlers;
 				for(;;)
 				{
-					PTZAnswerRecievedHandler b = (PTZAnswerRecievedHandler)Delegate.Combine(a,value);
-					PTZAnswerRecievedHandler c = System.Threading.Interlocked.CompareExchange<PTZAnswerRecievedHandler>(ref ap, b, a);
+					PTZAnswerRecievedHandler updated = (PTZAnswerRecievedHandler)Delegate.Combine(snapshot,value);
+					PTZAnswerRecievedHandler found = System.Threading.Interlocked.CompareExchange<PTZAnswerRecievedHandler>(ref answerHandlers, updated, snapshot);
 					// CompareExchange returns the value it found; equal to the snapshot means our
 					// combined delegate was stored.
-					if(object.ReferenceEquals(a,c))
+					if(object.ReferenceEquals(snapshot,found))
 						break;
 
-					a = c;
+					snapshot = found;
 				}
 			}
 			// Same retry loop as add. Removing a handler that is not subscribed leaves the list
 			// unchanged and still exits the loop.
 			remove
 			{
-				PTZAnswerRecievedHandler a = ap;
+				PTZAnswerRecievedHandler snapshot = answerHandlers;
 				for(;;)
 				{
-					PTZAnswerRecievedHandler b = (PTZAnswerRecievedHandler)Delegate.Remove(a,value);
-					PTZAnswerRecievedHandler c = System.Threading.Interlocked.CompareExchange<PTZAnswerRecievedHandler>(ref ap,b,a);
-					if(object.ReferenceEquals(a,c))
+					PTZAnswerRecievedHandler updated = (PTZAnswerRecievedHandler)Delegate.Remove(snapshot,value);
+					PTZAnswerRecievedHandler found = System.Threading.Interlocked.CompareExchange<PTZAnswerRecievedHandler>(ref answerHandlers,updated,snapshot);
+					if(object.ReferenceEquals(snapshot,found))
 						break;
 
-					a = c;
+					snapshot = found;
 				}
 			}
 		}
@@ -237,8 +237,8 @@ namespace Domination
             ВидеоКлиент.Imp.Сервер сервер = (ВидеоКлиент.Imp.Сервер)диспетчерСерверов.найти(camHost.ToString(), ВидеоКлиент.Imp.СостоянияСерверов.Подключён);
             if (сервер == null)
             {
-                ВидеоКлиент.Imp.Сервер server2 = (ВидеоКлиент.Imp.Сервер)диспетчерСерверов.найти(camHost.ToString(), ВидеоКлиент.Imp.СостоянияСерверов.Подключается);
-                if (server2 == null) return ErrorCodes.InvalidHost;
+                ВидеоКлиент.Imp.Сервер connectingServer = (ВидеоКлиент.Imp.Сервер)диспетчерСерверов.найти(camHost.ToString(), ВидеоКлиент.Imp.СостоянияСерверов.Подключается);
+                if (connectingServer == null) return ErrorCodes.InvalidHost;
                 return ErrorCodes.ServerDisconnect;
             }
             // Servers without PTZ3 support are refused before anything is sent.
@@ -252,12 +252,12 @@ namespace Domination
         #region private methods
 
         /// <summary>
-        /// Forwards a server's PTZ3 answer to COM subscribers. ap is read once into a local, so an
+        /// Forwards a server's PTZ3 answer to COM subscribers. answerHandlers is read once into a local, so an
         /// unsubscribe between the check and the call cannot make it null.
         /// </summary>
         void сервер_ПолучилиPTZ3Ответ(Clients.TControlClient sender, PTZ3CommandsPacket commandsPacket)
         {
-            PTZAnswerRecievedHandler handler = ap;
+            PTZAnswerRecievedHandler handler = answerHandlers;
             if (handler != null)
             {
                 HOST host = new HOST(sender.Host);

@@ -235,21 +235,21 @@ namespace Domination
 
             // The seed is the opposite extreme so any real day replaces it on the first
             // comparison.
-            DateTime buf = поискНачала ? DateTime.MaxValue : DateTime.MinValue;
+            DateTime крайнийДень = поискНачала ? DateTime.MaxValue : DateTime.MinValue;
 
             foreach (DateTime день in правильныеДни)
             {
                 if (поискНачала)
                 {
-                    if (день < buf) buf = день;
+                    if (день < крайнийДень) крайнийДень = день;
                 }
                 else
                 {
-                    if (день > buf) buf = день;
+                    if (день > крайнийДень) крайнийДень = день;
                 }
             }
 
-            return MiscUtils.toFileTimeUtc(buf.Date);
+            return MiscUtils.toFileTimeUtc(крайнийДень.Date);
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace Domination.Imp
 				// server waits for its connected event.
 				Сервер сервер = диспетчерСерверов.найти(ip, port, СостоянияСерверов.Подключённое) as Сервер;
 				if (сервер != null)
-					return шаг2(сервер);
+					return открытьВидСКамерой(сервер);
 
 				сервер = диспетчерСерверов.найти(ip, port, СостоянияСерверов.Соединяемое) as Сервер;
 				if (сервер == null)
@@ -65,10 +65,10 @@ namespace Domination.Imp
 		{
 			// The handler removes itself so that a later reconnect does not start playback again.
 			sender.СерверПодключён -= new IСерверПлеераHandler(сервер_СерверПодключён);
-			шаг2(sender as Сервер);
+			открытьВидСКамерой(sender as Сервер);
 		}
 
-		private ErrorCodes шаг2(Сервер сервер)
+		private ErrorCodes открытьВидСКамерой(Сервер сервер)
 		{
 			// Открываем вид с одной панелью
 			ВидType view = new ВидType(string.Empty);

@@ -97,17 +97,17 @@ namespace Domination.View
 				return;
 			}
 
-			CellWraper cell2 = cell as CellWraper;
+			CellWraper cellWrapper = cell as CellWraper;
 			// The error code is only logged; success or failure shows up to the caller only
 			// through whether cell ends up set.
-			packetParser.ErrorCodes err = ((ВидеоКлиент.IViewManager)главнаяФорма).добавитьКамеруВВид(host.ToString(), source, cell2 != null ? cell2.cell : null, false, null);
+			packetParser.ErrorCodes err = ((ВидеоКлиент.IViewManager)главнаяФорма).добавитьКамеруВВид(host.ToString(), source, cellWrapper != null ? cellWrapper.cell : null, false, null);
             nlog.Debug("добавитьКамеруВВид : errCode = " + err);
 
             if (cell == null)
 			{
-				Cells.TVideoCell cell3 = VideoPanel.GetCellBySource(source, host.ToString());
-				if (cell3 != null)
-					cell = new CellWraper(cell3, this, cell3.ParentPanel);
+				Cells.TVideoCell foundCell = VideoPanel.GetCellBySource(source, host.ToString());
+				if (foundCell != null)
+					cell = new CellWraper(foundCell, this, foundCell.ParentPanel);
 			}
             nlog.Debug("addCamInternal end");
 		}
