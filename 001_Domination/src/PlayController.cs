@@ -86,7 +86,7 @@ namespace Domination
         {
             if (PlayModeChaged != null)
             {
-                PlayModeChaged.Invoke((PlayMode)(direction + 3));
+                PlayModeChaged.Invoke((PlayMode)(direction + (int)PlayMode.Stop));
             }
         }
 
