@@ -795,7 +795,7 @@ namespace Domination
 	}
 	#endregion
 
-	#region PlayController
+	#region ILogEvents
 	[Guid("353F5234-AFAD-4941-9635-60921DCFE2C6")]
 	[ComVisible(true)]
 	public interface ILogEvents
@@ -847,7 +847,7 @@ namespace Domination
 	}
 	#endregion
 
-	#region PseController
+	#region PlayController
 
 	[Guid("B68CEF29-3D31-45cb-9C05-23C59E823216")]
 	[ComVisible(true)]
