@@ -92,7 +92,7 @@ namespace DvrDomination
                 {
                 // A thread timer with a window handle of zero posts WM_TIMER to this thread's
                 // queue every 1000 ms, which keeps the loop waking even when nothing else arrives.
-                ClassBObjWin32.SetTimer(IntPtr.Zero, 2, 1000, null); uint tcount = 0;
+                ClassBObjWin32.SetTimer(IntPtr.Zero, 2, 1000, null); uint lastTickTime = 0;
                 ClassBObjWin32.MSG msg = new ClassBObjWin32.MSG();
                 // GetMessage returns 0 on WM_QUIT and -1 on error; both a nonzero return and a
                 // clear flag are required to continue.
@@ -105,10 +105,10 @@ namespace DvrDomination
                         // milliseconds; for example, ticks at 1000, 2000, 3000 ms fire only at
                         // 3000. Unsigned subtraction keeps this working when the millisecond
                         // counter wraps.
-                        if (msg.time - tcount >= 3000 && msg.message == WM_TIMER && TimerTick != null)
+                        if (msg.time - lastTickTime >= 3000 && msg.message == WM_TIMER && TimerTick != null)
                             {
                             TimerTick();
-                            tcount = msg.time;
+                            lastTickTime = msg.time;
                             }
                         ClassBObjWin32.DispatchMessage(ref msg);
                         }
@@ -144,9 +144,9 @@ namespace DvrDomination
                 if (DominationControl != null)
                     {
                     DominationControl.ServerStateChanged += new ServerStateChangedHandler(DominationControl_ServerStateChanged);
-                    (DominationControl.MiscUtils as IMiscUtils2).CamAlarm += new CamAlarmHandler(ClassDvrListThread_CamAlarm);
-                    (DominationControl.PlayController as IPlayController4).DaysListRecieved += new DaysListRecievedHandler(ClassDvrListThread_DaysListRecieved);
-                    (DominationControl.PlayController as IPlayController4).PlayModeChaged += new PlayModeChagedHandler(ClassDvrListThread_PlayModeChaged);
+                    (DominationControl.MiscUtils as IMiscUtils2).CamAlarm += new CamAlarmHandler(DominationControl_CamAlarm);
+                    (DominationControl.PlayController as IPlayController4).DaysListRecieved += new DaysListRecievedHandler(DominationControl_DaysListRecieved);
+                    (DominationControl.PlayController as IPlayController4).PlayModeChaged += new PlayModeChagedHandler(DominationControl_PlayModeChaged);
                     }
                 gui.Init(formDominationControl);
                 }
@@ -167,9 +167,9 @@ namespace DvrDomination
                 if (DominationControl != null)
                     {
                     DominationControl.ServerStateChanged -= new ServerStateChangedHandler(DominationControl_ServerStateChanged);
-                    (DominationControl.MiscUtils as IMiscUtils2).CamAlarm -= new CamAlarmHandler(ClassDvrListThread_CamAlarm);
-                    (DominationControl.PlayController as IPlayController4).DaysListRecieved -= new DaysListRecievedHandler(ClassDvrListThread_DaysListRecieved);
-                    (DominationControl.PlayController as IPlayController4).PlayModeChaged -= new PlayModeChagedHandler(ClassDvrListThread_PlayModeChaged);
+                    (DominationControl.MiscUtils as IMiscUtils2).CamAlarm -= new CamAlarmHandler(DominationControl_CamAlarm);
+                    (DominationControl.PlayController as IPlayController4).DaysListRecieved -= new DaysListRecievedHandler(DominationControl_DaysListRecieved);
+                    (DominationControl.PlayController as IPlayController4).PlayModeChaged -= new PlayModeChagedHandler(DominationControl_PlayModeChaged);
                     }
 
                 if (formDominationControl != null)
@@ -185,18 +185,18 @@ namespace DvrDomination
 
         //Domination
         //События
-        void ClassDvrListThread_PlayModeChaged(PlayMode playMode)
+        void DominationControl_PlayModeChaged(PlayMode playMode)
             {
             if (PlayModeChaged != null)
                 PlayModeChaged(playMode);
             }
-        void ClassDvrListThread_DaysListRecieved(HOST host, long[] daysList)
+        void DominationControl_DaysListRecieved(HOST host, long[] daysList)
             {
             if (DaysListRecieved != null)
                 DaysListRecieved(host, daysList);
             }
 
-        void ClassDvrListThread_CamAlarm(HOST camHost, int camIndex, CameraEvent camEvent)
+        void DominationControl_CamAlarm(HOST camHost, int camIndex, CameraEvent camEvent)
             {
             if (CamAlarm != null)
                 CamAlarm(camHost, camIndex, camEvent);
