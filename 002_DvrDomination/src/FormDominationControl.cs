@@ -100,9 +100,9 @@ namespace DvrDomination
                 this.dominationControl.ServersManager.AutoSearch = false;
                 this.dominationControl.AutoLogin = false;
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                DominationEventLog.WriteEntry(exception2.Message + "\r\n" + exception2.StackTrace + "\r\n" + exception2.InnerException, EventLogEntryType.Error);
+                DominationEventLog.WriteEntry(exception.Message + "\r\n" + exception.StackTrace + "\r\n" + exception.InnerException, EventLogEntryType.Error);
                 // On a startup failure the control is detached and nulled, and every member that
                 // checks dominationControl for null then does nothing.
                 if (this.dominationControl != null)
@@ -587,7 +587,7 @@ namespace DvrDomination
             }
         }
 
-        private void FormDvrDominationList_FormClosing(object sender, FormClosingEventArgs e)
+        private void FormDominationControl_FormClosing(object sender, FormClosingEventArgs e)
         {
             try
             {
@@ -606,7 +606,7 @@ namespace DvrDomination
             }
         }
 
-        private void FormDvrDominationList_Move(object sender, EventArgs e)
+        private void FormDominationControl_Move(object sender, EventArgs e)
         {
             try
             {
@@ -716,8 +716,8 @@ namespace DvrDomination
             this.Name = "FormDominationControl";
             this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Text = "Domination";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormDvrDominationList_FormClosing);
-            this.Move += new System.EventHandler(this.FormDvrDominationList_Move);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormDominationControl_FormClosing);
+            this.Move += new System.EventHandler(this.FormDominationControl_Move);
             this.Resize += new System.EventHandler(this.FormDominationControl_Resize);
             this.ResumeLayout(false);
 
