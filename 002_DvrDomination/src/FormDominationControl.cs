@@ -388,7 +388,7 @@ namespace DvrDomination
                 ICell2 cell = null;
                 // Starts at int.MaxValue so any real time wins. The strict comparisons keep the
                 // earlier cell on ties: live times 500, 200, 200 select the second cell.
-                int minTime = 0x7fffffff;
+                int minTime = int.MaxValue;
                 IEnumerator enumerator = (this.CurrentView).Cells;
                 int nDestId = 0;
                 enumerator.Reset();
