@@ -39,7 +39,7 @@ namespace DvrDomination
         /// Created on first use with the argument 0. Archive open requests run through it so their
         /// waits do not block the caller.
         /// </summary>
-        private ClassBObjQueue ClassQueueAutoClose
+        private ClassBObjQueue ClassQueueOpenArchive
         {
             get
             {
@@ -150,8 +150,7 @@ namespace DvrDomination
                 string[] boolValuesStr = windows.Split(',');
                 for (int i = 0, c = alarmWindows.Count; i < c; i++)
                 {
-                    bool b = Convert.ToBoolean(boolValuesStr[i]);
-                    AlarmWindows.Values[i] = b;
+                    AlarmWindows.Values[i] = Convert.ToBoolean(boolValuesStr[i]);
                 }
             }
         }
@@ -234,7 +233,7 @@ namespace DvrDomination
         public void OpenArchive(IDvrDominationCamera Camera, DateTime DateTime)
         {
             closed = false;
-            ClassQueueAutoClose.Push(new ClassQueueDataStop(Camera, this, DateTime));
+            ClassQueueOpenArchive.Push(new ClassQueueDataStop(Camera, this, DateTime));
         }
         public BObjLib.IBObjDictionary AlarmWindows
         {
