@@ -44,8 +44,8 @@ namespace DvrDomination
 		{
             // Item 0 must implement IDvrDominationList; otherwise the as cast gives null and
             // reading UserName throws.
-            textBoxUserName.Text = (((IBObjUnknownList)UnknownList).get_Items(0) as IDvrDominationList).UserName;
-            textBoxPassword.Text = (((IBObjUnknownList)UnknownList).get_Items(0) as IDvrDominationList).Password;
+            textBoxUserName.Text = (UnknownList.get_Items(0) as IDvrDominationList).UserName;
+            textBoxPassword.Text = (UnknownList.get_Items(0) as IDvrDominationList).Password;
 		}
 
 		/// <summary>
@@ -55,9 +55,9 @@ namespace DvrDomination
 		{
             // Setting Text in DoInit raises this event too; comparing first keeps the unchanged
             // value from marking the page modified.
-            if (textBoxUserName.Text != (((IBObjUnknownList)UnknownList).get_Items(0) as IDvrDominationList).UserName)
+            if (textBoxUserName.Text != (UnknownList.get_Items(0) as IDvrDominationList).UserName)
             {
-                (((IBObjUnknownList)UnknownList).get_Items(0) as IDvrDominationList).UserName = textBoxUserName.Text;
+                (UnknownList.get_Items(0) as IDvrDominationList).UserName = textBoxUserName.Text;
                 Changed = true;
             }
 		}
@@ -69,9 +69,9 @@ namespace DvrDomination
 		{
             // The same comparison keeps DoInit from setting Changed; any edit is stored at once,
             // keystroke by keystroke.
-            if (textBoxPassword.Text != (((IBObjUnknownList)UnknownList).get_Items(0) as IDvrDominationList).Password)
+            if (textBoxPassword.Text != (UnknownList.get_Items(0) as IDvrDominationList).Password)
             {
-                (((IBObjUnknownList)UnknownList).get_Items(0) as IDvrDominationList).Password = textBoxPassword.Text;
+                (UnknownList.get_Items(0) as IDvrDominationList).Password = textBoxPassword.Text;
                 Changed = true;
             }
 		}
@@ -81,7 +81,7 @@ namespace DvrDomination
 		/// </summary>
 		private void buttonReconnect_Click(object sender, EventArgs e)
 		{
-            (((IBObjUnknownList)UnknownList).get_Items(0) as IDvrDominationList).Reconnect();
+            (UnknownList.get_Items(0) as IDvrDominationList).Reconnect();
 		}
 
 		/// <summary>
