@@ -182,7 +182,7 @@ namespace DvrDomination
             catch (Exception ex)
             {
                 DominationEventLog.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" +
-                    ex.InnerException, 1);
+                    ex.InnerException, System.Diagnostics.EventLogEntryType.Error);
             }
         }
         /// <summary>
@@ -220,7 +220,7 @@ namespace DvrDomination
             catch (Exception ex)
             {
                 DominationEventLog.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" +
-                    ex.InnerException, 1);
+                    ex.InnerException, System.Diagnostics.EventLogEntryType.Error);
             }
         }
         /// <summary>
@@ -240,7 +240,7 @@ namespace DvrDomination
             catch (Exception ex)
             {
                 DominationEventLog.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" +
-                    ex.InnerException, 1);
+                    ex.InnerException, System.Diagnostics.EventLogEntryType.Error);
             }
         }
         /// <summary>
@@ -268,7 +268,7 @@ namespace DvrDomination
             catch (Exception ex)
             {
                 DominationEventLog.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" +
-                    ex.InnerException, 1);
+                    ex.InnerException, System.Diagnostics.EventLogEntryType.Error);
             }
         }
         protected override Guid ObjGetClass()
@@ -361,7 +361,7 @@ namespace DvrDomination
             catch (Exception ex)
             {
                 DominationEventLog.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" +
-                    ex.InnerException, 1);
+                    ex.InnerException, System.Diagnostics.EventLogEntryType.Error);
             }
         }
         protected override void ObjLoad(BObjLib.BObjStorage pStorage, bool Init, bool Recursive)
@@ -406,7 +406,7 @@ namespace DvrDomination
                 catch (Exception ex)
                 {
                     DominationEventLog.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" +
-                        ex.InnerException, 1);
+                        ex.InnerException, System.Diagnostics.EventLogEntryType.Error);
                 }
             }
             // Settings are applied after any import, so the imported values take effect on this
@@ -419,7 +419,7 @@ namespace DvrDomination
             catch (Exception ex)
             {
                 DominationEventLog.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" +
-                    ex.InnerException, 1);
+                    ex.InnerException, System.Diagnostics.EventLogEntryType.Error);
             }
             // Gui.Load reads the settings that may have just been imported and saved above.
             Gui.Load();
@@ -438,7 +438,7 @@ namespace DvrDomination
             catch (Exception ex)
             {
                 DominationEventLog.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" +
-                    ex.InnerException, 1);
+                    ex.InnerException, System.Diagnostics.EventLogEntryType.Error);
             }
             Gui.Save();
         }
@@ -515,7 +515,7 @@ namespace DvrDomination
                 catch (Exception ex)
                 {
                     DominationEventLog.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" +
-                        ex.InnerException, 1);
+                        ex.InnerException, System.Diagnostics.EventLogEntryType.Error);
                 }
             }
         }

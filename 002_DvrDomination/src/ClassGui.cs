@@ -123,7 +123,7 @@ namespace DvrDomination
             catch (Exception ex)
             {
                 DominationEventLog.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" +
-                    ex.InnerException, 1);
+                    ex.InnerException, System.Diagnostics.EventLogEntryType.Error);
             }
         }
         void IDvrDominationGui.Load()
@@ -141,7 +141,7 @@ namespace DvrDomination
             catch (Exception ex)
             {
                 DominationEventLog.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" +
-                    ex.InnerException, 1);
+                    ex.InnerException, System.Diagnostics.EventLogEntryType.Error);
             }
             // Reads one value for each slot. A stored string with fewer entries than alarmWindows
             // would throw an index error here, and that throw is not caught.
