@@ -61,7 +61,7 @@ namespace DvrDomination
         public static void ReleaseDiskSpace()
         {
             bool isFirst = true;
-            int min = 0;
+            int minYear = 0;
             int minMonth = 0;
             int minDay = 0;
             string strDirectory = Path.Combine(exePath, "DominationLogs");
@@ -83,7 +83,7 @@ namespace DvrDomination
                         if (isFirst)
                         {
                             isFirst = false;
-                            min = logYear;
+                            minYear = logYear;
                             minMonth = logMonth;
                             minDay = logDay;
                         }
@@ -91,13 +91,13 @@ namespace DvrDomination
                         {
                             // When the year is smaller, month and day are reset too; the next
                             // checks then compare within that year and month.
-                            if (logYear < min)
+                            if (logYear < minYear)
                             {
-                                min = logYear;
+                                minYear = logYear;
                                 minMonth = logMonth;
                                 minDay = logDay;
                             }
-                            if (logYear == min)
+                            if (logYear == minYear)
                             {
                                 if (logMonth < minMonth)
                                 {
@@ -120,7 +120,7 @@ namespace DvrDomination
             // isFirst is still true, no name was parsed and the rebuilt name is "0.0.0.log".
             if ((isFirst) || (arrFiles.Length > 1))
             {
-                string fileName = min.ToString() + "." + minMonth.ToString() + "." + minDay.ToString() + ".log";
+                string fileName = minYear.ToString() + "." + minMonth.ToString() + "." + minDay.ToString() + ".log";
                 if (File.Exists(Path.Combine(strDirectory, fileName)))
                 {
                     try
