@@ -39,7 +39,7 @@ namespace DvrDomination
         /// Created on first use with the argument 0. Archive open requests run through it so their
         /// waits do not block the caller.
         /// </summary>
-        private ClassBObjQueue ClassQueueAutoClose
+        private ClassBObjQueue ClassQueueOpenArchive
         {
             get
             {
@@ -123,7 +123,7 @@ namespace DvrDomination
             catch (Exception ex)
             {
                 DominationEventLog.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" +
-                    ex.InnerException, 1);
+                    ex.InnerException, System.Diagnostics.EventLogEntryType.Error);
             }
         }
         void IDvrDominationGui.Load()
@@ -141,7 +141,7 @@ namespace DvrDomination
             catch (Exception ex)
             {
                 DominationEventLog.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" +
-                    ex.InnerException, 1);
+                    ex.InnerException, System.Diagnostics.EventLogEntryType.Error);
             }
             // Reads one value for each slot. A stored string with fewer entries than alarmWindows
             // would throw an index error here, and that throw is not caught.
@@ -150,8 +150,7 @@ namespace DvrDomination
                 string[] boolValuesStr = windows.Split(',');
                 for (int i = 0, c = alarmWindows.Count; i < c; i++)
                 {
-                    bool b = Convert.ToBoolean(boolValuesStr[i]);
-                    AlarmWindows.Values[i] = b;
+                    AlarmWindows.Values[i] = Convert.ToBoolean(boolValuesStr[i]);
                 }
             }
         }
@@ -234,7 +233,7 @@ namespace DvrDomination
         public void OpenArchive(IDvrDominationCamera Camera, DateTime DateTime)
         {
             closed = false;
-            ClassQueueAutoClose.Push(new ClassQueueDataStop(Camera, this, DateTime));
+            ClassQueueOpenArchive.Push(new ClassQueueDataStop(Camera, this, DateTime));
         }
         public BObjLib.IBObjDictionary AlarmWindows
         {
