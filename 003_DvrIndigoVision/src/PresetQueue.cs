@@ -114,7 +114,7 @@ namespace DvrIndigoVision
                     {
                         // One worker per queue; the worker sets thread back to null, under this
                         // lock, when it finds the queue dry, so the next Enqueue starts a new one.
-                        thread = new Thread(ParameterizedThreadStart);
+                        thread = new Thread(ThreadProc);
                         thread.Start();
                     }
                 }
@@ -140,7 +140,7 @@ namespace DvrIndigoVision
             }
         }
 
-        private void ParameterizedThreadStart(object obj)
+        private void ThreadProc(object obj)
         {
             while (true)
             {
