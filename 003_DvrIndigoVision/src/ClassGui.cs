@@ -400,8 +400,7 @@ namespace DvrIndigoVision
 					string[] ArrayWindows = sAlarmWindows.Split(new char[] { ',' });
 					for (int i = 0; i < alarmWindows.Count; i++)
 					{
-						bool v = System.Convert.ToBoolean(ArrayWindows[i]);
-						AlarmWindows.Values[i] = v;
+						AlarmWindows.Values[i] = System.Convert.ToBoolean(ArrayWindows[i]);
 					}
 				}
 			}
