@@ -263,9 +263,9 @@ namespace DvrIndigoVision
         void _IBObjList.OnAdded(BObj Source)
         {
             // Only direct children of Obj that are alarm servers are mirrored into the used list.
-            if (Obj.Equals((Source as BObj).Parent) && (Source is IDvrIndigoVisionAlarmServer))
+            if (Obj.Equals(Source.Parent) && (Source is IDvrIndigoVisionAlarmServer))
             {
-                ListViewItem itemUsed = new ListViewItem((Source as BObj).Name);
+                ListViewItem itemUsed = new ListViewItem(Source.Name);
                 itemUsed.SubItems.Add((Source as IDvrIndigoVisionAlarmServer).IpAddress);
                 listView.Items.Add(itemUsed);
 
@@ -286,12 +286,12 @@ namespace DvrIndigoVision
 
         void _IBObjList.OnRemoved(BObj Source)
         {
-            if ((Obj != null) && Obj.Equals((Source as BObj).Parent) && (Source is IDvrIndigoVisionAlarmServer))
+            if ((Obj != null) && Obj.Equals(Source.Parent) && (Source is IDvrIndigoVisionAlarmServer))
             {
                 // A removed server returns to the available list only while the recorder exists.
-                if (((Source as BObj).Parent as BDvrLib.IBDvr).State == BDvrLib.BDvrState.bdsExist)
+                if ((Source.Parent as BDvrLib.IBDvr).State == BDvrLib.BDvrState.bdsExist)
                 {
-                    ListViewItem itemAvail = new ListViewItem((Source as BObj).Name);
+                    ListViewItem itemAvail = new ListViewItem(Source.Name);
                     itemAvail.SubItems.Add((Source as IDvrIndigoVisionAlarmServer).IpAddress);
                     listViewAvailable.Items.Add(itemAvail);
                 }
