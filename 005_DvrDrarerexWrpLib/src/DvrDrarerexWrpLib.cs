@@ -20,9 +20,9 @@ namespace DvrDrarerexWrpLib {
         /// With no delegate assigned the incoming message is dropped silently. The call raises no
         /// exception and leaves no record of the message.
         /// </summary>
-        public void OnMsg(string a, long b) {
+        public void OnMsg(string Msg, long IidkId) {
             if ((this.m_OnMsgDelegate != null)) {
-                this.m_OnMsgDelegate(a, b);
+                this.m_OnMsgDelegate(Msg, IidkId);
                 return;
             }
         }
