@@ -23,14 +23,11 @@ namespace DvrDrarerexWrpLib
         private void Init()
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint connectionPoint = null;
-            System.Guid guid = new System.Guid(new byte[]
-            {
-                0x1d, 0x51, 0x9a, 0xd4, 0x3b, 0xf6, 0x9f, 0x40, 0xb7, 0x78, 0x20, 0x2b, 0x9e, 0x04, 0xc9, 0xf0
-            });
+            System.Guid guid = typeof(_IDvrDrarerexWrp).GUID;
 
             ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)m_wkConnectionPointContainer.Target).FindConnectionPoint(ref guid, out connectionPoint);
 
-            m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)connectionPoint;
+            m_ConnectionPoint = connectionPoint;
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
