@@ -12,7 +12,7 @@ namespace DvrDrarerex
 
 		private IContainer components;
         private Label labelIidkId;
-		private Label labelPortMessage;
+		private Label labelIidkIdMessage;
         private TextBox textBoxIidk;
 
 		protected override void Dispose(bool disposing)
@@ -27,7 +27,7 @@ namespace DvrDrarerex
 		private void InitializeComponent()
 		{
 			labelIidkId = new System.Windows.Forms.Label();
-			labelPortMessage = new System.Windows.Forms.Label();
+			labelIidkIdMessage = new System.Windows.Forms.Label();
             textBoxIidk = new System.Windows.Forms.TextBox();
 			SuspendLayout();
 			// 
@@ -128,15 +128,15 @@ namespace DvrDrarerex
 			labelIidkId.TabIndex = 1;
 			labelIidkId.Text = "Номер IIDK:";
 			// 
-			// labelPortMessage
+			// labelIidkIdMessage
 			// 
-			labelPortMessage.AutoSize = true;
-			labelPortMessage.ForeColor = System.Drawing.Color.Red;
-			labelPortMessage.Location = new System.Drawing.Point(277, 59);
-			labelPortMessage.Name = "labelPortMessage";
-			labelPortMessage.Size = new System.Drawing.Size(98, 13);
-			labelPortMessage.TabIndex = 58;
-			labelPortMessage.Text = "labelIidkIdMessage";
+			labelIidkIdMessage.AutoSize = true;
+			labelIidkIdMessage.ForeColor = System.Drawing.Color.Red;
+			labelIidkIdMessage.Location = new System.Drawing.Point(277, 59);
+			labelIidkIdMessage.Name = "labelIidkIdMessage";
+			labelIidkIdMessage.Size = new System.Drawing.Size(98, 13);
+			labelIidkIdMessage.TabIndex = 58;
+			labelIidkIdMessage.Text = "labelIidkIdMessage";
 			// 
 			// textBoxIidk
 			// 
@@ -158,7 +158,7 @@ namespace DvrDrarerex
 			BackColor = System.Drawing.SystemColors.Control;
 			ClientSize = new System.Drawing.Size(630, 530);
 			Controls.Add(textBoxIidk);
-			Controls.Add(labelPortMessage);
+			Controls.Add(labelIidkIdMessage);
 			Controls.Add(labelIidkId);
 			Name = "FormDvr";
 			Controls.SetChildIndex(labelMainProps, 0);
@@ -182,7 +182,7 @@ namespace DvrDrarerex
 			Controls.SetChildIndex(labelPcTime, 0);
 			Controls.SetChildIndex(labelPasswordMessage, 0);
 			Controls.SetChildIndex(buttonSyncTime, 0);
-			Controls.SetChildIndex(labelPortMessage, 0);
+			Controls.SetChildIndex(labelIidkIdMessage, 0);
 			Controls.SetChildIndex(textBoxIidk, 0);
 			ResumeLayout(false);
 			PerformLayout();

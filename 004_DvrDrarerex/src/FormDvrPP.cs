@@ -12,7 +12,7 @@ namespace DvrDrarerex
 		public FormDvrPP() : base()
 		{
 			InitializeComponent();
-			labelPortMessage.Text = "";
+			labelIidkIdMessage.Text = "";
 		}
 
 		public override void DoInit()
@@ -69,7 +69,7 @@ namespace DvrDrarerex
 
 		private bool ValidateIidk(string Value)
 		{
-			labelPortMessage.Text = null;
+			labelIidkIdMessage.Text = null;
 			if (UnknownList != null && UnknownList.Count == 1)
 			{
 				long IidkId;
@@ -78,7 +78,7 @@ namespace DvrDrarerex
 				if (((string.IsNullOrEmpty(Value)) || (!Int64.TryParse(Value, out IidkId))) ||
 					((IidkId < 1) || (IidkId > 9999999999999999)))
 				{
-					labelPortMessage.Text = "Номер IIDK должен быть в диапазоне 1..9999999999999999";
+					labelIidkIdMessage.Text = "Номер IIDK должен быть в диапазоне 1..9999999999999999";
 				}
 				else
 				{
@@ -91,7 +91,7 @@ namespace DvrDrarerex
 						// a duplicate.
 						if ((!Obj.Equals(dvr)) && (dvr.IidkId == IidkId))
 						{
-							labelPortMessage.Text = "Видеорегистратор с таким идентификатором IIDK уже присутствует в списке";
+							labelIidkIdMessage.Text = "Видеорегистратор с таким идентификатором IIDK уже присутствует в списке";
 							break;
 						}
 					}
@@ -100,7 +100,7 @@ namespace DvrDrarerex
 				}
 				ValidateAll();
 			}
-			return string.IsNullOrEmpty(labelPortMessage.Text);
+			return string.IsNullOrEmpty(labelIidkIdMessage.Text);
 		}
 
 		protected override void EnableControls(bool Enabled)
@@ -114,7 +114,7 @@ namespace DvrDrarerex
 		{
 			buttonConnect.Enabled =
 				(!((UnknownList[0] as BDvrLib.IBDvr).Connected))
-					&& ((string.IsNullOrEmpty(this.labelHostNameMessage.Text)) && (string.IsNullOrEmpty(labelPortMessage.Text)));
+					&& ((string.IsNullOrEmpty(this.labelHostNameMessage.Text)) && (string.IsNullOrEmpty(labelIidkIdMessage.Text)));
 		}
 		#region Обработчики событий
 
