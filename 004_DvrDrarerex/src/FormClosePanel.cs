@@ -141,7 +141,7 @@ namespace DvrDrarerex
                 if (value != null)
                 {
                     // HWND_TOPMOST; SWP_NOSIZE | SWP_NOMOVE | SWP_NOACTIVATE
-                    ClassBObjWin32.SetWindowPos(Value.Handle, -1, 0, 0, 0, 0, 0x13);
+                    ClassBObjWin32.SetWindowPos(Value.Handle, ClassBObjWin32.HWND_TOPMOST, 0, 0, 0, 0, 0x13);
                 }
             }
             catch (Exception E)
