@@ -215,10 +215,10 @@ order by a.device_type_id";
             return x?.Id == y?.Id;
         }
 
-        public int GetHashCode(DevType codeh)
+        public int GetHashCode(DevType obj)
         {
             // Throws NullReferenceException for a null argument, although Equals accepts nulls.
-            return codeh.Id.GetHashCode();
+            return obj.Id.GetHashCode();
         }
     }
 }

@@ -349,9 +349,9 @@ order by sc.code";
       return x != null && y != null && x.Code == y.Code;
     }
 
-    public int GetHashCode(DeviceAction codeh)
+    public int GetHashCode(DeviceAction obj)
     {
-      return codeh.Code.GetHashCode();
+      return obj.Code.GetHashCode();
     }
   }
 
@@ -375,20 +375,20 @@ order by sc.code";
       return result;
     }
 
-    public int GetHashCode(DeviceAction codeh)
+    public int GetHashCode(DeviceAction obj)
     {
       var result = 17;
-      result = result * 23 + codeh.Code.GetHashCode();
-      result = result * 23 + codeh.ExecuteInMainThread.GetHashCode();
-      result = result * 23 + codeh.ExecuteOnServer.GetHashCode();
-      result = result * 23 + codeh.HasParameters.GetHashCode();
-      result = result * 23 + codeh.ImageIndex.GetHashCode();
-      result = result * 23 + codeh.IsScenarioAction.GetHashCode();
-      result = result * 23 + codeh.Name.GetHashCode();
+      result = result * 23 + obj.Code.GetHashCode();
+      result = result * 23 + obj.ExecuteInMainThread.GetHashCode();
+      result = result * 23 + obj.ExecuteOnServer.GetHashCode();
+      result = result * 23 + obj.HasParameters.GetHashCode();
+      result = result * 23 + obj.ImageIndex.GetHashCode();
+      result = result * 23 + obj.IsScenarioAction.GetHashCode();
+      result = result * 23 + obj.Name.GetHashCode();
       var parameterComparer = new ParameterFullComparer();
       // Parameter hashes are summed, so the same set in another order hashes alike, as Equals
       // matches it.
-      return codeh.Parameters.Aggregate(result, (current, parameter) => current + parameterComparer.GetHashCode(parameter));
+      return obj.Parameters.Aggregate(result, (current, parameter) => current + parameterComparer.GetHashCode(parameter));
     }
   }
 }

@@ -313,18 +313,18 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
 
         }
 
-        public int GetHashCode(DeviceMenu codeh)
+        public int GetHashCode(DeviceMenu obj)
         {
             var hash = 17;
 
-            hash = hash * 23 + codeh.ActionCode.GetHashCode();
+            hash = hash * 23 + obj.ActionCode.GetHashCode();
             // Load can leave AllowedStates null (a NULL allowed_states); it hashes as 0.
-            hash = hash * 23 + (codeh.AllowedStates?.GetHashCode() ?? 0);
-            hash = hash * 23 + codeh.Caption.GetHashCode();
-            hash = hash * 23 + codeh.IsDefaultAction.GetHashCode();
-            hash = hash * 23 + codeh.ItemOrder.GetHashCode();
-            hash = hash * 23 + codeh.LineBefore.GetHashCode();
-            hash = hash * 23 + codeh.VerifyType.GetHashCode();
+            hash = hash * 23 + (obj.AllowedStates?.GetHashCode() ?? 0);
+            hash = hash * 23 + obj.Caption.GetHashCode();
+            hash = hash * 23 + obj.IsDefaultAction.GetHashCode();
+            hash = hash * 23 + obj.ItemOrder.GetHashCode();
+            hash = hash * 23 + obj.LineBefore.GetHashCode();
+            hash = hash * 23 + obj.VerifyType.GetHashCode();
 
             return hash;
         }

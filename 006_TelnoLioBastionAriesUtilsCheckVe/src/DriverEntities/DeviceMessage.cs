@@ -337,9 +337,9 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
             return !((x == null || y == null) || (x.Code != y.Code));
         }
 
-        public int GetHashCode(DeviceMessage codeh)
+        public int GetHashCode(DeviceMessage obj)
         {
-            return codeh.Code.GetHashCode();
+            return obj.Code.GetHashCode();
         }
     }
 }

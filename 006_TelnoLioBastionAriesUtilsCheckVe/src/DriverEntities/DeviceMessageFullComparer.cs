@@ -27,20 +27,20 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
         /// Hashes the same nine properties Equals compares, so messages equal under Equals always
         /// hash alike. Only CredentialCheckResultGroup is guarded against null here.
         /// </summary>
-        public int GetHashCode(DeviceMessage codeh)
+        public int GetHashCode(DeviceMessage obj)
         {
             // Seed 17 and multiplier 23 make field order matter: swapping two field values usually
             // changes the hash.
             var hash = 17;
-            hash = hash * 23 + codeh.Code.GetHashCode();
-            hash = hash * 23 + codeh.NewState.GetHashCode();
-            hash = hash * 23 + codeh.Priority.GetHashCode();
-            hash = hash * 23 + codeh.Text.GetHashCode();
-            hash = hash * 23 + codeh.UseInCtrlAreas.GetHashCode();
-            hash = hash * 23 + codeh.Direction.GetHashCode();
-            hash = hash * 23 + codeh.CredentialCheckResult.GetHashCode();
-            hash = hash * 23 + (codeh.CredentialCheckResultGroup ?? string.Empty).GetHashCode();
-            hash = hash * 23 + codeh.NeedCheckCredential.GetHashCode();
+            hash = hash * 23 + obj.Code.GetHashCode();
+            hash = hash * 23 + obj.NewState.GetHashCode();
+            hash = hash * 23 + obj.Priority.GetHashCode();
+            hash = hash * 23 + obj.Text.GetHashCode();
+            hash = hash * 23 + obj.UseInCtrlAreas.GetHashCode();
+            hash = hash * 23 + obj.Direction.GetHashCode();
+            hash = hash * 23 + obj.CredentialCheckResult.GetHashCode();
+            hash = hash * 23 + (obj.CredentialCheckResultGroup ?? string.Empty).GetHashCode();
+            hash = hash * 23 + obj.NeedCheckCredential.GetHashCode();
             return hash;
         }
     }

@@ -177,9 +177,9 @@ order by d.driver_type_id";
             return x != null && y != null && x.Id == y.Id;
         }
 
-        public int GetHashCode(Driver codeh)
+        public int GetHashCode(Driver obj)
         {
-            return codeh.Id.GetHashCode();
+            return obj.Id.GetHashCode();
         }
     }
 
@@ -193,12 +193,12 @@ order by d.driver_type_id";
             return x != null && y != null && x.Id == y.Id && x.Name == y.Name && x.Version == y.Version;
         }
 
-        public int GetHashCode(Driver codeh)
+        public int GetHashCode(Driver obj)
         {
             var hash = 17;
-            hash = hash * 23 + codeh.Id.GetHashCode();
-            hash = hash * 23 + (codeh.Name ?? string.Empty).GetHashCode();
-            hash = hash * 23 + (codeh.Version ?? string.Empty).GetHashCode();
+            hash = hash * 23 + obj.Id.GetHashCode();
+            hash = hash * 23 + (obj.Name ?? string.Empty).GetHashCode();
+            hash = hash * 23 + (obj.Version ?? string.Empty).GetHashCode();
             return hash;
         }
     }

@@ -134,9 +134,9 @@ order by gt.group_type_id";
             return x != null && y != null && x.Id == y.Id;
         }
 
-        public int GetHashCode(GroupType codeh)
+        public int GetHashCode(GroupType obj)
         {
-            return codeh.Id.GetHashCode();
+            return obj.Id.GetHashCode();
         }
     }
 
@@ -150,11 +150,11 @@ order by gt.group_type_id";
             return x != null && y != null && x.Id == y.Id && x.Name == y.Name;
         }
 
-        public int GetHashCode(GroupType codeh)
+        public int GetHashCode(GroupType obj)
         {
             var hash = 17;
-            hash = hash * 23 + codeh.Id.GetHashCode();
-            hash = hash * 23 + (codeh.Name ?? string.Empty).GetHashCode();
+            hash = hash * 23 + obj.Id.GetHashCode();
+            hash = hash * 23 + (obj.Name ?? string.Empty).GetHashCode();
             return hash;
         }
     }

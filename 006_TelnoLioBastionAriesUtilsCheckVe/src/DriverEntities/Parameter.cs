@@ -115,18 +115,18 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
     /// <summary>
     /// Returns a hash code for the specified object.
     /// </summary>
-    /// <param name="codeh">The <see cref="System.Object" /> for which a hash code is to be returned.</param>
+    /// <param name="obj">The <see cref="System.Object" /> for which a hash code is to be returned.</param>
     /// <returns>A hash code for the specified object.</returns>
-    public int GetHashCode(Parameter codeh)
+    public int GetHashCode(Parameter obj)
     {
       // Combines the same four fields that Equals compares, so equal parameters always hash alike;
       // a null Name throws here.
       var result = 17;
 
-      result = result * 23 + codeh.Type.GetHashCode();
-      result = result * 23 + codeh.Name.GetHashCode();
-      result = result * 23 + codeh.MinValue.GetHashCode();
-      result = result * 23 + codeh.MaxValue.GetHashCode();
+      result = result * 23 + obj.Type.GetHashCode();
+      result = result * 23 + obj.Name.GetHashCode();
+      result = result * 23 + obj.MinValue.GetHashCode();
+      result = result * 23 + obj.MaxValue.GetHashCode();
 
       return result;
     }

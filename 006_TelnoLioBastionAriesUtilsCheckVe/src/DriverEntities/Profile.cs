@@ -278,10 +278,10 @@ select :pProfileId, p.passid
             return x?.Name == y?.Name;
         }
 
-        public int GetHashCode(Profile codeh)
+        public int GetHashCode(Profile obj)
         {
             // Throws on a null Name; matching is by Name only.
-            return codeh.Name.GetHashCode();
+            return obj.Name.GetHashCode();
         }
     }
 
@@ -294,15 +294,15 @@ select :pProfileId, p.passid
             return x != null && y != null && x.Name == y.Name && x.Description == y.Description && x.IsPredefined == y.IsPredefined;
         }
 
-        public int GetHashCode(Profile codeh)
+        public int GetHashCode(Profile obj)
         {
             // Combines the hashes of the fields compared in Equals; for example, 17*23 = 391
             // before the first field is added. Unchecked int arithmetic may wrap, which is
             // harmless for hashing. A null Description throws.
             var hash = 17;
-            hash = hash * 23 + codeh.Name.GetHashCode();
-            hash = hash * 23 + codeh.Description.GetHashCode();
-            hash = hash * 23 + codeh.IsPredefined.GetHashCode();
+            hash = hash * 23 + obj.Name.GetHashCode();
+            hash = hash * 23 + obj.Description.GetHashCode();
+            hash = hash * 23 + obj.IsPredefined.GetHashCode();
             return hash;
         }
     }

@@ -250,9 +250,9 @@ order by pt.staff_profile_type_id";
             return x?.DriverInternalId == y?.DriverInternalId;
         }
 
-        public int GetHashCode(ProfileType codeh)
+        public int GetHashCode(ProfileType obj)
         {
-            return codeh.DriverInternalId.GetHashCode();
+            return obj.DriverInternalId.GetHashCode();
         }
     }
 
@@ -265,15 +265,15 @@ order by pt.staff_profile_type_id";
             return x != null && y != null && x.DriverInternalId == y.DriverInternalId && x.IsNotNull == y.IsNotNull && x.Name == y.Name && x.PassLinkType == y.PassLinkType;
         }
 
-        public int GetHashCode(ProfileType codeh)
+        public int GetHashCode(ProfileType obj)
         {
             // Uses the same fields as Equals so equal types share a hash; for example, 17*23 = 391
             // before DriverInternalId is added.
             var hash = 17;
-            hash = hash * 23 + codeh.DriverInternalId.GetHashCode();
-            hash = hash * 23 + codeh.IsNotNull.GetHashCode();
-            hash = hash * 23 + codeh.Name.GetHashCode();
-            hash = hash * 23 + codeh.PassLinkType.GetHashCode();
+            hash = hash * 23 + obj.DriverInternalId.GetHashCode();
+            hash = hash * 23 + obj.IsNotNull.GetHashCode();
+            hash = hash * 23 + obj.Name.GetHashCode();
+            hash = hash * 23 + obj.PassLinkType.GetHashCode();
             return hash;
         }
     }
