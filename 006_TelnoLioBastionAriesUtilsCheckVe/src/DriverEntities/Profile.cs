@@ -31,8 +31,8 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
             var result = new Profile(name: profileInfo.GetString("name"), description: profileInfo.GetString("description"),
                 isPredefined: profileInfo.GetBool("predefined"), dbId: null);
 
-            var profilesList = profileInfo.Element("passSetDefList");
-            if (profilesList != null) result.PassSetDefList = PassSetDefinition.GetFromXml(profilesList.Elements()).ToList();
+            var passSetDefNode = profileInfo.Element("passSetDefList");
+            if (passSetDefNode != null) result.PassSetDefList = PassSetDefinition.GetFromXml(passSetDefNode.Elements()).ToList();
             return result;
         }
 
@@ -135,7 +135,7 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
         }
 
 
-        public const string SqlProfileTypeInsertTemplate = @"INSERT INTO staff.profiles ( {0} ) 
+        public const string SqlProfileInsertTemplate = @"INSERT INTO staff.profiles ( {0} ) 
                                                                     VALUES ( {1} )
                                                              RETURNING staff_profile_id";
 
@@ -179,7 +179,7 @@ select :pProfileId, p.passid
                 // Column names and parameter names come from ConvertInfoToFields, in the same
                 // dictionary order. With a null DbId, staff_profile_id is omitted and the database
                 // assigns the key.
-                cmd.CommandText = String.Format(SqlProfileTypeInsertTemplate, string.Join(", ", fieldParameters.Keys),
+                cmd.CommandText = String.Format(SqlProfileInsertTemplate, string.Join(", ", fieldParameters.Keys),
                     string.Join(", ", fieldParameters.Values.Select(x => ":" + x.ParameterName)));
                 
                 // The cast to int requires RETURNING to yield a non-null integer key.
@@ -202,7 +202,7 @@ select :pProfileId, p.passid
             }
         }
 
-        public const string SqlProfileTypeUpdate = @"UPDATE staff.profiles
+        public const string SqlProfileUpdate = @"UPDATE staff.profiles
                                                      SET name = :PRF_NAME,
                                                          description = :PRF_DESCRIPTION,
                                                          staff_profile_type_id = :PRF_PROFILETYPE,
@@ -218,13 +218,13 @@ select :pProfileId, p.passid
             using (var cmd = conn.CreateCommand())
             {
                 cmd.CommandType = CommandType.Text;
-                cmd.CommandText = SqlProfileTypeUpdate;
+                cmd.CommandText = SqlProfileUpdate;
                 ConvertInfoToFields(cmd, profileTypeId);
                 cmd.ExecuteNonQuery();
             }
         }
 
-        public const string SqlProfileTypeSetUnPredefined = @"UPDATE staff.profiles
+        public const string SqlProfileSetUnPredefined = @"UPDATE staff.profiles
                                                      SET predifined = false
                                                      WHERE staff_profile_id = :PRF_ID";
         
@@ -238,7 +238,7 @@ select :pProfileId, p.passid
             {
                 cmd.CommandType = CommandType.Text;
                 cmd.Parameters.AddWithValue("PRF_ID", NpgsqlDbType.Integer, DbId.Value);   
-                cmd.CommandText = SqlProfileTypeSetUnPredefined;
+                cmd.CommandText = SqlProfileSetUnPredefined;
                 cmd.ExecuteNonQuery();
             }
         }
@@ -246,7 +246,7 @@ select :pProfileId, p.passid
 
         /// <summary>
         /// Adds the parameters to cmd as a side effect and returns them keyed by column name. The
-        /// same names serve both the INSERT template and SqlProfileTypeUpdate.
+        /// same names serve both the INSERT template and SqlProfileUpdate.
         /// </summary>
         private Dictionary<string, NpgsqlParameter> ConvertInfoToFields(NpgsqlCommand cmd, int profileTypeId)
         {   
