@@ -31,13 +31,11 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml {
                     PrivateBinPath = string.Join(";", pathList)
                 };
 
-                var evidence = AppDomain.CurrentDomain.Evidence;
-                var ad = AppDomain.CreateDomain("WorkDomain", evidence, domainSetup);
+                var ad = AppDomain.CreateDomain("WorkDomain", AppDomain.CurrentDomain.Evidence, domainSetup);
                 try {
-                    var type = typeof(DomainProxy);
                     // DomainProxy derives from MarshalByRefObject, so Unwrap returns a proxy and
                     // Run executes inside WorkDomain.
-                    var shell = (DomainProxy)ad.CreateInstanceFrom(Assembly.GetExecutingAssembly().Location, type.FullName).Unwrap();
+                    var shell = (DomainProxy)ad.CreateInstanceFrom(Assembly.GetExecutingAssembly().Location, typeof(DomainProxy).FullName).Unwrap();
                     return shell.Run(args);
                 }
                 finally {

@@ -193,8 +193,7 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml  {
                 // file is matched against the loaded list.
                 if (driverList.Item2 != null && driverList.Item2.Count > 0)
                 {
-                    var drivers = driverList.Item2;
-                    exitCode = UpdateDrivers(conn, drivers, driverUpdateFiles, ref errorCount);
+                    exitCode = UpdateDrivers(conn, driverList.Item2, driverUpdateFiles, ref errorCount);
                 }
                 else
                 {
@@ -242,8 +241,7 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml  {
 
                 // Matching uses DriverKeyComparer equality and takes the first hit, so only one
                 // stored row is ever compared.
-                var driverId = driverList.Where(x => driverKeyComparer.Equals(x, newDriver));
-                var driver = driverId.FirstOrDefault();
+                var driver = driverList.Where(x => driverKeyComparer.Equals(x, newDriver)).FirstOrDefault();
                 if (driver != null)
                 {
                     // Versions compare component by component, so 1.2.10 beats 1.2.9; an equal or

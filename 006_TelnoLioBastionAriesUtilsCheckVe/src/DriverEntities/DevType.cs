@@ -117,10 +117,9 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
                             // Columns are read by the position of the enum member, so
                             // SqlLoadBDevTypesCol must follow the select list order: id 0, name 1,
                             // pluralName 2.
-                            var deviceTypeId = reader.GetInt32((int) SqlLoadBDevTypesCol.id);
                             var deviceType = new DevType()
                             {
-                                Id = deviceTypeId,
+                                Id = reader.GetInt32((int) SqlLoadBDevTypesCol.id),
                                 Name            = reader.GetString((int) SqlLoadBDevTypesCol.name),
                                 PluralName      = reader.GetString((int) SqlLoadBDevTypesCol.pluralName)
                             };

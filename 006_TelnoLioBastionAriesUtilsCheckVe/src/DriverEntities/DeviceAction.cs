@@ -64,9 +64,7 @@ order by sc.code";
 
     public static DeviceAction GetFromXml(XElement description)
     {
-      var action = new DeviceAction(description.GetInt("code"), description.GetString("name"))
-      {
-      };
+      var action = new DeviceAction(description.GetInt("code"), description.GetString("name"));
 
       var attr = description.Attribute("isScenarioAction");
       if(attr != null)
@@ -362,7 +360,7 @@ order by sc.code";
   {
     public bool Equals(DeviceAction x, DeviceAction y)
     {
-      var result = x != null && y != null
+      return x != null && y != null
          && x.Code == y.Code
          && x.ExecuteInMainThread == y.ExecuteInMainThread
          && x.ExecuteOnServer == y.ExecuteOnServer
@@ -372,7 +370,6 @@ order by sc.code";
          && x.Name == y.Name
          && x.Parameters.Count == y.Parameters.Count
          && !x.Parameters.Except(y.Parameters, new ParameterFullComparer()).Any();
-      return result;
     }
 
     public int GetHashCode(DeviceAction obj)

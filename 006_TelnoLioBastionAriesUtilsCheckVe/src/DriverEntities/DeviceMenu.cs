@@ -282,7 +282,7 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
         {
             var pcol = cmd.Parameters;
 
-            var arg = new Dictionary<string, NpgsqlParameter>
+            return new Dictionary<string, NpgsqlParameter>
             {
                 {"action_code", pcol.AddWithValue("ACTIONID", NpgsqlDbType.Integer, ActionCode)},
                 {"allowed_states", pcol.AddWithValue("ALLOWEDSTATES", NpgsqlDbType.Varchar, AllowedStates)},
@@ -294,7 +294,6 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
                 {"has_line_before", pcol.AddWithValue("LINEBEFORE", NpgsqlDbType.Boolean, LineBefore)},
                 {"verify_type", pcol.AddWithValue("VERIFYTYPE", NpgsqlDbType.Integer, (int)VerifyType)}
             };
-            return arg;
         }
     }
 

@@ -228,19 +228,18 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
                         List<DeviceMessage> list = new List<DeviceMessage>();
                         while (reader.Read())
                         {
-                            DeviceMessage dm = new DeviceMessage
+                            list.Add(new DeviceMessage
                             {
                                 Code = reader.GetInt32((int)SqlLoadMsgTypesCol.code),
                                 Text = reader.GetString((int)SqlLoadMsgTypesCol.text),
                                 Priority = reader.GetInt32((int)SqlLoadMsgTypesCol.priority),
-                                NewState = reader.IsDBNull((int)SqlLoadMsgTypesCol.newState) ? (int)TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities.DeviceMessage.AskDriverState : reader.GetInt32((int)SqlLoadMsgTypesCol.newState),
+                                NewState = reader.IsDBNull((int)SqlLoadMsgTypesCol.newState) ? AskDriverState : reader.GetInt32((int)SqlLoadMsgTypesCol.newState),
                                 UseInCtrlAreas = reader.GetBoolean((int)SqlLoadMsgTypesCol.isPassage),
                                 Direction = reader.IsDBNull((int)SqlLoadMsgTypesCol.passDirection) ? PassDirection.NotSet : (reader.GetBoolean((int)SqlLoadMsgTypesCol.passDirection) ? PassDirection.In : PassDirection.Out),
                                 CredentialCheckResult = (CredentialCheckResult)reader.GetInt32((int)SqlLoadMsgTypesCol.credentialCheckResult),
                                 CredentialCheckResultGroup = reader.IsDBNull((int)SqlLoadMsgTypesCol.credentialCheckResultGroup) ? null : reader.GetString((int)SqlLoadMsgTypesCol.credentialCheckResultGroup),
                                 NeedCheckCredential = reader.GetBoolean((int)SqlLoadMsgTypesCol.needCheckCredential)
-                            };
-                            list.Add(dm);
+                            });
                         }
                         return new Tuple<bool, List<DeviceMessage>>(true, list);
                     }
@@ -307,7 +306,7 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
         /// </summary>
         private Dictionary<string, NpgsqlParameter> ConvertToFields(NpgsqlCommand cmd, int driverId, int devType)
         {
-            var arg = new Dictionary<string, NpgsqlParameter>
+            return new Dictionary<string, NpgsqlParameter>
                           {
                               { "driver_type_id", cmd.Parameters.AddWithValue("DRIVERID", NpgsqlDbType.Integer, driverId) },
                               { "device_type_id", cmd.Parameters.AddWithValue("DEVICETYPE", NpgsqlDbType.Integer, devType) },
@@ -321,7 +320,6 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
                               { "credential_check_result_group", (string.IsNullOrEmpty(CredentialCheckResultGroup) ? cmd.Parameters.AddWithValue("credentialCheckResultGroup", NpgsqlDbType.Varchar, System.DBNull.Value) : cmd.Parameters.AddWithValue("credentialCheckResultGroup", NpgsqlDbType.Varchar, CredentialCheckResultGroup)) },
                               { "need_check_credential", cmd.Parameters.AddWithValue("needCheckCredential", NpgsqlDbType.Boolean, NeedCheckCredential) }
                           };
-            return arg;
         }
     }
 

@@ -104,13 +104,11 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
                         }
                         while (reader.Read())
                         {
-                            var id = reader.GetInt32((int) SqlLoadProfileCol.id);
                             // A NULL description is read as an empty string, so ToXml and
                             // ProfileFullComparer.GetHashCode never see a null from this path.
-                            var newData = new Profile(dbId: id, name: reader.GetString((int) SqlLoadProfileCol.name),
+                            data.Add(new Profile(dbId: reader.GetInt32((int) SqlLoadProfileCol.id), name: reader.GetString((int) SqlLoadProfileCol.name),
                                 description: reader.IsDBNull((int)SqlLoadProfileCol.description) ? "" : reader.GetString((int) SqlLoadProfileCol.description),
-                                isPredefined: true);
-                            data.Add(newData);
+                                isPredefined: true));
                         }
                     }
                 }

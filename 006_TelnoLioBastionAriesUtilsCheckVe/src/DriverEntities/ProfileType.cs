@@ -109,13 +109,11 @@ order by pt.staff_profile_type_id";
                         }
                         while (reader.Read())
                         {
-                            var id = reader.GetInt32((int) SqlLoadProfileTypeCol.id);
-                            var newData = new ProfileType(dbId: id,
+                            data.Add(new ProfileType(dbId: reader.GetInt32((int) SqlLoadProfileTypeCol.id),
                                 driverInternalId: reader.GetInt32((int) SqlLoadProfileTypeCol.driverInternalId),
                                 name: reader.GetString((int) SqlLoadProfileTypeCol.name),
                                 isNotNull: reader.GetBoolean((int) SqlLoadProfileTypeCol.isNotNull),
-                                passLinkType: reader.GetInt32((int) SqlLoadProfileTypeCol.passLinkType));
-                            data.Add(newData);
+                                passLinkType: reader.GetInt32((int) SqlLoadProfileTypeCol.passLinkType)));
                         }
                     }
                 }
