@@ -31,8 +31,8 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
             var result = new Profile(name: profileInfo.GetString("name"), description: profileInfo.GetString("description"),
                 isPredefined: profileInfo.GetBool("predefined"), dbId: null);
 
-            var profilesList = profileInfo.Element("passSetDefList");
-            if (profilesList != null) result.PassSetDefList = PassSetDefinition.GetFromXml(profilesList.Elements()).ToList();
+            var passSetDefNode = profileInfo.Element("passSetDefList");
+            if (passSetDefNode != null) result.PassSetDefList = PassSetDefinition.GetFromXml(passSetDefNode.Elements()).ToList();
             return result;
         }
 
@@ -104,13 +104,11 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
                         }
                         while (reader.Read())
                         {
-                            var id = reader.GetInt32((int) SqlLoadProfileCol.id);
                             // A NULL description is read as an empty string, so ToXml and
                             // ProfileFullComparer.GetHashCode never see a null from this path.
-                            var newData = new Profile(dbId: id, name: reader.GetString((int) SqlLoadProfileCol.name),
+                            data.Add(new Profile(dbId: reader.GetInt32((int) SqlLoadProfileCol.id), name: reader.GetString((int) SqlLoadProfileCol.name),
                                 description: reader.IsDBNull((int)SqlLoadProfileCol.description) ? "" : reader.GetString((int) SqlLoadProfileCol.description),
-                                isPredefined: true);
-                            data.Add(newData);
+                                isPredefined: true));
                         }
                     }
                 }
@@ -135,7 +133,7 @@ namespace TelnoLio.Bastion.Aries.Utils.CheckVersionAppXml.DriverEntities
         }
 
 
-        public const string SqlProfileTypeInsertTemplate = @"INSERT INTO staff.profiles ( {0} ) 
+        public const string SqlProfileInsertTemplate = @"INSERT INTO staff.profiles ( {0} ) 
                                                                     VALUES ( {1} )
                                                              RETURNING staff_profile_id";
 
@@ -179,7 +177,7 @@ select :pProfileId, p.passid
                 // Column names and parameter names come from ConvertInfoToFields, in the same
                 // dictionary order. With a null DbId, staff_profile_id is omitted and the database
                 // assigns the key.
-                cmd.CommandText = String.Format(SqlProfileTypeInsertTemplate, string.Join(", ", fieldParameters.Keys),
+                cmd.CommandText = String.Format(SqlProfileInsertTemplate, string.Join(", ", fieldParameters.Keys),
                     string.Join(", ", fieldParameters.Values.Select(x => ":" + x.ParameterName)));
                 
                 // The cast to int requires RETURNING to yield a non-null integer key.
@@ -202,7 +200,7 @@ select :pProfileId, p.passid
             }
         }
 
-        public const string SqlProfileTypeUpdate = @"UPDATE staff.profiles
+        public const string SqlProfileUpdate = @"UPDATE staff.profiles
                                                      SET name = :PRF_NAME,
                                                          description = :PRF_DESCRIPTION,
                                                          staff_profile_type_id = :PRF_PROFILETYPE,
@@ -218,13 +216,13 @@ select :pProfileId, p.passid
             using (var cmd = conn.CreateCommand())
             {
                 cmd.CommandType = CommandType.Text;
-                cmd.CommandText = SqlProfileTypeUpdate;
+                cmd.CommandText = SqlProfileUpdate;
                 ConvertInfoToFields(cmd, profileTypeId);
                 cmd.ExecuteNonQuery();
             }
         }
 
-        public const string SqlProfileTypeSetUnPredefined = @"UPDATE staff.profiles
+        public const string SqlProfileSetUnPredefined = @"UPDATE staff.profiles
                                                      SET predifined = false
                                                      WHERE staff_profile_id = :PRF_ID";
         
@@ -238,7 +236,7 @@ select :pProfileId, p.passid
             {
                 cmd.CommandType = CommandType.Text;
                 cmd.Parameters.AddWithValue("PRF_ID", NpgsqlDbType.Integer, DbId.Value);   
-                cmd.CommandText = SqlProfileTypeSetUnPredefined;
+                cmd.CommandText = SqlProfileSetUnPredefined;
                 cmd.ExecuteNonQuery();
             }
         }
@@ -246,7 +244,7 @@ select :pProfileId, p.passid
 
         /// <summary>
         /// Adds the parameters to cmd as a side effect and returns them keyed by column name. The
-        /// same names serve both the INSERT template and SqlProfileTypeUpdate.
+        /// same names serve both the INSERT template and SqlProfileUpdate.
         /// </summary>
         private Dictionary<string, NpgsqlParameter> ConvertInfoToFields(NpgsqlCommand cmd, int profileTypeId)
         {   
@@ -278,10 +276,10 @@ select :pProfileId, p.passid
             return x?.Name == y?.Name;
         }
 
-        public int GetHashCode(Profile codeh)
+        public int GetHashCode(Profile obj)
         {
             // Throws on a null Name; matching is by Name only.
-            return codeh.Name.GetHashCode();
+            return obj.Name.GetHashCode();
         }
     }
 
@@ -294,15 +292,15 @@ select :pProfileId, p.passid
             return x != null && y != null && x.Name == y.Name && x.Description == y.Description && x.IsPredefined == y.IsPredefined;
         }
 
-        public int GetHashCode(Profile codeh)
+        public int GetHashCode(Profile obj)
         {
             // Combines the hashes of the fields compared in Equals; for example, 17*23 = 391
             // before the first field is added. Unchecked int arithmetic may wrap, which is
             // harmless for hashing. A null Description throws.
             var hash = 17;
-            hash = hash * 23 + codeh.Name.GetHashCode();
-            hash = hash * 23 + codeh.Description.GetHashCode();
-            hash = hash * 23 + codeh.IsPredefined.GetHashCode();
+            hash = hash * 23 + obj.Name.GetHashCode();
+            hash = hash * 23 + obj.Description.GetHashCode();
+            hash = hash * 23 + obj.IsPredefined.GetHashCode();
             return hash;
         }
     }

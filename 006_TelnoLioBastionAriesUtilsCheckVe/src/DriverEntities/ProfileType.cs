@@ -109,13 +109,11 @@ order by pt.staff_profile_type_id";
                         }
                         while (reader.Read())
                         {
-                            var id = reader.GetInt32((int) SqlLoadProfileTypeCol.id);
-                            var newData = new ProfileType(dbId: id,
+                            data.Add(new ProfileType(dbId: reader.GetInt32((int) SqlLoadProfileTypeCol.id),
                                 driverInternalId: reader.GetInt32((int) SqlLoadProfileTypeCol.driverInternalId),
                                 name: reader.GetString((int) SqlLoadProfileTypeCol.name),
                                 isNotNull: reader.GetBoolean((int) SqlLoadProfileTypeCol.isNotNull),
-                                passLinkType: reader.GetInt32((int) SqlLoadProfileTypeCol.passLinkType));
-                            data.Add(newData);
+                                passLinkType: reader.GetInt32((int) SqlLoadProfileTypeCol.passLinkType)));
                         }
                     }
                 }
@@ -250,9 +248,9 @@ order by pt.staff_profile_type_id";
             return x?.DriverInternalId == y?.DriverInternalId;
         }
 
-        public int GetHashCode(ProfileType codeh)
+        public int GetHashCode(ProfileType obj)
         {
-            return codeh.DriverInternalId.GetHashCode();
+            return obj.DriverInternalId.GetHashCode();
         }
     }
 
@@ -265,15 +263,15 @@ order by pt.staff_profile_type_id";
             return x != null && y != null && x.DriverInternalId == y.DriverInternalId && x.IsNotNull == y.IsNotNull && x.Name == y.Name && x.PassLinkType == y.PassLinkType;
         }
 
-        public int GetHashCode(ProfileType codeh)
+        public int GetHashCode(ProfileType obj)
         {
             // Uses the same fields as Equals so equal types share a hash; for example, 17*23 = 391
             // before DriverInternalId is added.
             var hash = 17;
-            hash = hash * 23 + codeh.DriverInternalId.GetHashCode();
-            hash = hash * 23 + codeh.IsNotNull.GetHashCode();
-            hash = hash * 23 + codeh.Name.GetHashCode();
-            hash = hash * 23 + codeh.PassLinkType.GetHashCode();
+            hash = hash * 23 + obj.DriverInternalId.GetHashCode();
+            hash = hash * 23 + obj.IsNotNull.GetHashCode();
+            hash = hash * 23 + obj.Name.GetHashCode();
+            hash = hash * 23 + obj.PassLinkType.GetHashCode();
             return hash;
         }
     }
