@@ -94,7 +94,7 @@ namespace VersionConverter.Driver.Peridect
                 }
             }
 
-            XElement deviceList = new XElement("driverList");
+            XElement driverList = new XElement("driverList");
             XElement deviceGroupList = new XElement("deviceGroupList");
             XElement sourceRecipientAssociations = new XElement("deviceLinkList");
 
@@ -302,17 +302,17 @@ namespace VersionConverter.Driver.Peridect
                                                 // Видимость
                                                 bool relayVisible = relayReader.GetBoolean(2);
                                                 // Тип устройства
-                                                int accessControlDevType = relayReader.GetInt32(3);
+                                                int relayDevType = relayReader.GetInt32(3);
 
                                                 // Индекс устройства в списке устройств
-                                                int relayAddress = GetAddr(relayASDN, accessControlDevType);
+                                                int relayAddress = GetAddr(relayASDN, relayDevType);
 
                                                 XElement subDevice = new XElement("device",
                                                     new XAttribute("oldSdn", relayASDN),
                                                     new XAttribute("address", relayAddress),
                                                     new XAttribute("name", relayName),
                                                     new XAttribute("visible", relayVisible),
-                                                    new XAttribute("devType", accessControlDevType));
+                                                    new XAttribute("devType", relayDevType));
 
                                                 relayList.Add(subDevice);
                                             }
@@ -364,10 +364,10 @@ namespace VersionConverter.Driver.Peridect
                                                 // Видимость
                                                 bool sensorVisible = sensorReader.GetBoolean(2);
                                                 // Тип устройства
-                                                int accessControlDevType = sensorReader.GetInt32(3);
+                                                int sensorDevType = sensorReader.GetInt32(3);
 
                                                 // Индекс устройства в списке устройств
-                                                int sensorAddress = GetAddr(sensorASDN, accessControlDevType);
+                                                int sensorAddress = GetAddr(sensorASDN, sensorDevType);
 
                                                 // параметры датчиков
                                                 double distance = sensorReader.GetDouble(4);
@@ -380,7 +380,7 @@ namespace VersionConverter.Driver.Peridect
                                                     new XAttribute("address", sensorAddress),
                                                     new XAttribute("name", sensorName),
                                                     new XAttribute("visible", sensorVisible),
-                                                    new XAttribute("devType", accessControlDevType));
+                                                    new XAttribute("devType", sensorDevType));
 
                                                 // Two nested SpecificParams elements are produced:
                                                 // an outer list holding one inner set with Distance
@@ -651,17 +651,17 @@ namespace VersionConverter.Driver.Peridect
                                     // Видимость
                                     bool perimeterVisible = subReader.GetBoolean(2);
                                     // Тип устройства
-                                    int accessControlDevType = subReader.GetInt32(3);
+                                    int perimeterDevType = subReader.GetInt32(3);
 
                                     // Индекс устройства в списке устройств
-                                    int perimeterAddress = GetAddr(perimeterASDN, accessControlDevType);
+                                    int perimeterAddress = GetAddr(perimeterASDN, perimeterDevType);
 
                                     XElement device = new XElement("device",
                                         new XAttribute("oldSdn", perimeterASDN),
                                         new XAttribute("address", perimeterAddress),
                                         new XAttribute("name", perimeterName),
                                         new XAttribute("visible", perimeterVisible),
-                                        new XAttribute("devType", accessControlDevType));
+                                        new XAttribute("devType", perimeterDevType));
 
                                     perimeterList.Add(device);
                                 }
@@ -670,7 +670,7 @@ namespace VersionConverter.Driver.Peridect
 
                         driver.Add(perimeterList);
 
-                        deviceList.Add(driver);
+                        driverList.Add(driver);
 
                         // driverId only numbers driver elements and scales the progress step. It
                         // grows by one per driver row.
@@ -718,10 +718,10 @@ namespace VersionConverter.Driver.Peridect
 
                                 while (perimeterMemberReader.Read())
                                 {
-                                    XElement m = new XElement("member",
+                                    XElement member = new XElement("member",
                                         new XAttribute("oldSdn", perimeterMemberReader.GetInt32(0)));
 
-                                    perimeterMemberList.Add(m);
+                                    perimeterMemberList.Add(member);
                                 }
                             }
                             // The group is added even though each perimeter number comes from the
@@ -769,7 +769,7 @@ namespace VersionConverter.Driver.Peridect
 
             // Nothing is saved until every query above has succeeded. The four entities are saved
             // together at the end.
-            Context.SaveEntity(EntityType.DriverList, deviceList);
+            Context.SaveEntity(EntityType.DriverList, driverList);
             Context.SaveEntity(EntityType.DeviceGroupList, deviceGroupList);
             Context.SaveEntity(EntityType.DevTypeList, devTypeList);
             Context.SaveEntity(EntityType.DeviceLinkList, sourceRecipientAssociations);
