@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -58,7 +57,7 @@ namespace VersionConverter.Driver.Domination
             context.LogEvent("Export started");
             context.ReportProgress(5);
 
-            string connectionInfo = ((DbConnection)context.Connection).DataSource + ":" + ((DbConnection)context.Connection).Database;
+            string connectionInfo = context.Connection.DataSource + ":" + context.Connection.Database;
             string User;
             string Password;
 
@@ -68,7 +67,7 @@ namespace VersionConverter.Driver.Domination
                 // outside the allowed set, such as ';'; an '=' inside the value stays in it. When
                 // there is no match, Value is empty, Split gives one element, and [1] throws, which
                 // selects the default.
-                User = Regex.Match(((DbConnection)context.Connection).ConnectionString, @"User=([а-яА-Я\w\s!@#$%^&*()\-=+?\/\\:\.<>,]*)").Value.Split(new[] { '=' }, 2)[1];
+                User = Regex.Match(context.Connection.ConnectionString, @"User=([а-яА-Я\w\s!@#$%^&*()\-=+?\/\\:\.<>,]*)").Value.Split(new[] { '=' }, 2)[1];
             }
             catch
             {
@@ -77,7 +76,7 @@ namespace VersionConverter.Driver.Domination
 
             try
             {
-                Password = Regex.Match(((DbConnection)context.Connection).ConnectionString, @"Password=([а-яА-Я\w\s!@#$%^&*()\-=+?\/\\:\.<>,]*)").Value.Split(new[] { '=' }, 2)[1];
+                Password = Regex.Match(context.Connection.ConnectionString, @"Password=([а-яА-Я\w\s!@#$%^&*()\-=+?\/\\:\.<>,]*)").Value.Split(new[] { '=' }, 2)[1];
             }
             catch
             {
@@ -96,14 +95,14 @@ namespace VersionConverter.Driver.Domination
             RegDll.Dispose();
 
             // выполняем преобразование
-            Process startInfo = new Process();
-            startInfo.StartInfo.FileName = Path.Combine(SettingsPath, "DomKSVintoDomination.exe");
-            startInfo.StartInfo.Arguments = QuoteArgument(User) + " " + QuoteArgument(Password) + " " + QuoteArgument(connectionInfo);
-            startInfo.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;
-            startInfo.Start();
-            startInfo.WaitForExit();
-            int exitCode = startInfo.ExitCode;
-            startInfo.Dispose();
+            Process convertProcess = new Process();
+            convertProcess.StartInfo.FileName = Path.Combine(SettingsPath, "DomKSVintoDomination.exe");
+            convertProcess.StartInfo.Arguments = QuoteArgument(User) + " " + QuoteArgument(Password) + " " + QuoteArgument(connectionInfo);
+            convertProcess.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;
+            convertProcess.Start();
+            convertProcess.WaitForExit();
+            int exitCode = convertProcess.ExitCode;
+            convertProcess.Dispose();
 
             // Stops only when the tool returned a negative code and also left no settings file.
             // With a negative code and an old file still present, the export goes on using that
