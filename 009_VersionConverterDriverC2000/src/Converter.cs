@@ -33,7 +33,6 @@ namespace VersionConverter.Driver.C2000
 		
         /// <summary>
         /// Device type for hidden list containers (devices, zones, relays, partitions and groups).
-        /// The literal 0x2B used further down is the same value.
         /// </summary>
         private const byte ListDevType = 0x2B;
 
@@ -407,43 +406,43 @@ namespace VersionConverter.Driver.C2000
 
                         List<TConfigType> configList = new List<TConfigType>();
 
-                        string[] str = File.ReadAllLines(driverPath, Encoding.GetEncoding(1251));
+                        string[] lines = File.ReadAllLines(driverPath, Encoding.GetEncoding(1251));
                         // Config lines are read only from indices 8 to 41, which allows at most 34
                         // device types. Reading stops at the first line that is 11 characters or
                         // shorter or does not start with "Тип_прибора". The file must have at
                         // least 9 lines, and enough lines for every index this loop reaches.
                         for (int i = 8; i <= 41; i++)
                         {
-                            if (str[i].Length <= 11 || !(str[i].Remove(11) == "Тип_прибора")) break;
+                            if (lines[i].Length <= 11 || !(lines[i].Remove(11) == "Тип_прибора")) break;
                             // The first three numbers on the line are taken as type, inputs and
                             // outputs, in that order. A line with fewer than three numbers throws
-                            // when c[1] or c[2] is read.
-                            MatchCollection matches = Regex.Matches(str[i], @"\d+");
-                            List<int> c = new List<int>();
+                            // when numbers[1] or numbers[2] is read.
+                            MatchCollection matches = Regex.Matches(lines[i], @"\d+");
+                            List<int> numbers = new List<int>();
                             foreach (var match in matches)
                             {
-                                c.Add(Convert.ToInt32(match.ToString()));
+                                numbers.Add(Convert.ToInt32(match.ToString()));
                             }
                             string desc = "";
-                            for (int j = 0; j < str[i].Length; j++)
+                            for (int j = 0; j < lines[i].Length; j++)
                             {
-                                if (str[i][j] == '"')
+                                if (lines[i][j] == '"')
                                 {
                                     // The description runs from just after the first quote to just
                                     // before the last character of the line. The line is expected
                                     // to end with the closing quote, so `... "ABC"` gives ABC.
-                                    desc = str[i].Substring(j + 1, str[i].Length - j - 2);
+                                    desc = lines[i].Substring(j + 1, lines[i].Length - j - 2);
                                     break;
                                 }
                             }
-                            var obj = new TConfigType()
+                            var configType = new TConfigType()
                             {
-                                Type = c[0],
+                                Type = numbers[0],
                                 Desc = desc,
-                                Inputs = c[1],
-                                Outputs = c[2],
+                                Inputs = numbers[1],
+                                Outputs = numbers[2],
                             };
-                            configList.Add(obj);
+                            configList.Add(configType);
                         }
 
                         progress += 10 / driverCount;
@@ -526,7 +525,7 @@ namespace VersionConverter.Driver.C2000
                                         new XAttribute("visible", visible),
                                         new XAttribute("devType", oldDevType));
 
-                                    var commPort3 = new XElement("SpecificParams");
+                                    var devSpecificParams = new XElement("SpecificParams");
                                     var paramsSpecificParams = new XElement("SpecificParams");
 
                                     var paramsDocument = new XDocument();
@@ -555,8 +554,8 @@ namespace VersionConverter.Driver.C2000
                                     // element, not as nested elements.
                                     paramsSpecificParams.Add(new XElement("Параметры", "<?xml version=\"1.0\" encoding=\"windows-1251\"?>" + paramsDocument.Root,
                                        new XAttribute("type", "String")));
-                                    commPort3.Add(paramsSpecificParams);
-                                    devObj.Add(commPort3);
+                                    devSpecificParams.Add(paramsSpecificParams);
+                                    devObj.Add(devSpecificParams);
 
                                     Context.LogEvent("Добавление зон прибора " + devName + " драйвера " + name);
 
@@ -609,10 +608,10 @@ namespace VersionConverter.Driver.C2000
                                                     new XAttribute("visible", zVisible),
                                                     new XAttribute("devType", zOldDevType));
 
-                                                var partsSpecificParams = new XElement("SpecificParams");
-                                                var partsSpecificParams2 = new XElement("SpecificParams");
-                                                var partsSpecificParams3 = new XDocument();
-                                                partsSpecificParams3.Declaration = new XDeclaration("1.0", "windows-1251", "");
+                                                var zonesSpecificParams = new XElement("SpecificParams");
+                                                var zonesSpecificParams2 = new XElement("SpecificParams");
+                                                var zonesSpecificParams3 = new XDocument();
+                                                zonesSpecificParams3.Declaration = new XDeclaration("1.0", "windows-1251", "");
                                                 var params2 = new XElement("params", "");
                                                 params2.Add(new XElement("param",
                                                                     new XElement("name", "Адрес"),
@@ -626,11 +625,11 @@ namespace VersionConverter.Driver.C2000
                                                                     new XElement("name", "Тип устройства"),
                                                                     new XElement("value", 3),
                                                                     new XElement("visible", "False")));
-                                                partsSpecificParams3.Add(params2);
-                                                partsSpecificParams2.Add(new XElement("Параметры", "<?xml version=\"1.0\" encoding=\"windows-1251\"?>" + partsSpecificParams3.Root,
+                                                zonesSpecificParams3.Add(params2);
+                                                zonesSpecificParams2.Add(new XElement("Параметры", "<?xml version=\"1.0\" encoding=\"windows-1251\"?>" + zonesSpecificParams3.Root,
                                                     new XAttribute("type", "String")));
-                                                partsSpecificParams.Add(partsSpecificParams2);
-                                                zoneXml.Add(partsSpecificParams);
+                                                zonesSpecificParams.Add(zonesSpecificParams2);
+                                                zoneXml.Add(zonesSpecificParams);
 
                                                 zonesXml.Add(zoneXml);
                                             }
@@ -801,7 +800,7 @@ namespace VersionConverter.Driver.C2000
                                 new XAttribute("address", 0),
                                 new XAttribute("name", "Разделы"),
                                 new XAttribute("visible", false),
-                                new XAttribute("devType", 0x2B),
+                                new XAttribute("devType", ListDevType),
                                 new XAttribute("tempId", ++entityCounter));
 
                             // typeId 4 links the driver to its partition container. Partitions are
@@ -889,7 +888,7 @@ namespace VersionConverter.Driver.C2000
                                 new XAttribute("address", 0),
                                 new XAttribute("name", "Группы разделов"),
                                 new XAttribute("visible", false),
-                                new XAttribute("devType", 0x2B),
+                                new XAttribute("devType", ListDevType),
                                 new XAttribute("tempId", ++entityCounter));
 
                             // typeId 6 links the driver to its partition group container. DISTINCT
@@ -994,10 +993,10 @@ namespace VersionConverter.Driver.C2000
 
                                     while (gouReader.Read())
                                     {
-                                        var el = gouReader.GetInt32(1);
+                                        var accessLevelId = gouReader.GetInt32(1);
                                         var gouXml = new XElement("hwGroup",
                                         new XAttribute("name", gouReader.GetString(0)),
-                                        new XAttribute("id", el),
+                                        new XAttribute("id", accessLevelId),
                                         new XAttribute("driverId", driverId),
                                         new XAttribute("canModify", false),
                                         new XAttribute("address", gouReader.GetInt32(2))
@@ -1010,7 +1009,7 @@ namespace VersionConverter.Driver.C2000
                                                                            "WHERE a.accesslevelno=@AccessLevelNo " +
                                                                                "AND a.rights>0 " +
                                                                            "ORDER BY a.partno";
-                                            partsCommand.Parameters.Add("AccessLevelNo", el);
+                                            partsCommand.Parameters.Add("AccessLevelNo", accessLevelId);
                                             using (var partsReader = partsCommand.ExecuteReader())
                                             {
                                                 if (!partsReader.HasRows)
@@ -1024,10 +1023,10 @@ namespace VersionConverter.Driver.C2000
                                                     // with rights 2 give a member with canDisarm false,
                                                     // and rows with rights 0 are never read because the
                                                     // query filters on rights>0.
-                                                    var ga1 = (partsReader.GetInt32(1) == 1 || partsReader.GetInt32(1) == 3);
+                                                    var canDisarm = (partsReader.GetInt32(1) == 1 || partsReader.GetInt32(1) == 3);
                                                     var gouPartXml = new XElement("member",
                                                         new XAttribute("oldSdn", partsReader.GetInt32(0)),
-                                                        new XAttribute("canDisarm", ga1));
+                                                        new XAttribute("canDisarm", canDisarm));
 
                                                     gouXml.Add(gouPartXml);
                                                 }
@@ -1120,8 +1119,8 @@ namespace VersionConverter.Driver.C2000
 
                                 while (memberReader.Read())
                                 {
-                                    var mName = memberReader.GetInt32(0);
-                                    var mXml = new XElement("member", new XAttribute("oldSdn", mName));
+                                    var memberSdn = memberReader.GetInt32(0);
+                                    var mXml = new XElement("member", new XAttribute("oldSdn", memberSdn));
 
                                     cXml.Add(mXml);
                                 }
@@ -1168,8 +1167,8 @@ namespace VersionConverter.Driver.C2000
 
                                 while (memberReader.Read())
                                 {
-                                    var mName = memberReader.GetInt32(0);
-                                    var mXml = new XElement("member", new XAttribute("oldSdn", mName));
+                                    var memberSdn = memberReader.GetInt32(0);
+                                    var mXml = new XElement("member", new XAttribute("oldSdn", memberSdn));
 
                                     cXml.Add(mXml);
                                 }
@@ -1617,17 +1616,16 @@ namespace VersionConverter.Driver.C2000
                         // characters long. For example, twelve characters "00000000ABCD" at that
                         // position give 43981.
                         var cardCode = Convert.ToInt64(reader.GetString(1).Trim().Substring(6, 12), 16);
-                        var passwId = reader.GetString(3);
+                        var alid = reader.GetString(3);
                         var alevel = reader.GetString(4);
 
                         employeeXml.Add(new XAttribute("passId", reader.GetInt32(0)));
 
                         string type;
-                        // Column 3 (alid) is read into passwId and column 4 (alevel) into alevel.
-                        // If passwId is empty the entry is PIN only and its group comes from
+                        // If alid is empty the entry is PIN only and its group comes from
                         // alevel. Otherwise it is card only when alevel is empty, or card plus
-                        // PIN, and in both cases the group comes from passwId.
-                        if (passwId == "")
+                        // PIN, and in both cases the group comes from alid.
+                        if (alid == "")
                         {
                             type = "pin";
                             employeeXml.Add(new XAttribute("pin", pinCode));
@@ -1639,14 +1637,14 @@ namespace VersionConverter.Driver.C2000
                             {
                                 type = "card";
                                 employeeXml.Add(new XAttribute("card", cardCode));
-                                employeeXml.Add(new XAttribute("opsGroupId", passwId));
+                                employeeXml.Add(new XAttribute("opsGroupId", alid));
                             }
                             else
                             {
                                 type = "pinAndCard";
                                 employeeXml.Add(new XAttribute("card", cardCode));
                                 employeeXml.Add(new XAttribute("pin", pinCode));
-                                employeeXml.Add(new XAttribute("opsGroupId", passwId));
+                                employeeXml.Add(new XAttribute("opsGroupId", alid));
                             }
                         }
 
