@@ -112,13 +112,13 @@ namespace ZaryaConverter {
                         // Holds the driver's own tempId. The settings, controller list and
                         // controller-group containers of this driver are all grouped under it,
                         // while the next ++tempId moves the counter on.
-                        var comPortId = tempId;
+                        var driverTempId = tempId;
                         newDrv.Add(new XElement("comPort", 
                                        new XAttribute("name", String.Format("COM{0}", comPort)),
                                        new XAttribute("address", comPort)
                                    ));
 
-                        var copDevice = new XElement("device",
+                        var settingsDevice = new XElement("device",
                                             new XAttribute("address", 0),
                                             new XAttribute("name", "Настройки"),
                                             new XAttribute("visible", false),
@@ -128,7 +128,7 @@ namespace ZaryaConverter {
                         // Type-7 group: ties the hidden settings device to its driver by tempId,
                         // after tempId has just been advanced to the settings device.
                         devGroupsElem.Add(new XElement("deviceGroup", 
-                                              new XAttribute("tempId", comPortId),
+                                              new XAttribute("tempId", driverTempId),
                                               new XAttribute("typeId", 7),
                                               new XElement("member", new XAttribute("tempId", tempId))
                                           ));
@@ -142,8 +142,8 @@ namespace ZaryaConverter {
                                               new XAttribute("type", "Int32")
                                           ));
                         spParamsElem.Add(spParams2Elem);
-                        copDevice.Add(spParamsElem);
-                        newDrv.Add(copDevice);
+                        settingsDevice.Add(spParamsElem);
+                        newDrv.Add(settingsDevice);
                         // Integer share of progress for this driver step: 12 / drvCount, so the
                         // three steps of all drivers stay within 36. With drvCount = 2 it adds 6.
                         progress += 12 / drvCount;
@@ -157,10 +157,10 @@ namespace ZaryaConverter {
                                           new XAttribute("devType", ListDevType),
                                           new XAttribute("tempId", ++tempId)
                                       );
-                        // Type-0 group links the driver (by comPortId) to its controller list
+                        // Type-0 group links the driver (by driverTempId) to its controller list
                         // container.
                         devGroupsElem.Add(new XElement("deviceGroup",
-                                              new XAttribute("tempId", comPortId),
+                                              new XAttribute("tempId", driverTempId),
                                               new XAttribute("typeId", 0),
                                               new XElement("member", new XAttribute("tempId", tempId))
                                           ));
@@ -397,7 +397,7 @@ namespace ZaryaConverter {
                                           );
                         // Type-5 group: driver owns its controller-group container.
                         devGroupsElem.Add(new XElement("deviceGroup",
-                                              new XAttribute("tempId", comPortId),
+                                              new XAttribute("tempId", driverTempId),
                                               new XAttribute("typeId", 5),
                                               new XElement("member", new XAttribute("tempId", tempId))
                                           ));
@@ -471,8 +471,8 @@ namespace ZaryaConverter {
                                     return false;
                                 }
                                 while (lgrdr.Read()) {
-                                    var lightNo = new XElement("member", new XAttribute("oldSdn", lgrdr.GetInt32(0)));
-                                    memElem.Add(lightNo);
+                                    var member = new XElement("member", new XAttribute("oldSdn", lgrdr.GetInt32(0)));
+                                    memElem.Add(member);
                                 }
                             }
                             devGroupsElem.Add(memElem);
@@ -498,19 +498,19 @@ namespace ZaryaConverter {
                                           new XAttribute("ownerOldSdn", grpNo),
                                           new XAttribute("typeId", 6)
                                       );
-                        using (var cmdlgr = Context.Connection.CreateCommand()) {
-                            cmdlgr.CommandType = System.Data.CommandType.Text;
-                            cmdlgr.CommandText = string.Format(
+                        using (var cmdpgr = Context.Connection.CreateCommand()) {
+                            cmdpgr.CommandType = System.Data.CommandType.Text;
+                            cmdpgr.CommandText = string.Format(
                                 "SELECT g.panelno FROM zarya_panelgroups g WHERE g.groupno={0} " +
                                 "ORDER BY g.number", grpNo
                             );
-                            using (var lgrdr = cmdlgr.ExecuteReader()) {
-                                if (!lgrdr.HasRows) {
+                            using (var pgrdr = cmdpgr.ExecuteReader()) {
+                                if (!pgrdr.HasRows) {
                                     return false;
                                 }
-                                while (lgrdr.Read()) {
-                                    var panelNo = new XElement("member", new XAttribute("oldSdn", lgrdr.GetInt32(0)));
-                                    memElem.Add(panelNo);
+                                while (pgrdr.Read()) {
+                                    var member = new XElement("member", new XAttribute("oldSdn", pgrdr.GetInt32(0)));
+                                    memElem.Add(member);
                                 }
                             }
                             devGroupsElem.Add(memElem);
