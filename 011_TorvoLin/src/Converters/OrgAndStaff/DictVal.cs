@@ -91,7 +91,7 @@ where d.attributeid not in (0, 6, 7) and d.isdefaultonceonly = 1";
         {
             // A null server ID becomes an empty string, which matches only if the server list
             // holds an empty name.
-            string serverName = DbHelper.GetNullableValue(reader, (int)SqlSelectDictVals.ServerId).ToString();
+            string serverName = DbHelper.GetNullableValue(reader, SqlSelectDictVals.ServerId).ToString();
             return IsDictvalIdUsed(reader.GetInt32(SqlSelectDictVals.Id)) || context.ExportServerNameList.Contains(serverName);
         }
 

@@ -96,7 +96,7 @@ order by p.orgid, dep_id";
         private static bool ExportCheckDep(IEntityExportContext context, FbDataReader reader)
         {
             
-            string depserverName = DbHelper.GetNullableValue(reader, (int)SqlSelectOrgStructure.DepServerName).ToString();
+            string depserverName = DbHelper.GetNullableValue(reader, SqlSelectOrgStructure.DepServerName).ToString();
             if (IsDepIdUsed(reader.GetInt32(SqlSelectOrgStructure.DepId)) || context.ExportServerNameList.Contains(depserverName))
             {
                 return true;
@@ -109,7 +109,7 @@ order by p.orgid, dep_id";
         /// </summary>
         private static bool ExportCheckOrg(IEntityExportContext context, FbDataReader reader)
         {
-            string serverName = DbHelper.GetNullableValue(reader, (int)SqlSelectOrgStructure.OrgServerName).ToString();
+            string serverName = DbHelper.GetNullableValue(reader, SqlSelectOrgStructure.OrgServerName).ToString();
             if (IsOrgIdUsed(reader.GetInt32(SqlSelectOrgStructure.OrgId)) || context.ExportServerNameList.Contains(serverName))
             {
                 return true;

@@ -63,35 +63,35 @@ VISITGOALID, CONFIRMPERSON, RETURNREASONID, NOAPB, ACCEPTDEPID, ACCEPTORGID, STA
         private static XElement GetPassNodeFromReader(FbDataReader reader)
         {
             return new XElement("pass",
-                  new XAttribute("PASSID",DbHelper.GetNullableValue(reader, (int)SqlSelectPass.PASSID)),
-                  new XAttribute("ACCESSLEVEL", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.ACCESSLEVEL)),
-                  new XAttribute("PASSKINDID", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.PASSKINDID)),
-                  new XAttribute("CARDID", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.CARDID)),
-                  new XAttribute("PERSONID", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.PERSONID)),
-                  new XAttribute("PINCODE", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.PINCODE)),
-                  new XAttribute("CARDSTATUS", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.CARDSTATUS)),
-                  new XAttribute("OPERNO", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.OPERNO)),
-                  new XAttribute("ISGUEST", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.ISGUEST)),
-                  new XAttribute("ACCEPTPERSON", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.ACCEPTPERSON)),
-                  new XAttribute("STARTDATE", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.STARTDATE)),
-                  new XAttribute("ENDDATE", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.ENDDATE)),
-                  new XAttribute("VISITGOALID", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.VISITGOALID)),
-                  new XAttribute("CONFIRMPERSON", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.CONFIRMPERSON)),
-                  new XAttribute("RETURNREASONID", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.RETURNREASONID)),
-                  new XAttribute("NOAPB", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.NOAPB)),
-                  new XAttribute("ACCEPTDEPID", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.ACCEPTDEPID)),
-                  new XAttribute("ACCEPTORGID", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.ACCEPTORGID)),
-                  new XAttribute("STARTTIME", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.STARTTIME)),
-                  new XAttribute("ENDTIME", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.ENDTIME)),
-                  new XAttribute("RETURNDATE", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.RETURNDATE)),
-                  new XAttribute("PASSTYPE", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.PASSTYPE)),
-                  new XAttribute("CORP_CODE", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.CORP_CODE)),
-                  new XAttribute("INIT", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.INIT)),
-                  new XAttribute("COMMENT", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.COMMENT)),
-                  new XAttribute("BLOCKEDID", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.BLOCKEDID )),
-                  new XAttribute("PASS_NUMBER", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.PASS_NUMBER)),
-                  new XAttribute("ALTERDATE", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.ALTERDATE)),
-                  new XAttribute("CREATEDATE", DbHelper.GetNullableValue(reader, (int)SqlSelectPass.CREATEDATE))
+                  new XAttribute("PASSID",DbHelper.GetNullableValue(reader, SqlSelectPass.PASSID)),
+                  new XAttribute("ACCESSLEVEL", DbHelper.GetNullableValue(reader, SqlSelectPass.ACCESSLEVEL)),
+                  new XAttribute("PASSKINDID", DbHelper.GetNullableValue(reader, SqlSelectPass.PASSKINDID)),
+                  new XAttribute("CARDID", DbHelper.GetNullableValue(reader, SqlSelectPass.CARDID)),
+                  new XAttribute("PERSONID", DbHelper.GetNullableValue(reader, SqlSelectPass.PERSONID)),
+                  new XAttribute("PINCODE", DbHelper.GetNullableValue(reader, SqlSelectPass.PINCODE)),
+                  new XAttribute("CARDSTATUS", DbHelper.GetNullableValue(reader, SqlSelectPass.CARDSTATUS)),
+                  new XAttribute("OPERNO", DbHelper.GetNullableValue(reader, SqlSelectPass.OPERNO)),
+                  new XAttribute("ISGUEST", DbHelper.GetNullableValue(reader, SqlSelectPass.ISGUEST)),
+                  new XAttribute("ACCEPTPERSON", DbHelper.GetNullableValue(reader, SqlSelectPass.ACCEPTPERSON)),
+                  new XAttribute("STARTDATE", DbHelper.GetNullableValue(reader, SqlSelectPass.STARTDATE)),
+                  new XAttribute("ENDDATE", DbHelper.GetNullableValue(reader, SqlSelectPass.ENDDATE)),
+                  new XAttribute("VISITGOALID", DbHelper.GetNullableValue(reader, SqlSelectPass.VISITGOALID)),
+                  new XAttribute("CONFIRMPERSON", DbHelper.GetNullableValue(reader, SqlSelectPass.CONFIRMPERSON)),
+                  new XAttribute("RETURNREASONID", DbHelper.GetNullableValue(reader, SqlSelectPass.RETURNREASONID)),
+                  new XAttribute("NOAPB", DbHelper.GetNullableValue(reader, SqlSelectPass.NOAPB)),
+                  new XAttribute("ACCEPTDEPID", DbHelper.GetNullableValue(reader, SqlSelectPass.ACCEPTDEPID)),
+                  new XAttribute("ACCEPTORGID", DbHelper.GetNullableValue(reader, SqlSelectPass.ACCEPTORGID)),
+                  new XAttribute("STARTTIME", DbHelper.GetNullableValue(reader, SqlSelectPass.STARTTIME)),
+                  new XAttribute("ENDTIME", DbHelper.GetNullableValue(reader, SqlSelectPass.ENDTIME)),
+                  new XAttribute("RETURNDATE", DbHelper.GetNullableValue(reader, SqlSelectPass.RETURNDATE)),
+                  new XAttribute("PASSTYPE", DbHelper.GetNullableValue(reader, SqlSelectPass.PASSTYPE)),
+                  new XAttribute("CORP_CODE", DbHelper.GetNullableValue(reader, SqlSelectPass.CORP_CODE)),
+                  new XAttribute("INIT", DbHelper.GetNullableValue(reader, SqlSelectPass.INIT)),
+                  new XAttribute("COMMENT", DbHelper.GetNullableValue(reader, SqlSelectPass.COMMENT)),
+                  new XAttribute("BLOCKEDID", DbHelper.GetNullableValue(reader, SqlSelectPass.BLOCKEDID )),
+                  new XAttribute("PASS_NUMBER", DbHelper.GetNullableValue(reader, SqlSelectPass.PASS_NUMBER)),
+                  new XAttribute("ALTERDATE", DbHelper.GetNullableValue(reader, SqlSelectPass.ALTERDATE)),
+                  new XAttribute("CREATEDATE", DbHelper.GetNullableValue(reader, SqlSelectPass.CREATEDATE))
                 );
         }
 
@@ -99,15 +99,15 @@ VISITGOALID, CONFIRMPERSON, RETURNREASONID, NOAPB, ACCEPTDEPID, ACCEPTORGID, STA
         /// Columns holding IDs of other entities; each list is passed to the owner's
         /// SaveReferential method.
         /// </summary>
-        private static readonly List<int> PersonFieldList = new List<int> { (int)SqlSelectPass.PERSONID, (int)SqlSelectPass.ACCEPTPERSON, (int)SqlSelectPass.CONFIRMPERSON };
-        private static readonly List<int> CardFieldList = new List<int> { (int)SqlSelectPass.CARDID };
-        private static readonly List<int> OrgFieldList = new List<int> { (int)SqlSelectPass.ACCEPTORGID };
-        private static readonly List<int> DepFieldList = new List<int> { (int)SqlSelectPass.ACCEPTDEPID };
-        private static readonly List<int> DictvalFieldList = new List<int> { (int)SqlSelectPass.PASSKINDID, (int)SqlSelectPass.VISITGOALID, (int)SqlSelectPass.RETURNREASONID, (int)SqlSelectPass.BLOCKEDID };
+        private static readonly List<int> PersonFieldList = new List<int> { SqlSelectPass.PERSONID, SqlSelectPass.ACCEPTPERSON, SqlSelectPass.CONFIRMPERSON };
+        private static readonly List<int> CardFieldList = new List<int> { SqlSelectPass.CARDID };
+        private static readonly List<int> OrgFieldList = new List<int> { SqlSelectPass.ACCEPTORGID };
+        private static readonly List<int> DepFieldList = new List<int> { SqlSelectPass.ACCEPTDEPID };
+        private static readonly List<int> DictvalFieldList = new List<int> { SqlSelectPass.PASSKINDID, SqlSelectPass.VISITGOALID, SqlSelectPass.RETURNREASONID, SqlSelectPass.BLOCKEDID };
 
         private static bool ExportCheck(IEntityExportContext context, FbDataReader reader)
         {
-            string serverName = DbHelper.GetNullableValue(reader, (int)SqlSelectPass.SERVERID).ToString();
+            string serverName = DbHelper.GetNullableValue(reader, SqlSelectPass.SERVERID).ToString();
             return context.ExportServerNameList.Contains(serverName);
         }
 
