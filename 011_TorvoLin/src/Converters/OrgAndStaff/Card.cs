@@ -33,12 +33,12 @@ namespace TorvoLin.Converters.OrgAndStaff {
             }
         }
 
-        private static void AddUsedCardId( int personId ) {
-            UsedCardIdHashSet.Add( personId );
+        private static void AddUsedCardId( int cardId ) {
+            UsedCardIdHashSet.Add( cardId );
         }
 
-        private static bool IsCardIdUsed( int personId ) {
-            return UsedCardIdHashSet.Contains( personId );
+        private static bool IsCardIdUsed( int cardId ) {
+            return UsedCardIdHashSet.Contains( cardId );
         }
 
         public static void Export( IEntityExportContext context ) {

@@ -56,20 +56,20 @@ where d.attributeid not in (0, 6, 7) and d.isdefaultonceonly = 1";
         {
             // The same helper is used for every dictionary field of a pass, not only the visit
             // goal.
-            string VisitGoalId = DbHelper.GetNullableValue(reader, fieldIndex).ToString();
-            if (VisitGoalId != "")
+            string dictValId = DbHelper.GetNullableValue(reader, fieldIndex).ToString();
+            if (dictValId != "")
             {
-                AddUsedDictvalId(int.Parse(VisitGoalId));
+                AddUsedDictvalId(int.Parse(dictValId));
             }
         }
-        private static void AddUsedDictvalId(int personId)
+        private static void AddUsedDictvalId(int dictValId)
         {
-            UsedDictvalIdHashSet.Add(personId);
+            UsedDictvalIdHashSet.Add(dictValId);
         }
 
-        private static bool IsDictvalIdUsed(int personId)
+        private static bool IsDictvalIdUsed(int dictValId)
         {
-            return UsedDictvalIdHashSet.Contains(personId);
+            return UsedDictvalIdHashSet.Contains(dictValId);
         }
 
         private static XElement GetDictValNodeFromReader(IDataRecord reader)

@@ -60,14 +60,14 @@ order by p.orgid, dep_id";
                 AddUsedOrgId(int.Parse(orgId));
             }
         }
-        private static void AddUsedOrgId(int personId)
+        private static void AddUsedOrgId(int orgId)
         {
-            UsedOrgIdHashSet.Add(personId);
+            UsedOrgIdHashSet.Add(orgId);
         }
 
-        private static bool IsOrgIdUsed(int personId)
+        private static bool IsOrgIdUsed(int orgId)
         {
-            return UsedOrgIdHashSet.Contains(personId);
+            return UsedOrgIdHashSet.Contains(orgId);
         }
 
         public static void SaveReferentialDepId(FbDataReader reader, int fieldIndex)
@@ -79,14 +79,14 @@ order by p.orgid, dep_id";
             }
         }
 
-        private static void AddUsedDepId(int personId)
+        private static void AddUsedDepId(int depId)
         {
-            UsedDepIdHashSet.Add(personId);
+            UsedDepIdHashSet.Add(depId);
         }
 
-        private static bool IsDepIdUsed(int personId)
+        private static bool IsDepIdUsed(int depId)
         {
-            return UsedDepIdHashSet.Contains(personId);
+            return UsedDepIdHashSet.Contains(depId);
         }
 
         /// <summary>
