@@ -28,14 +28,14 @@ public static class AccessLevelStructure
             {
                 // All three columns are read with GetInt32, so a null in any of them stops the
                 // export.
-                var telSubsystem = new XElement("accessLevelStructure",
+                var entity = new XElement("accessLevelStructure",
                     new XAttribute("sdn", reader.GetInt32(SqlSelectAccessLevelStructure.Sdn)),
                     new XAttribute("accessLevelId",
                         reader.GetInt32(SqlSelectAccessLevelStructure.AccessLevelId)),
                     new XAttribute("blockNo",
                         reader.GetInt32(SqlSelectAccessLevelStructure.BlockNo)));
 
-                entityList.Add(telSubsystem);
+                entityList.Add(entity);
             }
         }
 

@@ -28,7 +28,7 @@ public static class Priors
             {
                 // priority is read with GetInt32 and must not be null; every other column may be
                 // null and goes through GetNullableValue.
-                var telSubsystem = new XElement("priority",
+                var priority = new XElement("priority",
                     new XAttribute("priority",
                         reader.GetInt32(SqlSelectPriors.Priority)),
                     new XAttribute("name",
@@ -43,7 +43,7 @@ public static class Priors
                         DbHelper.GetNullableValue(reader, SqlSelectPriors.ExtendedMessage)),
                     new XAttribute("useVars",
                         DbHelper.GetNullableValue(reader, SqlSelectPriors.UseVars)));
-                priorityList.Add(telSubsystem);
+                priorityList.Add(priority);
             }
         }
 

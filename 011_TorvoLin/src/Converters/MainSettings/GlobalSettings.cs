@@ -102,7 +102,7 @@ WHERE upper(CONST_NAME) = 'REPL_PUBLISH_SRV'";
 
             // Экспорт таблицы GLOBPARAMS, в которой всего одна запись
 
-            var xml = new XElement("globParams");
+            var xmlGlobParams = new XElement("globParams");
 
             // GLOBPARAMS is read with a second command on the same connection after the first
             // reader is closed.
@@ -119,7 +119,7 @@ WHERE upper(CONST_NAME) = 'REPL_PUBLISH_SRV'";
                     {
                         // Attribute names repeat the database column names so the importer can map
                         // them one to one.
-                        var xmlConst = new XElement("param",
+                        var xmlParam = new XElement("param",
                             new XAttribute("SID", DbHelper.GetNullableValue(reader, SqlSelectGlobParams.SID)),
                             new XAttribute("ORGNAME", DbHelper.GetNullableValue(reader, SqlSelectGlobParams.OrgName)),
                             new XAttribute("ORGEMBLEM", reader.IsDBNull(SqlSelectGlobParams.OrgEmblem) ? "" : System.Convert.ToBase64String((byte[])reader[SqlSelectGlobParams.OrgEmblem])),
@@ -173,13 +173,13 @@ WHERE upper(CONST_NAME) = 'REPL_PUBLISH_SRV'";
                             new XAttribute("CARD_VIEW_TYPE", DbHelper.GetNullableValue(reader, SqlSelectGlobParams.Card_View_Type))
                             );
 
-                        xml.Add(xmlConst);
+                        xmlGlobParams.Add(xmlParam);
                     }
                 }
             }
 
             // The globParams element is saved whether or not a row was found.
-            context.SaveEntity(ExportEntityType.GlobParams, xml);
+            context.SaveEntity(ExportEntityType.GlobParams, xmlGlobParams);
         }
 
         /// <summary>

@@ -48,13 +48,13 @@ order by OPGROUPID, OPCODE";
                 {
                     while (reader.Read())
                     {
-                        var operElement = new XElement("opPriv",
+                        var opPrivElement = new XElement("opPriv",
                             new XAttribute("code", DbHelper.GetNullableValue(reader, SqlSelectOpPrivs.Code)),
                             new XAttribute("name", DbHelper.GetNullableValue(reader, SqlSelectOpPrivs.Name).ToString().TrimEnd()),
                             new XAttribute("priority", DbHelper.GetNullableValue(reader, SqlSelectOpPrivs.Priority)),
                             new XAttribute("groupId", DbHelper.GetNullableValue(reader, SqlSelectOpPrivs.GroupId))
                             );
-                        opPrivList.Add(operElement);
+                        opPrivList.Add(opPrivElement);
                     }
                 }
             }
