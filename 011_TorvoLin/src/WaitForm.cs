@@ -92,7 +92,7 @@ namespace TorvoLin {
                     CheckFailed = true;
                     ErrorMessage =
                         $"Версия базы данных несоответствует требуемой: " +
-                        $"требуется 1.7.5.07, версия базы данных {currentVersion}. {Environment.NewLine}" +
+                        $"требуется {Exporter.RequiredDatabaseVersion}, версия базы данных {currentVersion}. {Environment.NewLine}" +
                         "Необходимо обновить базу данных.";
                     Invoke( new MethodInvoker( Close ) );
                     return;

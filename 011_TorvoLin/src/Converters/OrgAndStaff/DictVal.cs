@@ -76,9 +76,9 @@ where d.attributeid not in (0, 6, 7) and d.isdefaultonceonly = 1";
         {
             // Reads by fixed ordinal, so attributeId and value must be non-null strings or
             // GetString throws.
-            int dictValId = reader.GetInt32(0);
-            string attributeId = reader.GetString(1);
-            string value = reader.GetString(2);
+            int dictValId = reader.GetInt32(SqlSelectDictVals.Id);
+            string attributeId = reader.GetString(SqlSelectDictVals.AttributeId);
+            string value = reader.GetString(SqlSelectDictVals.Value);
 
             return new XElement("dictVal",
                  new XAttribute("value", value),
