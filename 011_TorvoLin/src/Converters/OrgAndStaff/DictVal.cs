@@ -56,29 +56,29 @@ where d.attributeid not in (0, 6, 7) and d.isdefaultonceonly = 1";
         {
             // The same helper is used for every dictionary field of a pass, not only the visit
             // goal.
-            string VisitGoalId = DbHelper.GetNullableValue(reader, fieldIndex).ToString();
-            if (VisitGoalId != "")
+            string dictValId = DbHelper.GetNullableValue(reader, fieldIndex).ToString();
+            if (dictValId != "")
             {
-                AddUsedDictvalId(int.Parse(VisitGoalId));
+                AddUsedDictvalId(int.Parse(dictValId));
             }
         }
-        private static void AddUsedDictvalId(int personId)
+        private static void AddUsedDictvalId(int dictValId)
         {
-            UsedDictvalIdHashSet.Add(personId);
+            UsedDictvalIdHashSet.Add(dictValId);
         }
 
-        private static bool IsDictvalIdUsed(int personId)
+        private static bool IsDictvalIdUsed(int dictValId)
         {
-            return UsedDictvalIdHashSet.Contains(personId);
+            return UsedDictvalIdHashSet.Contains(dictValId);
         }
 
         private static XElement GetDictValNodeFromReader(IDataRecord reader)
         {
             // Reads by fixed ordinal, so attributeId and value must be non-null strings or
             // GetString throws.
-            int dictValId = reader.GetInt32(0);
-            string attributeId = reader.GetString(1);
-            string value = reader.GetString(2);
+            int dictValId = reader.GetInt32(SqlSelectDictVals.Id);
+            string attributeId = reader.GetString(SqlSelectDictVals.AttributeId);
+            string value = reader.GetString(SqlSelectDictVals.Value);
 
             return new XElement("dictVal",
                  new XAttribute("value", value),
@@ -91,7 +91,7 @@ where d.attributeid not in (0, 6, 7) and d.isdefaultonceonly = 1";
         {
             // A null server ID becomes an empty string, which matches only if the server list
             // holds an empty name.
-            string serverName = DbHelper.GetNullableValue(reader, (int)SqlSelectDictVals.ServerId).ToString();
+            string serverName = DbHelper.GetNullableValue(reader, SqlSelectDictVals.ServerId).ToString();
             return IsDictvalIdUsed(reader.GetInt32(SqlSelectDictVals.Id)) || context.ExportServerNameList.Contains(serverName);
         }
 

@@ -60,14 +60,14 @@ order by p.orgid, dep_id";
                 AddUsedOrgId(int.Parse(orgId));
             }
         }
-        private static void AddUsedOrgId(int personId)
+        private static void AddUsedOrgId(int orgId)
         {
-            UsedOrgIdHashSet.Add(personId);
+            UsedOrgIdHashSet.Add(orgId);
         }
 
-        private static bool IsOrgIdUsed(int personId)
+        private static bool IsOrgIdUsed(int orgId)
         {
-            return UsedOrgIdHashSet.Contains(personId);
+            return UsedOrgIdHashSet.Contains(orgId);
         }
 
         public static void SaveReferentialDepId(FbDataReader reader, int fieldIndex)
@@ -79,14 +79,14 @@ order by p.orgid, dep_id";
             }
         }
 
-        private static void AddUsedDepId(int personId)
+        private static void AddUsedDepId(int depId)
         {
-            UsedDepIdHashSet.Add(personId);
+            UsedDepIdHashSet.Add(depId);
         }
 
-        private static bool IsDepIdUsed(int personId)
+        private static bool IsDepIdUsed(int depId)
         {
-            return UsedDepIdHashSet.Contains(personId);
+            return UsedDepIdHashSet.Contains(depId);
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ order by p.orgid, dep_id";
         private static bool ExportCheckDep(IEntityExportContext context, FbDataReader reader)
         {
             
-            string depserverName = DbHelper.GetNullableValue(reader, (int)SqlSelectOrgStructure.DepServerName).ToString();
+            string depserverName = DbHelper.GetNullableValue(reader, SqlSelectOrgStructure.DepServerName).ToString();
             if (IsDepIdUsed(reader.GetInt32(SqlSelectOrgStructure.DepId)) || context.ExportServerNameList.Contains(depserverName))
             {
                 return true;
@@ -109,7 +109,7 @@ order by p.orgid, dep_id";
         /// </summary>
         private static bool ExportCheckOrg(IEntityExportContext context, FbDataReader reader)
         {
-            string serverName = DbHelper.GetNullableValue(reader, (int)SqlSelectOrgStructure.OrgServerName).ToString();
+            string serverName = DbHelper.GetNullableValue(reader, SqlSelectOrgStructure.OrgServerName).ToString();
             if (IsOrgIdUsed(reader.GetInt32(SqlSelectOrgStructure.OrgId)) || context.ExportServerNameList.Contains(serverName))
             {
                 return true;
