@@ -325,8 +325,7 @@ namespace VersionConverter.Driver.Solrilor
       fnINVERTCOND, fnEVLOGFL, fnCONDFORMULA, fnELSOUTFL
     };
     /// <summary>
-    /// Must equal the length of ILockFields (15). The same value is also used as the default for
-    /// DelayBeforeSending.
+    /// Must equal the length of ILockFields (15).
     /// </summary>
     const int ILockFieldsCount = 15;
 
@@ -556,9 +555,8 @@ namespace VersionConverter.Driver.Solrilor
       lValues[ GetFieldIndex( MBDeviceFields, fnDelayTime ) ] = aQuery.GetFieldByNameAsInt32( "DelayTime", 100).ToString();
       lValues[ GetFieldIndex( MBDeviceFields, fnMaxErrCount ) ] = aQuery.GetFieldByNameAsInt32( "MaxErrCount", 20).ToString();
       lValues[ GetFieldIndex( MBDeviceFields, fnMaxSendCount ) ] = aQuery.GetFieldByNameAsInt32( "MaxSendCount", 20).ToString();
-      // When DelayBeforeSending is missing, the default is the value of ILockFieldsCount, which is
-      // 15.
-      lValues[ GetFieldIndex( MBDeviceFields, fnPauseBeforeSending ) ] = aQuery.GetFieldByNameAsInt32( "DelayBeforeSending", ILockFieldsCount ).ToString();
+      // When DelayBeforeSending is missing, the default is 15.
+      lValues[ GetFieldIndex( MBDeviceFields, fnPauseBeforeSending ) ] = aQuery.GetFieldByNameAsInt32( "DelayBeforeSending", 15 ).ToString();
       lValues[ GetFieldIndex( MBDeviceFields, fnSendUDPMode ) ] = aQuery.GetFieldByNameAsInt32( "SendUDPMode", 0).ToString();
 
       // The panel has a single value line, unlike the other sections.
@@ -613,7 +611,7 @@ namespace VersionConverter.Driver.Solrilor
         // сохраняем данные устройства в www-файле
         InputList.Add( new XElement( "device",
           new XAttribute( "oldSdn", lQuery.GetFieldByNameAsInt32( "SubDeviceNo", 0 ) ),
-          new XAttribute( "devType", "12" ),
+          new XAttribute( "devType", SolrilorDB.tpZone ),
           new XAttribute( "visible", ( lQuery.GetFieldByNameAsInt32( "VISIBLE", 1 ) == 1 ).ToString().ToLower() ),
           new XAttribute( "name", lQuery.GetFieldByNameAsString( "SubDeviceName", "" ) ),
           new XAttribute( "address", SolrilorXML.SolrilorGetDevAddress( lQuery.GetFieldByNameAsInt32( "SubDeviceNo", 0 ) ) ) ) );
@@ -689,7 +687,7 @@ namespace VersionConverter.Driver.Solrilor
         // сохраняем данные устройства в www-файле
         OutList.Add( new XElement( "device",
           new XAttribute( "oldSdn", lQuery.GetFieldByNameAsInt32( "SubDeviceNo", 0 ) ),
-          new XAttribute( "devType", "10" ),
+          new XAttribute( "devType", SolrilorDB.tpOut ),
           new XAttribute( "visible", ( lQuery.GetFieldByNameAsInt32( "VISIBLE", 1 ) == 1 ).ToString().ToLower() ),
           new XAttribute( "name", lQuery.GetFieldByNameAsString( "SubDeviceName", "" ) ),
           new XAttribute( "address", SolrilorXML.SolrilorGetDevAddress( lQuery.GetFieldByNameAsInt32( "SubDeviceNo", 0 ) ) ),
@@ -753,7 +751,7 @@ namespace VersionConverter.Driver.Solrilor
         // сохраняем данные устройства в www-файле
         OutGroupList.Add( new XElement( "device",
           new XAttribute( "oldSdn", lQuery.GetFieldByNameAsInt32( "SubDeviceNo", 0 ) ),
-          new XAttribute( "devType", "10" ),
+          new XAttribute( "devType", SolrilorDB.tpOut ),
           new XAttribute( "visible", ( lQuery.GetFieldByNameAsInt32( "VISIBLE", 1 ) == 1 ).ToString().ToLower() ),
           new XAttribute( "name", lQuery.GetFieldByNameAsString( "SubDeviceName", "" ) ),
           new XAttribute( "address", SolrilorXML.SolrilorGetDevAddress( lQuery.GetFieldByNameAsInt32( "SubDeviceNo", 0 ) ) ),
@@ -1022,7 +1020,7 @@ namespace VersionConverter.Driver.Solrilor
         // сохраняем данные устройства в www-файле
         ReaderList.Add( new XElement( "device",
           new XAttribute( "oldSdn", lQuery.GetFieldByNameAsInt32( "SubDeviceNo", 0 ) ),
-          new XAttribute( "devType", "19" ),
+          new XAttribute( "devType", SolrilorDB.tpReader ),
           new XAttribute( "visible", ( lQuery.GetFieldByNameAsInt32( "VISIBLE", 1 ) == 1 ).ToString().ToLower() ),
           new XAttribute( "name", lQuery.GetFieldByNameAsString( "SubDeviceName", "" ) ),
           new XAttribute( "address", SolrilorXML.SolrilorGetDevAddress( lQuery.GetFieldByNameAsInt32( "SubDeviceNo", 0 ) ) ),
@@ -1057,13 +1055,13 @@ namespace VersionConverter.Driver.Solrilor
         FNamesList.Add( String.Format( "{0} {1}", devaddr, lQuery.GetFieldByNameAsString( "SubDeviceName", "" ) ) );
 
         // определяем списки устройств, связанных с разделом
-        Query lQuery2 = fSolrilorDB.GetPartDevs( lQuery.GetFieldByNameAsInt32( "SubDeviceNo", 0 ) );
+        Query lQueryDevs = fSolrilorDB.GetPartDevs( lQuery.GetFieldByNameAsInt32( "SubDeviceNo", 0 ) );
         string lDoors = "";
         string lInps  = "";
         string lRdrs  = "";
-        while ( lQuery2.ReadData() )
+        while ( lQueryDevs.ReadData() )
         {
-          Int32 DT = lQuery2.GetFieldByNameAsInt32( "DEVTYPE", 0 );
+          Int32 DT = lQueryDevs.GetFieldByNameAsInt32( "DEVTYPE", 0 );
           // Device types not listed here are skipped. Each list is space-separated and stays
           // empty, not NULL, when there is no match.
           switch ( DT )
@@ -1071,11 +1069,11 @@ namespace VersionConverter.Driver.Solrilor
             case 19: // ELSDEVTYPE_READER
               if ( lRdrs == "" )
               {
-                lRdrs = String.Format( "{0}{1}", xmlnodename_reader, SolrilorXML.SolrilorGetDevAddress(lQuery2.GetFieldByNameAsInt32( "DEVNO", 0 )) );
+                lRdrs = String.Format( "{0}{1}", xmlnodename_reader, SolrilorXML.SolrilorGetDevAddress(lQueryDevs.GetFieldByNameAsInt32( "DEVNO", 0 )) );
               }
               else
               {
-                lRdrs = lRdrs + " " + String.Format( "{0}{1}", xmlnodename_reader, SolrilorXML.SolrilorGetDevAddress(lQuery2.GetFieldByNameAsInt32( "DEVNO", 0 )) );
+                lRdrs = lRdrs + " " + String.Format( "{0}{1}", xmlnodename_reader, SolrilorXML.SolrilorGetDevAddress(lQueryDevs.GetFieldByNameAsInt32( "DEVNO", 0 )) );
               }
               break;
             case 3:
@@ -1083,11 +1081,11 @@ namespace VersionConverter.Driver.Solrilor
             case 22: // KNDEVTYPE_DOOR
               if ( lDoors == "" )
               {
-                lDoors = String.Format( "{0}{1}", xmlnodename_door, SolrilorXML.SolrilorGetDevAddress(lQuery2.GetFieldByNameAsInt32( "DEVNO", 0 )) );
+                lDoors = String.Format( "{0}{1}", xmlnodename_door, SolrilorXML.SolrilorGetDevAddress(lQueryDevs.GetFieldByNameAsInt32( "DEVNO", 0 )) );
               }
               else
               {
-                lDoors = lDoors + " " + String.Format( "{0}{1}", xmlnodename_door, SolrilorXML.SolrilorGetDevAddress(lQuery2.GetFieldByNameAsInt32( "DEVNO", 0 )) );
+                lDoors = lDoors + " " + String.Format( "{0}{1}", xmlnodename_door, SolrilorXML.SolrilorGetDevAddress(lQueryDevs.GetFieldByNameAsInt32( "DEVNO", 0 )) );
               }
               break;
             case 6: // MBDEVTYPE_INPUT
@@ -1095,16 +1093,16 @@ namespace VersionConverter.Driver.Solrilor
             case 21: // KNDEVTYPE_INPUT
               if ( lInps == "" )
               {
-                lInps = String.Format( "{0}{1}", "INP", SolrilorXML.SolrilorGetDevAddress(lQuery2.GetFieldByNameAsInt32( "DEVNO", 0 )) );
+                lInps = String.Format( "{0}{1}", "INP", SolrilorXML.SolrilorGetDevAddress(lQueryDevs.GetFieldByNameAsInt32( "DEVNO", 0 )) );
               }
               else
               {
-                lInps = lInps + " " + String.Format( "{0}{1}", "INP", SolrilorXML.SolrilorGetDevAddress(lQuery2.GetFieldByNameAsInt32( "DEVNO", 0 )) );
+                lInps = lInps + " " + String.Format( "{0}{1}", "INP", SolrilorXML.SolrilorGetDevAddress(lQueryDevs.GetFieldByNameAsInt32( "DEVNO", 0 )) );
               }
               break;
           }
         }
-        lQuery2.Close();
+        lQueryDevs.Close();
 
         // сохраняем
         lValues[ GetFieldIndex( ElsPartFields, fnName ) ] = devaddr;
@@ -1131,7 +1129,7 @@ namespace VersionConverter.Driver.Solrilor
         // сохраняем данные устройства в www-файле
         PartList.Add( new XElement( "device",
           new XAttribute( "oldSdn", lQuery.GetFieldByNameAsInt32( "SubDeviceNo", 0 ) ),
-          new XAttribute( "devType", "13" ),
+          new XAttribute( "devType", SolrilorDB.tpPart ),
           new XAttribute( "visible", ( lQuery.GetFieldByNameAsInt32( "VISIBLE", 1 ) == 1 ).ToString().ToLower() ),
           new XAttribute( "name", lQuery.GetFieldByNameAsString( "SubDeviceName", "" ) ),
           new XAttribute( "address", SolrilorXML.SolrilorGetDevAddress( lQuery.GetFieldByNameAsInt32( "SubDeviceNo", 0 ) ) ) ) );
@@ -1150,10 +1148,10 @@ namespace VersionConverter.Driver.Solrilor
     {
       string lFields = string.Join( ";", ElsPCNFields ) + ";";
       string[] lValues = new string[ElsPCNFieldsCount];
-      string sInps = "";
-      string sOuts = "";
+      string sDoors = "";
+      string sZones = "";
       int    nAddr = -1;
-      int    T = -1;
+      int    lDevType = -1;
 
       Query lQuery = fSolrilorDB.GetPCNs( aSDN );
       while ( lQuery.ReadData() )
@@ -1168,16 +1166,16 @@ namespace VersionConverter.Driver.Solrilor
           if ( nAddr != -1)
           {
             // сохраняем данные процесса в www-файле
-            lValues[ GetFieldIndex( ElsPCNFields, fnPCNDOORS_LIST ) ] = sInps;
-            lValues[ GetFieldIndex( ElsPCNFields, fnPCNZONES_LIST ) ] = sOuts;
+            lValues[ GetFieldIndex( ElsPCNFields, fnPCNDOORS_LIST ) ] = sDoors;
+            lValues[ GetFieldIndex( ElsPCNFields, fnPCNZONES_LIST ) ] = sZones;
 
             lFields = lFields + "\n" + string.Join( ";", lValues ) + ";";
             
             // This reset is overwritten at once below. The lists are cleared here so that links of
             // the previous process do not carry over.
             nAddr = -1;
-            sInps = "";
-            sOuts = "";
+            sDoors = "";
+            sZones = "";
           }
           
           // The per-process fields are taken from the first row of each Addr only. The values in
@@ -1204,20 +1202,20 @@ namespace VersionConverter.Driver.Solrilor
         
         // Every row, including the first row of a process, adds its linked device to the lists.
         // DEVTYPE values that match no case add nothing.
-        T = lQuery.GetFieldByNameAsInt32("DEVTYPE", 0);
-        switch (T)
+        lDevType = lQuery.GetFieldByNameAsInt32("DEVTYPE", 0);
+        switch (lDevType)
         {
           case 3:
           case 4:
           case 22: // KNDEVTYPE_DOOR
-            // Door-type rows are appended to sInps, which is later written into DOORS_LIST.
-            if ( sInps == "")
+            // Door-type rows are appended to sDoors, which is later written into DOORS_LIST.
+            if ( sDoors == "")
             {
-              sInps = String.Format("{0}{1}", xmlnodename_door, SolrilorXML.SolrilorGetDevAddress(lQuery.GetFieldByNameAsInt32("DEVNO", 0)));
+              sDoors = String.Format("{0}{1}", xmlnodename_door, SolrilorXML.SolrilorGetDevAddress(lQuery.GetFieldByNameAsInt32("DEVNO", 0)));
             }
             else
             {
-              sInps = sInps + " " + String.Format("{0}{1}", xmlnodename_door, SolrilorXML.SolrilorGetDevAddress(lQuery.GetFieldByNameAsInt32("DEVNO", 0)));
+              sDoors = sDoors + " " + String.Format("{0}{1}", xmlnodename_door, SolrilorXML.SolrilorGetDevAddress(lQuery.GetFieldByNameAsInt32("DEVNO", 0)));
             }
             break;
           case 6: // MBDEVTYPE_INPUT
@@ -1225,15 +1223,15 @@ namespace VersionConverter.Driver.Solrilor
           case 12: // ELSDEVTYPE_INPUT
           case 21: // KNDEVTYPE_INPUT
             // The input types (prefix "INP") and outputs (type 8, prefix "OUT") are appended to
-            // sOuts, which is later written into ZONES_LIST.
-            string prefix = T == 8 ? xmlnodename_out : "INP";
-            if ( sOuts == "")
+            // sZones, which is later written into ZONES_LIST.
+            string prefix = lDevType == 8 ? xmlnodename_out : "INP";
+            if ( sZones == "")
             {
-              sOuts = String.Format("{0}{1}", prefix, SolrilorXML.SolrilorGetDevAddress(lQuery.GetFieldByNameAsInt32("DEVNO", 0)));
+              sZones = String.Format("{0}{1}", prefix, SolrilorXML.SolrilorGetDevAddress(lQuery.GetFieldByNameAsInt32("DEVNO", 0)));
             }
             else
             {
-              sOuts = sOuts + " " + String.Format("{0}{1}", prefix, SolrilorXML.SolrilorGetDevAddress(lQuery.GetFieldByNameAsInt32("DEVNO", 0)));
+              sZones = sZones + " " + String.Format("{0}{1}", prefix, SolrilorXML.SolrilorGetDevAddress(lQuery.GetFieldByNameAsInt32("DEVNO", 0)));
             }
             break;
         }
@@ -1245,8 +1243,8 @@ namespace VersionConverter.Driver.Solrilor
       if ( nAddr != -1)
       {
         // сохраняем данные процесса в www-файле
-        lValues[ GetFieldIndex( ElsPCNFields, fnPCNDOORS_LIST ) ] = sInps;
-        lValues[ GetFieldIndex( ElsPCNFields, fnPCNZONES_LIST ) ] = sOuts;
+        lValues[ GetFieldIndex( ElsPCNFields, fnPCNDOORS_LIST ) ] = sDoors;
+        lValues[ GetFieldIndex( ElsPCNFields, fnPCNZONES_LIST ) ] = sZones;
 
         lFields = lFields + "\n" + string.Join( ";", lValues ) + ";";
       }
@@ -1314,7 +1312,7 @@ namespace VersionConverter.Driver.Solrilor
         // gives "LF" plus the raw number, otherwise "TB" plus PARAM. With any other type, a
         // positive Source is turned into a device name, and 0 or a missing value gives NULL. The
         // same rule repeats for sources 2 and 3.
-        if ( lQuery.GetFieldByNameAsInt32("DEVTYPE1", 0) == 5)
+        if ( lQuery.GetFieldByNameAsInt32("DEVTYPE1", 0) == SolrilorDB.tpCU)
         {
           if ( lQuery.GetFieldByNameAsInt32("formulano1", 0) > 0)
           {
@@ -1338,7 +1336,7 @@ namespace VersionConverter.Driver.Solrilor
           }
         }
         
-        if ( lQuery.GetFieldByNameAsInt32("DEVTYPE2", 0) == 5)
+        if ( lQuery.GetFieldByNameAsInt32("DEVTYPE2", 0) == SolrilorDB.tpCU)
         {
           if ( lQuery.GetFieldByNameAsInt32("formulano2", 0) > 0)
           {
@@ -1361,7 +1359,7 @@ namespace VersionConverter.Driver.Solrilor
           }
         }
         
-        if ( lQuery.GetFieldByNameAsInt32("DEVTYPE3", 0) == 5)
+        if ( lQuery.GetFieldByNameAsInt32("DEVTYPE3", 0) == SolrilorDB.tpCU)
         {
           if ( lQuery.GetFieldByNameAsInt32("formulano3", 0) > 0)
           {

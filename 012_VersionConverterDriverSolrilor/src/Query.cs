@@ -177,10 +177,9 @@ namespace VersionConverter.Driver.Solrilor
                     int colId = GetFieldColumn(aFieldName);
                     if ((colId != -1) && !fReader.IsDBNull(colId))
                     {
-                        // The empty array is always replaced by the cast below; a non-binary
-                        // column makes the cast throw, which is logged and leaves the default.
-                        var blob = new Byte[0];
-                        blob = (byte[])fReader[colId];
+                        // A non-binary column makes the cast throw, which is logged and leaves the
+                        // default.
+                        var blob = (byte[])fReader[colId];
                         // Blob bytes are decoded as windows-1251 text, unlike the string reader,
                         // which uses the value the provider returns and trims trailing spaces.
                         res = Encoding.GetEncoding("windows-1251").GetString(blob);

@@ -11,12 +11,7 @@ namespace VersionConverter.Driver.Solrilor
     {
         private IExportContext fExportContext;
 
-        /// <summary>
-        /// unchecked is needed because the literal is above int.MaxValue as a signed value; the int
-        /// keeps the same bits and is negative, and qSocList prints it as that negative decimal
-        /// number.
-        /// </summary>
-        private const int OldDriverId = unchecked((int)0x24000000);
+        private const int OldDriverId = 0x24000000;
 
         public const int tpDriverDevice = 0;
         public const int tpDoor = 3;

@@ -48,7 +48,7 @@ namespace VersionConverter.Driver.Solrilor
             {
                 // The division is done in doubles and rounded, so 100 × 2 / 3 gives 67. If the
                 // counter goes past StepCount, values above 100 are ignored by LogProgress.
-                this.LogProgress((int)Math.Round((double)(0x64 * ++this.Counter) / this.StepCount));
+                this.LogProgress((int)Math.Round((double)(100 * ++this.Counter) / this.StepCount));
             }
         }
     }
