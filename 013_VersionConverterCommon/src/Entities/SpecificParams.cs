@@ -36,10 +36,9 @@ namespace VersionConverter.Common.Entities
         /// </summary>
         public void Load(string data)
         {
-            var localData = data;
             try
             {
-                var doc = XDocument.Parse(localData);
+                var doc = XDocument.Parse(data);
                 if (doc.Root == null)
                 {
                     return;
