@@ -56,9 +56,9 @@ namespace TorvoLin {
             Application.SetCompatibleTextRenderingDefault( false );
 
             var startForm = new StartForm();
-            var connectSettingsFrom = new ConnectSettingsForm();
-            var selectServersFrom = new SelectServersForm();
-            var setupEndedFrom = new SetupEndedForm();
+            var connectSettingsForm = new ConnectSettingsForm();
+            var selectServersForm = new SelectServersForm();
+            var setupEndedForm = new SetupEndedForm();
             var exportProgressForm = new ExportProgressForm();
             var finishForm = new FinishForm();
 
@@ -73,14 +73,14 @@ namespace TorvoLin {
                         // The list is emptied each time the connection page opens, so servers from
                         // an earlier connection are not carried over into a new check.
                         ServerNameList?.Clear();
-                        connectSettingsFrom.ShowDialog();
+                        connectSettingsForm.ShowDialog();
                         break;
                     case AppState.SelectServers:
-                        selectServersFrom.ServerList = ServerNameList;
-                        selectServersFrom.ShowDialog();
+                        selectServersForm.ServerList = ServerNameList;
+                        selectServersForm.ShowDialog();
                         break;
                     case AppState.SetupEnded:
-                        setupEndedFrom.ShowDialog();
+                        setupEndedForm.ShowDialog();
                         break;
                     case AppState.Exporting:
                         exportProgressForm.ShowDialog();

@@ -54,8 +54,6 @@ where d.attributeid not in (0, 6, 7) and d.isdefaultonceonly = 1";
         /// </summary>
         public static void SaveReferentialDictvalId(FbDataReader reader, int fieldIndex)
         {
-            // The same helper is used for every dictionary field of a pass, not only the visit
-            // goal.
             string dictValId = DbHelper.GetNullableValue(reader, fieldIndex).ToString();
             if (dictValId != "")
             {
