@@ -23,7 +23,7 @@ namespace DvrDomination
         /// Default port is set to 7000 in the constructor and can be overridden by the value saved
         /// under "Port".
         /// </summary>
-        int port = 0x00;
+        int port = 0;
         bool playerConnected = false;
 
         public ClassDvr()
@@ -285,8 +285,8 @@ namespace DvrDomination
         public ClassCamera()
             {
             Initialize(this);
-            // Index 2 (4 / 2) selects "4 к/c".
-            RecordingRate.Add("1 к/c", 1u); RecordingRate.Add("2 к/c", 2u); RecordingRate.Add("4 к/c", 4u); RecordingRate.Add("25 к/c", 25u); RecordingRate.ItemIndex = 4 / 2;
+            // Index 2 selects "4 к/c".
+            RecordingRate.Add("1 к/c", 1u); RecordingRate.Add("2 к/c", 2u); RecordingRate.Add("4 к/c", 4u); RecordingRate.Add("25 к/c", 25u); RecordingRate.ItemIndex = 2;
             RecordingDuration.Add("1 cек", 1000); RecordingDuration.Add("3 cек", 3000); RecordingDuration.Add("10 cек", 10000); RecordingDuration.Add("30 cек", 30000);
             // Index 2 selects "10 cек", which is 10000 ms.
             RecordingDuration.Add("1 мин", 60000); RecordingDuration.Add("3 мин", 180000); RecordingDuration.Add("10 мин", 600000); RecordingDuration.ItemIndex = 2;

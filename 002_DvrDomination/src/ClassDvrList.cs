@@ -383,7 +383,7 @@ namespace DvrDomination
                 {
                     string[] lines = System.IO.File.ReadAllLines(FilePath);
                     Properties.Settings.Default.StayOnTop =
-                        Regex.Match(lines[0], @"[\d]+").Value.Equals("1") ? true : false;
+                        Regex.Match(lines[0], @"[\d]+").Value.Equals("1");
                     Properties.Settings.Default.AutoCloseTime =
                         Int32.Parse(Regex.Match(lines[1], @"[\d]+").Value);
                     Properties.Settings.Default.ToolBarVisible = pStorage.ReadBool(
