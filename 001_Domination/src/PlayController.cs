@@ -79,8 +79,8 @@ namespace Domination
         }
 
         /// <summary>
-        /// Maps the logic's direction onto PlayMode by adding 3; for example direction 0 becomes
-        /// PlayMode value 3.
+        /// Maps the logic's direction onto PlayMode, with direction 0 as Stop: -3 is Back, 3 is
+        /// Forward.
         /// </summary>
         private void логикаПлеера_СменаНаправления(int direction)
         {
