@@ -387,20 +387,20 @@ namespace VersionConverter.Driver.C2000
                             new XAttribute("typeId", 12),
                             new XElement("member", new XAttribute("tempId", entityCounter))));
 
-                        var commPort = new XElement("SpecificParams");
-                        var commPort2 = new XElement("SpecificParams");
-                        commPort2.Add(new XElement("baudrate", "9600",
+                        var settingsSpecificParams = new XElement("SpecificParams");
+                        var settingsSpecificParams2 = new XElement("SpecificParams");
+                        settingsSpecificParams2.Add(new XElement("baudrate", "9600",
                            new XAttribute("type", "Int32")));
-                        commPort2.Add(new XElement("cardtype", "0",
+                        settingsSpecificParams2.Add(new XElement("cardtype", "0",
                            new XAttribute("type", "Int32")));
 
                         // The whole driver file is embedded as one string. The file is read as
                         // windows-1251, the code page of the old system, to keep its Cyrillic
                         // names.
-                        commPort2.Add(new XElement("config", File.ReadAllText(driverPath, Encoding.GetEncoding(1251)),
+                        settingsSpecificParams2.Add(new XElement("config", File.ReadAllText(driverPath, Encoding.GetEncoding(1251)),
                            new XAttribute("type", "String")));
-                        commPort.Add(commPort2);
-                        deviceOXml.Add(commPort);
+                        settingsSpecificParams.Add(settingsSpecificParams2);
+                        deviceOXml.Add(settingsSpecificParams);
 
                         driverXml.Add(deviceOXml);
 
